@@ -1,0 +1,12 @@
+namespace Minolin.Talrilia.DFace
+{
+    /// <summary>
+    /// Selects the mode in which the password window opens.
+    /// </summary>
+    public enum PasswordWindowType
+    {
+        Authenticate,
+        ChangePassword,
+        FirstTime
+    }
+}
