@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
 namespace Solmevel
@@ -264,7 +265,18 @@ namespace Solmevel
             return this.SetValue(propertyName, value, typeof(T));
         }
 
-        protected virtual T GetValue<T>(string propertyName)
+        /// <summary>
+        /// Setter form that takes the calling property's name and its declared type.
+        /// </summary>
+        protected bool SetValue(object value, [CallerMemberName] string propertyName = null)
+        {
+            return this.SetValue(propertyName, value, GetProperties()[propertyName].PropertyType);
+        }
+
+        /// <summary>
+        /// Without a name, the calling property's name is used.
+        /// </summary>
+        protected virtual T GetValue<T>([CallerMemberName] string propertyName = null)
         {
             // Throws InvalidCastException if T does not match the type of the stored value.
             return (T) this.GetValue(propertyName, typeof(T));

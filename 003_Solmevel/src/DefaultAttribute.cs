@@ -22,7 +22,11 @@ namespace Solmevel
         {
             prvCollectionItems = collectionItems;
         }
-        public DefaultAttribute(object[] contructorParameterValues)
+        public DefaultAttribute(string item1, string item2, params string[] moreItems)
+        {
+            prvCollectionItems = new[] { item1, item2 }.Concat(moreItems).ToArray();
+        }
+        public DefaultAttribute(params object[] contructorParameterValues)
         {
             prvParameterValues = contructorParameterValues;
         }

@@ -9,6 +9,11 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization.Formatters;
 using System.Security.Cryptography;
 using System.Diagnostics;
+using System.Collections;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Solmevel
 {
@@ -121,6 +126,17 @@ namespace Solmevel
                     using (CryptoStream cs = new CryptoStream(stream, desCrypto.CreateEncryptor(), CryptoStreamMode.Write))
                         prvBinaryFormatter.Serialize(cs, dic);
                     break;
+                case SerializationType.Xml:
+                case SerializationType.Attribute:
+                    XElement root = new XElement("Settings");
+                    foreach (KeyValuePair<string, object> item in dic)
+                        WriteXmlMember(root, item.Key, item.Value, prvSerializationType == SerializationType.Attribute);
+                    root.Save(stream);
+                    break;
+                case SerializationType.JsonType:
+                    b = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(dic, Newtonsoft.Json.Formatting.Indented));
+                    stream.Write(b, 0, b.Length);
+                    break;
             }
         }
         virtual protected void Initialize(string propertyName, object value) { }
@@ -158,6 +174,25 @@ namespace Solmevel
                         desCrypto.Key = buffer;
                         using (CryptoStream cs = new CryptoStream(stream, desCrypto.CreateDecryptor(), CryptoStreamMode.Read))
                             dic = (Dictionary<string, object>)prvBinaryFormatter.Deserialize(cs);
+                        break;
+                    case SerializationType.Xml:
+                    case SerializationType.Attribute:
+                        XElement root = XElement.Load(stream);
+                        dic = new Dictionary<string, object>();
+                        foreach (PropertyInfo prop in GetProperties().Values)
+                        {
+                            bool found;
+                            object value = ReadXmlMember(root, prop.Name, prop.PropertyType, prvSerializationType == SerializationType.Attribute, out found);
+                            if (found)
+                                dic.Add(prop.Name, value);
+                        }
+                        break;
+                    case SerializationType.JsonType:
+                        JObject json = JObject.Parse(new StreamReader(stream, Encoding.UTF8).ReadToEnd());
+                        dic = new Dictionary<string, object>();
+                        foreach (PropertyInfo prop in GetProperties().Values)
+                            if (json[prop.Name] != null)
+                                dic.Add(prop.Name, json[prop.Name].ToObject(prop.PropertyType));
                         break;
                 }
             if (dic == null)
@@ -205,6 +240,137 @@ namespace Solmevel
         protected sealed override DataEntity CreateInstance()
         {
             throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Values that a type converter writes to and reads from text, and the flags of a
+        /// BitManager, are written as text; entities, collections and other objects are nested.
+        /// </summary>
+        private static bool IsXmlText(Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            return type == typeof(string) || type == typeof(BitManager) || TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string));
+        }
+
+        private static string ToXmlText(object value)
+        {
+            if (value is BitManager)
+                return new string(((BitManager)value).Select(n => n.Value ? '1' : '0').ToArray());
+            return TypeDescriptor.GetConverter(value).ConvertToInvariantString(value);
+        }
+
+        private static object FromXmlText(string text, Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            if (type == typeof(BitManager))
+            {
+                BitManager bits = new BitManager((byte)text.Length, false);
+                foreach (var bit in bits)
+                    bit.Value = text[bit.Index] == '1';
+                return bits;
+            }
+            return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+        }
+
+        private static void WriteXmlMember(XElement parent, string name, object value, bool attributes)
+        {
+            if (attributes && value != null && IsXmlText(value.GetType()))
+                parent.SetAttributeValue(name, ToXmlText(value));
+            else
+            {
+                XElement element = new XElement(name);
+                WriteXmlContent(element, value, attributes);
+                parent.Add(element);
+            }
+        }
+
+        private static void WriteXmlContent(XElement element, object value, bool attributes)
+        {
+            if (value == null)
+                element.SetAttributeValue("null", true);
+            else if (IsXmlText(value.GetType()))
+            {
+                if (attributes)
+                    element.SetAttributeValue("Value", ToXmlText(value));
+                else
+                    element.Value = ToXmlText(value);
+            }
+            else if (value is DataEntity)
+            {
+                DataEntity entity = (DataEntity)value;
+                foreach (string key in entity.ToList())
+                    WriteXmlMember(element, key, entity[key], attributes);
+            }
+            else if (value is IDictionary)
+                foreach (DictionaryEntry entry in (IDictionary)value)
+                {
+                    XElement item = new XElement("Item");
+                    WriteXmlMember(item, "Key", entry.Key, attributes);
+                    WriteXmlMember(item, "Value", entry.Value, attributes);
+                    element.Add(item);
+                }
+            else if (value is IEnumerable)
+                foreach (object n in (IEnumerable)value)
+                {
+                    XElement item = new XElement("Item");
+                    WriteXmlContent(item, n, attributes);
+                    element.Add(item);
+                }
+            else
+                foreach (PropertyInfo prop in value.GetType().GetProperties().Where(n => n.CanRead && n.CanWrite && n.GetIndexParameters().Length == 0))
+                    WriteXmlMember(element, prop.Name, prop.GetValue(value, null), attributes);
+        }
+
+        private static object ReadXmlMember(XElement parent, string name, Type type, bool attributes, out bool found)
+        {
+            XAttribute attribute = parent.Attribute(name);
+            XElement element = parent.Element(name);
+            found = attribute != null || element != null;
+            if (attribute != null)
+                return FromXmlText(attribute.Value, type);
+            return element == null ? null : ReadXmlContent(element, type, attributes);
+        }
+
+        private static object ReadXmlContent(XElement element, Type type, bool attributes)
+        {
+            bool found;
+            if ((bool?)element.Attribute("null") == true)
+                return null;
+            if (IsXmlText(type))
+                return FromXmlText(attributes ? (string)element.Attribute("Value") : element.Value, type);
+            object result = Activator.CreateInstance(type);
+            if (result is DataEntity)
+            {
+                DataEntity entity = (DataEntity)result;
+                foreach (PropertyInfo prop in entity.GetProperties().Values.Where(n => n.CanWrite))
+                {
+                    object value = ReadXmlMember(element, prop.Name, prop.PropertyType, attributes, out found);
+                    if (found)
+                        entity[prop.Name] = value;
+                }
+            }
+            else if (result is IDictionary)
+            {
+                Type[] arguments = type.GetInterfaces().First(n => n.IsGenericType && n.GetGenericTypeDefinition() == typeof(IDictionary<,>)).GetGenericArguments();
+                foreach (XElement item in element.Elements("Item"))
+                    ((IDictionary)result).Add(ReadXmlMember(item, "Key", arguments[0], attributes, out found),
+                                              ReadXmlMember(item, "Value", arguments[1], attributes, out found));
+            }
+            else if (result is IEnumerable)
+            {
+                Type itemType = type.GetInterfaces().First(n => n.IsGenericType && n.GetGenericTypeDefinition() == typeof(ICollection<>)).GetGenericArguments()[0];
+                MethodInfo add = typeof(ICollection<>).MakeGenericType(itemType).GetMethod("Add");
+                foreach (XElement item in element.Elements("Item"))
+                    add.Invoke(result, new[] { ReadXmlContent(item, itemType, attributes) });
+            }
+            else
+                foreach (PropertyInfo prop in type.GetProperties().Where(n => n.CanRead && n.CanWrite && n.GetIndexParameters().Length == 0))
+                {
+                    object value = ReadXmlMember(element, prop.Name, prop.PropertyType, attributes, out found);
+                    if (found)
+                        prop.SetValue(result, value, null);
+                }
+            return result;
         }
     }
 

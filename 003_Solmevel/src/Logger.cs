@@ -308,6 +308,19 @@ namespace Solmevel
                 }
         }
 
+        /// <summary>
+        /// Logs the message with the public properties of details, and the exception when one is
+        /// given, at the Error level.
+        /// </summary>
+        public void AddError(Exception exception, string message, object details)
+        {
+            var log = details == null ? message : message + " " + GetObjectDetail(details);
+            if (exception == null)
+                AddLog(log, LoggingLevel.Error);
+            else
+                AddLog(log, exception, LoggingLevel.Error);
+        }
+
         public void AddLog(string log, LoggingLevel loggingLevel = LoggingLevel.Level1)
         {
             if (EnableLogging)

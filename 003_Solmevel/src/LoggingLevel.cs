@@ -13,6 +13,13 @@ namespace Solmevel
         /// If exceptions are to be sent by the timestamp, then this is the level.
         /// </summary>
         Level1 = 0,
+
+        /// <summary>
+        /// Names of the programs for the Level1 messages.
+        /// </summary>
+        Low = Level1,
+        Critical = Level1,
+        Error = Level1,
         
         /// <summary>
         /// This supports a list of messages but also exceptions.
@@ -20,8 +27,23 @@ namespace Solmevel
         Level2 = 1,
 
         /// <summary>
+        /// Names of the programs for the Level2 messages.
+        /// </summary>
+        Warning = Level2,
+        Normal = Level2,
+
+        /// <summary>
         /// this supports everything for debugging purposes.
         /// </summary>
-        Level3 = 2
+        Level3 = 2,
+
+        /// <summary>
+        /// Names of the programs for the Level3 messages.
+        /// </summary>
+        Detailed = Level3,
+        Verbose = Level3,
+        Debug = Level3,
+        Trace = Level3,
+        AllData = Level3
     }
 }

@@ -25,6 +25,22 @@ namespace Solmevel
         /// Serialized Bytes.
         /// Not readable.
         /// </summary>
-        Encrypted
+        Encrypted,
+
+        /// <summary>
+        /// XML elements, one for each setting; collections and entities as nested elements.
+        /// </summary>
+        Xml,
+
+        /// <summary>
+        /// JSON object, one member for each setting.
+        /// </summary>
+        JsonType,
+
+        /// <summary>
+        /// XML in which values that are text are written as attributes, and collections and
+        /// entities as nested elements.
+        /// </summary>
+        Attribute
     }
 }

@@ -58,7 +58,7 @@ namespace Solmevel.Serialization
 
             // The ResourceManager looks the resource up in containingType's assembly. GetString
             // returns null when the name is missing, leaving SchemaContent null.
-            ResourceManager rm = new ResourceManager(resourceBaseName, Assembly.GetAssembly(containingType));
+            System.Resources.ResourceManager rm = new System.Resources.ResourceManager(resourceBaseName, Assembly.GetAssembly(containingType));
             SchemaContent = rm.GetString(resourceName);
         }
 

@@ -1,0 +1,11 @@
+using System;
+
+namespace Solmevel.ServiceModel
+{
+    /// <summary>
+    /// Base of the arguments of the events a hosted service raises for its incoming requests.
+    /// </summary>
+    public class HostOperationEventArgs : EventArgs
+    {
+    }
+}
