@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
-using Solmevel.ServiceModel.RestfulJson;
 
 
 namespace Solmevel.ServiceProcess

@@ -5,7 +5,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
 using System.Xml.Serialization;
-using Solmevel.ServiceModel.RestfulJson;
+using Solmevel.ServiceModel;
 using IEndpointBehavior = System.ServiceModel.Description.IEndpointBehavior;
 using WebHttpBehavior = System.ServiceModel.Description.WebHttpBehavior;
 using WebMessageBodyStyle = System.ServiceModel.Web.WebMessageBodyStyle;
@@ -17,7 +17,7 @@ namespace Solmevel.ServiceProcess
     /// Web HTTP behavior that builds on the enhanced query-string converter behavior and is the
     /// place to change how operations are selected for these endpoints.
     /// </summary>
-    public class HtmlPageHostedWebHttpBehavior : EnhancedQueryStringConverterWebHttpBehavior
+    public class HtmlPageHostedWebHttpBehavior : MinolinWebHttpBehavior
     {
         /// <summary>
         /// Currently defers to the base selector, so requests are dispatched exactly as the

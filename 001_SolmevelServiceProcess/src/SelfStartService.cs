@@ -1,4 +1,3 @@
-using Solmevel.WCF;
 using System;
 using System.ServiceProcess;
 using System.Threading;

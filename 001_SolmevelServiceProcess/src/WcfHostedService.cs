@@ -105,7 +105,7 @@ namespace Solmevel.ServiceProcess
         }
         protected virtual WebHttpBehavior GetWebHttpBehavior()
         {
-            return new EnhancedQueryStringConverterWebHttpBehavior();
+            return new Solmevel.ServiceModel.MinolinWebHttpBehavior();
         }
         protected virtual ServiceHost CreateServiceHost(string baseAddress, ServiceOptions serviceOptions)
         {

@@ -45,6 +45,16 @@ namespace Solmevel.Presentation
         }
 
         /// <summary>
+        /// Removes every item the predicate matches. Each one goes through Remove, so each raises
+        /// its own changing event, as in AddRange.
+        /// </summary>
+        public void RemoveBy(System.Func<T, bool> predicate)
+        {
+            foreach (var item in this.Where(predicate).ToList())
+                Remove(item);
+        }
+
+        /// <summary>
         /// Per-type cache of instance methods keyed by name, filled the first time OnExecuteMethod
         /// needs that type.
         /// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace Solmevel.Threading
@@ -38,8 +39,9 @@ namespace Solmevel.Threading
 
         /// <summary>
         /// Runs the action on the dispatcher thread and returns when it has finished; on the
-        /// dispatcher thread itself it runs at once. Returns 0 when the action ran, uint.MaxValue
-        /// when the dispatcher is stopping, and the exception's HRESULT when the action threw.
+        /// dispatcher thread itself it runs at once. Returns 0 when the action ran and
+        /// uint.MaxValue when the dispatcher is stopping. An exception of the action is thrown
+        /// again to the caller.
         /// </summary>
         public uint Invoke(Action action)
         {
@@ -52,8 +54,15 @@ namespace Solmevel.Threading
             {
                 return uint.MaxValue;
             }
-            uint result = 0;
-            Action<object> lpAction = n =>
+            if (!prvTaskDispatcher.InvokeRequired)
+            {
+                action(state);
+                return 0;
+            }
+            ExceptionDispatchInfo error = null;
+            // The exception is caught on the dispatcher thread, since one that escapes an action
+            // ends that thread.
+            prvTaskDispatcher.InvokeAsync<object>(n =>
             {
                 try
                 {
@@ -61,18 +70,11 @@ namespace Solmevel.Threading
                 }
                 catch (Exception ex)
                 {
-                    result = unchecked((uint)ex.HResult);
+                    error = ExceptionDispatchInfo.Capture(ex);
                 }
-            };
-            if (prvTaskDispatcher.InvokeRequired)
-            {
-                prvTaskDispatcher.InvokeAsync(lpAction, state).Wait();
-            }
-            else
-            {
-                lpAction(state);
-            }
-            return result;
+            }, state).Wait();
+            error?.Throw();
+            return 0;
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ namespace Solmevel.Presentation.Controls
 {
     /// <summary>
     /// Static entry points that build a MessageBoxWpf, show it modally and return its Result. The
-    /// Show overloads never skip the dialog. The ShowMessageBox overloads return MessageResult.None
+    /// Show overloads never skip the dialog. The ShowMessageBox overloads return MessageBoxExResult.None
     /// without showing anything when a non-null owner has no presentation source.
     /// </summary>
     public static class ExMessageBoxWpf
@@ -20,7 +20,7 @@ namespace Solmevel.Presentation.Controls
         /// Blocks until the user closes the dialog, which has no owner. Result is read after
         /// ShowDialog returns.
         /// </summary>
-        public static MessageResult Show(string message)
+        public static MessageBoxExResult Show(string message)
         {
             MessageBoxWpf w = new MessageBoxWpf(message);
             w.ShowDialog();
@@ -32,7 +32,7 @@ namespace Solmevel.Presentation.Controls
 
         #region --> string message,string title
 
-        public static MessageResult Show(string message, string title)
+        public static MessageBoxExResult Show(string message, string title)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title);
             w.ShowDialog();
@@ -44,7 +44,7 @@ namespace Solmevel.Presentation.Controls
 
         #region --> string message ,string title ,MessageBoxButton messageBoxButton 
 
-        public static MessageResult Show(string message, string title, MessageBoxFaButtons messageBoxButton)
+        public static MessageBoxExResult Show(string message, string title, MessageBoxExButtons messageBoxButton)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title, messageBoxButton);
             w.ShowDialog();
@@ -56,7 +56,7 @@ namespace Solmevel.Presentation.Controls
 
         #region --> string message ,string title ,MessageBoxButton messageBoxButton ,MessageBoxImage messageBoxIcon
 
-        public static MessageResult Show(string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon)
+        public static MessageBoxExResult Show(string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title, messageBoxButton, messageBoxIcon);
             w.ShowDialog();
@@ -73,7 +73,7 @@ namespace Solmevel.Presentation.Controls
         /// is null or has no source, the dialog is shown unowned. A dialog is always shown and its
         /// Result returned.
         /// </summary>
-        public static MessageResult Show(string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon, Window owner)
+        public static MessageBoxExResult Show(string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon, Window owner)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title, messageBoxButton, messageBoxIcon);
 
@@ -105,7 +105,7 @@ namespace Solmevel.Presentation.Controls
         /// This overload takes no owner, so the dialog is always shown unowned. The flow direction
         /// passed in goes to this one dialog.
         /// </summary>
-        public static MessageResult Show(string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon, FlowDirection flowDirection)
+        public static MessageBoxExResult Show(string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon, FlowDirection flowDirection)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title, messageBoxButton, messageBoxIcon, flowDirection);
 
@@ -125,7 +125,7 @@ namespace Solmevel.Presentation.Controls
         /// </summary>
         /// <param name="owner">مشخص کردن مالک پیغام </param>
         /// <param name="message">پیغامی که باید نمایش داده شود</param>
-        public static MessageResult ShowMessageBox(this DependencyObject owner, string message)
+        public static MessageBoxExResult ShowMessageBox(this DependencyObject owner, string message)
         {
             // Window.GetWindow finds the window that hosts owner. It can yield null when owner is
             // not in a window, and the Window overload then shows the dialog without an owner.
@@ -135,7 +135,7 @@ namespace Solmevel.Presentation.Controls
 
         #region --> this DependencyObject owner ,string message ,string title
 
-        public static MessageResult ShowMessageBox(this DependencyObject owner, string message, string title)
+        public static MessageBoxExResult ShowMessageBox(this DependencyObject owner, string message, string title)
         {
             return ShowMessageBox(Window.GetWindow(owner), message, title);
         }
@@ -144,7 +144,7 @@ namespace Solmevel.Presentation.Controls
 
         #region --> this DependencyObject owner ,string message ,string title ,MessageBoxButton messageBoxButton
 
-        public static MessageResult ShowMessageBox(this DependencyObject owner, string message, string title, MessageBoxFaButtons messageBoxButton)
+        public static MessageBoxExResult ShowMessageBox(this DependencyObject owner, string message, string title, MessageBoxExButtons messageBoxButton)
         {
             return ShowMessageBox(Window.GetWindow(owner), message, title, messageBoxButton);
         }
@@ -153,7 +153,7 @@ namespace Solmevel.Presentation.Controls
 
         #region --> this DependencyObject owner ,string message ,string title ,MessageBoxButton messageBoxButton ,MessageBoxImage messageBoxIcon
 
-        public static MessageResult ShowMessageBox(this DependencyObject owner, string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon)
+        public static MessageBoxExResult ShowMessageBox(this DependencyObject owner, string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon)
         {
             return ShowMessageBox(Window.GetWindow(owner), message, title, messageBoxButton, messageBoxIcon);
         }
@@ -166,7 +166,7 @@ namespace Solmevel.Presentation.Controls
         /// Parent is passed on but the Window overload it reaches does not use it. Only the window
         /// found from owner decides ownership.
         /// </summary>
-        public static MessageResult ShowMessageBox(this DependencyObject owner, string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon, Window Parent)
+        public static MessageBoxExResult ShowMessageBox(this DependencyObject owner, string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon, Window Parent)
         {
             return ShowMessageBox(Window.GetWindow(owner), message, title, messageBoxButton, messageBoxIcon, Parent);
         }
@@ -175,7 +175,7 @@ namespace Solmevel.Presentation.Controls
 
         #region --> this DependencyObject owner ,string message ,string title ,MessageBoxButton messageBoxButton ,MessageBoxImage messageBoxIcon ,FlowDirection flowDirection
 
-        public static MessageResult ShowMessageBox(this DependencyObject owner, string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon, FlowDirection flowDirection)
+        public static MessageBoxExResult ShowMessageBox(this DependencyObject owner, string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon, FlowDirection flowDirection)
         {
             return ShowMessageBox(Window.GetWindow(owner), message, title, messageBoxButton, messageBoxIcon, flowDirection);
         }
@@ -184,7 +184,7 @@ namespace Solmevel.Presentation.Controls
 
         #region --> this Window owner ,string message
 
-        public static MessageResult ShowMessageBox(this Window owner, string message)
+        public static MessageBoxExResult ShowMessageBox(this Window owner, string message)
         {
             MessageBoxWpf w = new MessageBoxWpf(message);
 
@@ -212,15 +212,15 @@ namespace Solmevel.Presentation.Controls
             }
             // Reached only when an owner window was given but has no PresentationSource, meaning
             // it has not been shown or is already closed. No dialog is shown in that case, and the
-            // caller gets MessageResult.None without the user being asked.
-            return MessageResult.None;
+            // caller gets MessageBoxExResult.None without the user being asked.
+            return MessageBoxExResult.None;
         }
 
         #endregion --> this Window owner ,string message
 
         #region --> this Window owner ,string message ,string title
 
-        public static MessageResult ShowMessageBox(this Window owner, string message, string title)
+        public static MessageBoxExResult ShowMessageBox(this Window owner, string message, string title)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title);
 
@@ -243,14 +243,14 @@ namespace Solmevel.Presentation.Controls
 
                 return w.Result;
             }
-            return MessageResult.None;
+            return MessageBoxExResult.None;
         }
 
         #endregion --> this Window owner ,string message ,string title
 
         #region --> this Window owner ,string message ,string title ,MessageBoxButton messageBoxButton
 
-        public static MessageResult ShowMessageBox(this Window owner, string message, string title, MessageBoxFaButtons messageBoxButton)
+        public static MessageBoxExResult ShowMessageBox(this Window owner, string message, string title, MessageBoxExButtons messageBoxButton)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title, messageBoxButton);
 
@@ -273,14 +273,14 @@ namespace Solmevel.Presentation.Controls
 
                 return w.Result;
             }
-            return MessageResult.None;
+            return MessageBoxExResult.None;
         }
 
         #endregion --> this Window owner ,string message ,string title ,MessageBoxButton messageBoxButton
 
         #region --> this Window owner ,string message ,string title ,MessageBoxButton messageBoxButton ,MessageBoxImage messageBoxIcon
 
-        public static MessageResult ShowMessageBox(this Window owner, string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon)
+        public static MessageBoxExResult ShowMessageBox(this Window owner, string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title, messageBoxButton, messageBoxIcon);
 
@@ -303,7 +303,7 @@ namespace Solmevel.Presentation.Controls
 
                 return w.Result;
             }
-            return MessageResult.None;
+            return MessageBoxExResult.None;
         }
 
         #endregion --> this Window owner ,string message ,string title ,MessageBoxButton messageBoxButton ,MessageBoxImage messageBoxIcon
@@ -314,7 +314,7 @@ namespace Solmevel.Presentation.Controls
         /// Parent takes no part in the body. Ownership depends only on owner, as in the other
         /// Window overloads.
         /// </summary>
-        public static MessageResult ShowMessageBox(this Window owner, string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon, Window Parent)
+        public static MessageBoxExResult ShowMessageBox(this Window owner, string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon, Window Parent)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title, messageBoxButton, messageBoxIcon);
 
@@ -337,14 +337,14 @@ namespace Solmevel.Presentation.Controls
 
                 return w.Result;
             }
-            return MessageResult.None;
+            return MessageBoxExResult.None;
         }
 
         #endregion --> this Window owner ,string message ,string title ,MessageBoxButton messageBoxButton ,MessageBoxImage messageBoxIcon ,Window Parent
 
         #region --> this Window owner ,string message ,string title ,MessageBoxButton messageBoxButton ,MessageBoxImage messageBoxIcon ,FlowDirection flowDirection
 
-        public static MessageResult ShowMessageBox(this Window owner, string message, string title, MessageBoxFaButtons messageBoxButton, MessageBoxFaIcon messageBoxIcon, FlowDirection flowDirection)
+        public static MessageBoxExResult ShowMessageBox(this Window owner, string message, string title, MessageBoxExButtons messageBoxButton, MessageBoxExIcon messageBoxIcon, FlowDirection flowDirection)
         {
             MessageBoxWpf w = new MessageBoxWpf(message, title, messageBoxButton, messageBoxIcon, flowDirection);
 
@@ -366,7 +366,7 @@ namespace Solmevel.Presentation.Controls
 
                 return w.Result;
             }
-            return MessageResult.None;
+            return MessageBoxExResult.None;
         }
 
         #endregion --> this Window owner ,string message ,string title ,MessageBoxButton messageBoxButton ,MessageBoxImage messageBoxIcon ,FlowDirection flowDirection
@@ -380,15 +380,15 @@ namespace Solmevel.Presentation.Controls
         /// MessageBoxWpf. The bitmap is used by dialogs that pick that icon. Setting the same kind
         /// again hands over the new bitmap.
         /// </summary>
-        public static Bitmap ImageAsterrisk { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.Asterisk, value); } }
-        public static Bitmap ImageError { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.Error, value); } }
-        public static Bitmap ImageExclamation { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.Exclamation, value); } }
-        public static Bitmap ImageHand { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.Hand, value); } }
-        public static Bitmap ImageInformation { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.Information, value); } }
-        public static Bitmap ImageNone { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.None, value); } }
-        public static Bitmap ImageQuestion { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.Question, value); } }
-        public static Bitmap ImageStop { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.Stop, value); } }
-        public static Bitmap ImageWarning { set { MessageBoxWpf.SetImage(MessageBoxFaIcon.Warning, value); } }
+        public static Bitmap ImageAsterrisk { set { MessageBoxWpf.SetImage(MessageBoxExIcon.Asterisk, value); } }
+        public static Bitmap ImageError { set { MessageBoxWpf.SetImage(MessageBoxExIcon.Error, value); } }
+        public static Bitmap ImageExclamation { set { MessageBoxWpf.SetImage(MessageBoxExIcon.Exclamation, value); } }
+        public static Bitmap ImageHand { set { MessageBoxWpf.SetImage(MessageBoxExIcon.Hand, value); } }
+        public static Bitmap ImageInformation { set { MessageBoxWpf.SetImage(MessageBoxExIcon.Information, value); } }
+        public static Bitmap ImageNone { set { MessageBoxWpf.SetImage(MessageBoxExIcon.None, value); } }
+        public static Bitmap ImageQuestion { set { MessageBoxWpf.SetImage(MessageBoxExIcon.Question, value); } }
+        public static Bitmap ImageStop { set { MessageBoxWpf.SetImage(MessageBoxExIcon.Stop, value); } }
+        public static Bitmap ImageWarning { set { MessageBoxWpf.SetImage(MessageBoxExIcon.Warning, value); } }
 
         #endregion Images
 
@@ -414,10 +414,10 @@ namespace Solmevel.Presentation.Controls
             {
                 // ContainsKey is checked first because Add throws on an existing key. The indexer
                 // alone would also upsert, so either branch leaves one entry per key.
-                if (MessageBoxWpf.TextButten.ContainsKey("Abort"))
-                { MessageBoxWpf.TextButten["Abort"] = value; }
+                if (MessageBoxWpf.ButtonsText.ContainsKey("Abort"))
+                { MessageBoxWpf.ButtonsText["Abort"] = value; }
                 else
-                { MessageBoxWpf.TextButten.Add("Abort", value); }
+                { MessageBoxWpf.ButtonsText.Add("Abort", value); }
             }
         }
 
@@ -425,10 +425,10 @@ namespace Solmevel.Presentation.Controls
         {
             set
             {
-                if (MessageBoxWpf.TextButten.ContainsKey("Retry"))
-                { MessageBoxWpf.TextButten["Retry"] = value; }
+                if (MessageBoxWpf.ButtonsText.ContainsKey("Retry"))
+                { MessageBoxWpf.ButtonsText["Retry"] = value; }
                 else
-                { MessageBoxWpf.TextButten.Add("Retry", value); }
+                { MessageBoxWpf.ButtonsText.Add("Retry", value); }
             }
         }
 
@@ -436,10 +436,10 @@ namespace Solmevel.Presentation.Controls
         {
             set
             {
-                if (MessageBoxWpf.TextButten.ContainsKey("Ignore"))
-                { MessageBoxWpf.TextButten["Ignore"] = value; }
+                if (MessageBoxWpf.ButtonsText.ContainsKey("Ignore"))
+                { MessageBoxWpf.ButtonsText["Ignore"] = value; }
                 else
-                { MessageBoxWpf.TextButten.Add("Ignore", value); }
+                { MessageBoxWpf.ButtonsText.Add("Ignore", value); }
             }
         }
 
@@ -447,10 +447,10 @@ namespace Solmevel.Presentation.Controls
         {
             set
             {
-                if (MessageBoxWpf.TextButten.ContainsKey("OK"))
-                { MessageBoxWpf.TextButten["OK"] = value; }
+                if (MessageBoxWpf.ButtonsText.ContainsKey("OK"))
+                { MessageBoxWpf.ButtonsText["OK"] = value; }
                 else
-                { MessageBoxWpf.TextButten.Add("OK", value); }
+                { MessageBoxWpf.ButtonsText.Add("OK", value); }
             }
         }
 
@@ -458,10 +458,10 @@ namespace Solmevel.Presentation.Controls
         {
             set
             {
-                if (MessageBoxWpf.TextButten.ContainsKey("Cancel"))
-                { MessageBoxWpf.TextButten["Cancel"] = value; }
+                if (MessageBoxWpf.ButtonsText.ContainsKey("Cancel"))
+                { MessageBoxWpf.ButtonsText["Cancel"] = value; }
                 else
-                { MessageBoxWpf.TextButten.Add("Cancel", value); }
+                { MessageBoxWpf.ButtonsText.Add("Cancel", value); }
             }
         }
 
@@ -469,10 +469,10 @@ namespace Solmevel.Presentation.Controls
         {
             set
             {
-                if (MessageBoxWpf.TextButten.ContainsKey("Yes"))
-                { MessageBoxWpf.TextButten["Yes"] = value; }
+                if (MessageBoxWpf.ButtonsText.ContainsKey("Yes"))
+                { MessageBoxWpf.ButtonsText["Yes"] = value; }
                 else
-                { MessageBoxWpf.TextButten.Add("Yes", value); }
+                { MessageBoxWpf.ButtonsText.Add("Yes", value); }
             }
         }
 
@@ -480,10 +480,10 @@ namespace Solmevel.Presentation.Controls
         {
             set
             {
-                if (MessageBoxWpf.TextButten.ContainsKey("No"))
-                { MessageBoxWpf.TextButten["No"] = value; }
+                if (MessageBoxWpf.ButtonsText.ContainsKey("No"))
+                { MessageBoxWpf.ButtonsText["No"] = value; }
                 else
-                { MessageBoxWpf.TextButten.Add("No", value); }
+                { MessageBoxWpf.ButtonsText.Add("No", value); }
             }
         }
 
@@ -508,7 +508,7 @@ namespace Solmevel.Presentation.Controls
     /// The numeric values are explicit, so casts to and from int stay stable if members are
     /// reordered. None is 0, which is also the default of an unset field.
     /// </summary>
-    public enum MessageBoxFaButtons
+    public enum MessageBoxExButtons
     {
         None = 0,
         AbortRetryIgnore = 1,
@@ -523,7 +523,7 @@ namespace Solmevel.Presentation.Controls
     /// None is 0 and has its own image setter, ImageNone, so a bitmap can be registered even for
     /// the no-icon case.
     /// </summary>
-    public enum MessageBoxFaIcon
+    public enum MessageBoxExIcon
     {
         None = 0,
         Asterisk = 1,
@@ -534,5 +534,21 @@ namespace Solmevel.Presentation.Controls
         Question = 6,
         Stop = 7,
         Warning = 8
+    }
+
+    /// <summary>
+    /// The button the user pressed; each member is the name a button carries in its Tag. None is
+    /// 0: no button was pressed, or no dialog was shown.
+    /// </summary>
+    public enum MessageBoxExResult
+    {
+        None = 0,
+        OK = 1,
+        Cancel = 2,
+        Abort = 3,
+        Retry = 4,
+        Ignore = 5,
+        Yes = 6,
+        No = 7
     }
 }

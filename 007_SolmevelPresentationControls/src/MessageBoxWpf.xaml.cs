@@ -39,7 +39,7 @@ namespace Solmevel.Presentation.Controls
         /// If no manager has been set when the first dialog is built, the project's own resources
         /// are used; this provides both the icon bitmaps and the default button captions.
         /// </summary>
-        public static ResourceManager ResouceManager;
+        public static System.Resources.ResourceManager ResouceManager;
 
         public MessageBoxWpf()
         {

@@ -64,7 +64,7 @@ public class ImageItem { public ImageSource Source { get; set; } }
 
 public class EnumToResourceConverter: ValueConverterBase {
 private Type prvResourceType;
-private ResourceManager prvResourceManager;
+private System.Resources.ResourceManager prvResourceManager;
 
 public Type ResourceType { get { return prvResourceType; } set {
 if (value != prvResourceType) {
@@ -73,9 +73,9 @@ prvResourceType = value;
 // one, a manager is built from the type's full name.
 PropertyInfo rMProperty = prvResourceType.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 if (rMProperty != null) {
-prvResourceManager = (ResourceManager)rMProperty.GetValue(null, null);
+prvResourceManager = (System.Resources.ResourceManager)rMProperty.GetValue(null, null);
 } else
-prvResourceManager = new ResourceManager(prvResourceType.FullName, prvResourceType.Assembly);
+prvResourceManager = new System.Resources.ResourceManager(prvResourceType.FullName, prvResourceType.Assembly);
 }//if
 }}//set ResourceType
 
