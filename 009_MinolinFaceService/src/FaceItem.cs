@@ -38,7 +38,7 @@ namespace Minolin.Face.Service
         {
             this.Device = device;
             this.prvSleep = new AutoResetEvent(false);
-            this.ConnectionState = ConnectionState.Initialized;
+            this.ConnectionState = ConnectionState.Unknown;
             // Built with no due time, so it stays idle until Change arms it. Each arming fires
             // once; the callback decides whether to arm it again.
             this.prvTimer = new Timer(this.TimerCallback);
@@ -54,7 +54,7 @@ namespace Minolin.Face.Service
             {
                 DateTime? dt;
 
-                if (this.GetDeviceDateTime(out dt) != OperationResult.Successfull)
+                if (this.GetDeviceDateTime(out dt) != OperationResult.Success)
                 {
                     // The timer is not re-armed here. Reconnect arms it again only when the
                     // attempt fails, so retries happen once a minute while the device stays
@@ -70,8 +70,24 @@ namespace Minolin.Face.Service
             });
         }
 
+        /// <summary>
+        /// The watchdog's check on demand: reading the clock starts a reconnect when the device is
+        /// not connected or the read fails.
+        /// </summary>
         public void CheckAndReconnect()
         {
+            DateTime? dt;
+
+            this.GetDeviceDateTime(out dt);
+        }
+
+        /// <summary>
+        /// Stops the watchdog and the dispatcher, whose stop handler disconnects.
+        /// </summary>
+        public void Stop()
+        {
+            prvTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            prvDispatcher.Stop(false);
         }
 
         /// <summary>
@@ -85,17 +101,19 @@ namespace Minolin.Face.Service
                 {
                     int idwErrorCode = 0;
 
-                    if (prvFace.Connect_Net(this.Device.IP, this.Device.Port) == false)
+                    prvFace = new zkemkeeper.CZKEM();
+                    prvFace.OnAttTransactionEx += prvFace_OnAttTransactionEx;
+                    if (prvFace.Connect_Net(this.Device.IPAddress?.ToString(), int.Parse(this.Device.Port.ToString())) == false)
                     {
                         prvFace.GetLastError(ref idwErrorCode);
-                        Program.Logger.AddError(null, "Connect_Net failed", new { IP = this.Device.IP, Port = this.Device.Port, ErrorCode = idwErrorCode });
+                        Program.Logger.AddError(null, "Connect_Net failed", new { IP = this.Device.IPAddress?.ToString(), Port = this.Device.Port, ErrorCode = idwErrorCode });
                     }
                     else if (prvFace.RegEvent(1, 65535) == false)
                     {
                         prvFace.GetLastError(ref idwErrorCode);
-                        Program.Logger.AddError(null, "RegEvent failed", new { IP = this.Device.IP, Port = this.Device.Port, ErrorCode = idwErrorCode });
+                        Program.Logger.AddError(null, "RegEvent failed", new { IP = this.Device.IPAddress?.ToString(), Port = this.Device.Port, ErrorCode = idwErrorCode });
                         // Without event registration the connection is of no use, so it is dropped
-                        // and the state stays Initialized.
+                        // and the state stays Unknown.
                         prvFace.Disconnect();
                     }
                     else
@@ -103,6 +121,8 @@ namespace Minolin.Face.Service
                         this.ConnectionState = ConnectionState.Connected;
                         Program.Logger.AddLog("FaceItem : " + this.Device.DeviceID.ToString() + " Connected.");
                     }
+                    // The watchdog checks the device from now on and retries a failed connect.
+                    prvTimer.Change(FaceItem.TimerTimeout, Timeout.Infinite);
                 },
                 (s, e) =>
                 {
@@ -156,10 +176,10 @@ namespace Minolin.Face.Service
             prvDispatcher.BeginInvoke(p =>
             {
                 if (
-                    this.prvFace.Connect_Net(this.Device.IP, int.Parse(this.Device.Port.ToString())) == false ||
+                    this.prvFace.Connect_Net(this.Device.IPAddress?.ToString(), int.Parse(this.Device.Port.ToString())) == false ||
                     this.prvFace.RegEvent(1, 65535) == false)
                 {
-                    this.ConnectionState = ConnectionState.Faulted;
+                    this.ConnectionState = ConnectionState.Disconnected;
                     this.prvTimer.Change(FaceItem.TimerTimeout, Timeout.Infinite);
                 }
                 else
@@ -170,14 +190,14 @@ namespace Minolin.Face.Service
         }
 
         /// <summary>
-        /// While not connected, this only starts a reconnect and reports Offline. It never queues
+        /// While not connected, this only starts a reconnect and reports NotConnected. It never queues
         /// the clear for later.
         /// </summary>
         public OperationResult ClearLogs()
         {
             if (this.ConnectionState == ConnectionState.Connected)
             {
-                var result = OperationResult.Offline;
+                var result = OperationResult.NotConnected;
 
                 prvDispatcher.Invoke(p =>
                 {
@@ -187,22 +207,22 @@ namespace Minolin.Face.Service
                     {
                         if (this.prvFace.ClearGLog(0))
                         {
-                            result = OperationResult.Successfull;
+                            result = OperationResult.Success;
                         }
                         else
                         {
                             // Any SDK failure is reported as Timeout, which makes the caller path
                             // below start a reconnect.
-                            result = OperationResult.Timeout;
+                            result = OperationResult.TimeOut;
                         }
                         this.prvFace.EnableDevice(0, true);
                     }
                     else
                     {
-                        result = OperationResult.Timeout;
+                        result = OperationResult.TimeOut;
                     }
                 }, null);
-                if (result == OperationResult.Timeout)
+                if (result == OperationResult.TimeOut)
                 {
                     this.Reconnect();
                 }
@@ -211,7 +231,7 @@ namespace Minolin.Face.Service
             else
             {
                 this.Reconnect();
-                return OperationResult.Offline;
+                return OperationResult.NotConnected;
             }
         }
 
@@ -219,7 +239,7 @@ namespace Minolin.Face.Service
         {
             if (this.ConnectionState == ConnectionState.Connected)
             {
-                var result = OperationResult.Offline;
+                var result = OperationResult.NotConnected;
 
                 prvDispatcher.Invoke(p =>
                 {
@@ -228,14 +248,14 @@ namespace Minolin.Face.Service
                     if (this.prvFace.SetDeviceTime(0))
                     {
                         this.prvFace.RefreshData(0);
-                        result = OperationResult.Successfull;
+                        result = OperationResult.Success;
                     }
                     else
                     {
-                        result = OperationResult.Timeout;
+                        result = OperationResult.TimeOut;
                     }
                 }, null);
-                if (result == OperationResult.Timeout)
+                if (result == OperationResult.TimeOut)
                 {
                     this.Reconnect();
                 }
@@ -244,7 +264,7 @@ namespace Minolin.Face.Service
             else
             {
                 this.Reconnect();
-                return OperationResult.Offline;
+                return OperationResult.NotConnected;
             }
         }
 
@@ -252,21 +272,21 @@ namespace Minolin.Face.Service
         {
             if (this.ConnectionState == ConnectionState.Connected)
             {
-                var result = OperationResult.Offline;
+                var result = OperationResult.NotConnected;
 
                 prvDispatcher.Invoke(p =>
                 {
                     if (this.prvFace.SetDeviceTime2(0, dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second))
                     {
-                        result = OperationResult.Successfull;
+                        result = OperationResult.Success;
                         this.prvFace.RefreshData(0);
                     }
                     else
                     {
-                        result = OperationResult.Timeout;
+                        result = OperationResult.TimeOut;
                     }
                 }, null);
-                if (result == OperationResult.Timeout)
+                if (result == OperationResult.TimeOut)
                 {
                     this.Reconnect();
                 }
@@ -275,19 +295,19 @@ namespace Minolin.Face.Service
             else
             {
                 this.Reconnect();
-                return OperationResult.Offline;
+                return OperationResult.NotConnected;
             }
         }
 
         /// <summary>
-        /// The out value is assigned on every path and is null unless the result is Successfull.
+        /// The out value is assigned on every path and is null unless the result is Success.
         /// </summary>
         public OperationResult GetDeviceDateTime(out DateTime? dateTime)
         {
             if (this.ConnectionState == ConnectionState.Connected)
             {
                 DateTime? dt = null;
-                var result = OperationResult.Offline;
+                var result = OperationResult.NotConnected;
 
                 prvDispatcher.Invoke(p =>
                 {
@@ -301,15 +321,15 @@ namespace Minolin.Face.Service
                     if (this.prvFace.GetDeviceTime(0, ref idwYear, ref idwMonth , ref idwDay, ref idwHour, ref idwMinute, ref idwSecond))
                     {
                         dt = new DateTime(idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond);
-                        result = OperationResult.Successfull;
+                        result = OperationResult.Success;
                     }
                     else
                     {
-                        result = OperationResult.Timeout;
+                        result = OperationResult.TimeOut;
                     }
                 }, null);
                 dateTime = dt;
-                if (result == OperationResult.Timeout)
+                if (result == OperationResult.TimeOut)
                 {
                     this.Reconnect();
                 }
@@ -319,20 +339,20 @@ namespace Minolin.Face.Service
             {
                 dateTime = null;
                 this.Reconnect();
-                return OperationResult.Offline;
+                return OperationResult.NotConnected;
             }
         }
 
 
         /// <summary>
         /// The callback receives each record that matches the filter, and returning false stops the
-        /// read early. Even an early stop still reports Successfull and re-enables the device.
+        /// read early. Even an early stop still reports Success and re-enables the device.
         /// </summary>
         public OperationResult GetAttendanceLogs(DateTime? fromDate, DateTime? toDate, Func<AttendanceLog, bool> log)
         {
             if (this.ConnectionState == ConnectionState.Connected)
             {
-                var result = OperationResult.Offline;
+                var result = OperationResult.NotConnected;
                 // Passed only as the dispatcher state argument; records reach the caller through
                 // the callback, not through this list.
                 var items = new List<AttendanceLog>();
@@ -399,7 +419,7 @@ namespace Minolin.Face.Service
                                 }
                             }
                             Program.Logger.AddLog("SSR_GetGeneralLogData Successfull", Solmevel.LoggingLevel.Debug);
-                            result = OperationResult.Successfull;
+                            result = OperationResult.Success;
                         }
                         else
                         {
@@ -410,11 +430,11 @@ namespace Minolin.Face.Service
                             if (idwErrorCode == 0)
                             {
                                 Program.Logger.AddLog("NoDataAvailable", Solmevel.LoggingLevel.Debug);
-                                result = OperationResult.Successfull;
+                                result = OperationResult.Success;
                             }
                             else
                             {
-                                result = OperationResult.Timeout;
+                                result = OperationResult.TimeOut;
                             }
                         }
                         // Re-enabled on both the read and the failure paths, so the device is
@@ -423,10 +443,10 @@ namespace Minolin.Face.Service
                     }
                     else
                     {
-                        result = OperationResult.Timeout;
+                        result = OperationResult.TimeOut;
                     }
                 }, items);
-                if (result == OperationResult.Timeout)
+                if (result == OperationResult.TimeOut)
                 {
                     this.Reconnect();
                 }
@@ -435,7 +455,7 @@ namespace Minolin.Face.Service
             else
             {
                 this.Reconnect();
-                return OperationResult.Offline;
+                return OperationResult.NotConnected;
             }
         }
     }

@@ -85,7 +85,7 @@ namespace Minolin.Face.Service {
                                 // with the next record and false stops the read, so a database
                                 // error or a stop request ends this device's sync early.
                                 if (xItem.GetAttendanceLogs(null, null, n => {
-                                    if (Face.Service.Properties.Settings.Default.JustNormalTraffic) { n.InOutMode = InOutMode.NormalTraffic; }
+                                    if (Face.Service.Properties.Settings.Default.JustNormalTraffic) { n.InOutMode = InOutMode.Normal; }
                                     try {
                                         if (!Utility.Exists(n, xConn)) {
                                             try {
@@ -111,13 +111,13 @@ namespace Minolin.Face.Service {
                                         return false;
                                     }
                                     return true;
-                                }) == OperationResult.Succeeded) {
+                                }) == OperationResult.Success) {
                                     // The device is cleared only after every record was handed
                                     // over without the callback returning false, so records that
                                     // never reached the database are not deleted.
                                     if (prvSettings.ClearOnExport) {
                                         Program.Logger.AddLog("Clearing Device.", Solmevel.LoggingLevel.Normal);
-                                        if (xItem.ClearLogs() != OperationResult.Succeeded) {
+                                        if (xItem.ClearLogs() != OperationResult.Success) {
                                             Program.Logger.AddLog("Clearing Device Timeouted.", Solmevel.LoggingLevel.Normal);
                                         }
                                     }
@@ -154,7 +154,7 @@ namespace Minolin.Face.Service {
             xBindingOptions.MaxBufferPoolSize = int.MaxValue;
             xBindingOptions.MaxBufferSize = int.MaxValue;
             xBindingOptions.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
-            prvService = new Face.Socket.FaceServiceWCF(true, Face.Service.Properties.Settings.Default.EndPointName, null, xServiceOptions);
+            prvService = new Face.Socket.FaceServiceWCF(true, Face.Service.Properties.Settings.Default.EndPointName, xBindingOptions, xServiceOptions);
             prvService.OnClearLogs += prvService_OnClearLogs;
             prvService.OnGetDeviceLogs += prvService_OnGetDeviceLogs;
             prvService.OnGetDeviceStates += prvService_OnGetDeviceStates;
@@ -235,7 +235,7 @@ namespace Minolin.Face.Service {
             if (xDevice != null) {
                 e.ReturnValue = xDevice.SetDeviceDateTime(e.DateTime);
             } else {
-                e.ReturnValue = OperationResult.DeviceNotFound;
+                e.ReturnValue = OperationResult.Error;
             }
         }
 
@@ -245,7 +245,7 @@ namespace Minolin.Face.Service {
                 e.ReturnValue = xDevice.GetDeviceDateTime(out DateTime? xTime);
                 e.DateTime = xTime;
             } else {
-                e.ReturnValue = OperationResult.DeviceNotFound;
+                e.ReturnValue = OperationResult.Error;
             }
         }
 
@@ -254,7 +254,7 @@ namespace Minolin.Face.Service {
             if (xDevice != null) {
                 e.ReturnValue = xDevice.ClearLogs();
             } else {
-                e.ReturnValue = OperationResult.DeviceNotFound;
+                e.ReturnValue = OperationResult.Error;
             }
         }
 
@@ -333,13 +333,13 @@ namespace Minolin.Face.Service {
                 case 3:
                     var xInOut = Face.Socket.Utility.ConvertInOut((byte)row["InOutType"]);
                     int xChk;
-                    // Every mode other than CheckOut, NormalTraffic included, is written as code
+                    // Every mode other than Exit, Normal included, is written as code
                     // 1.
                     switch (xInOut) {
-                        case Minolin.Face.Socket.InOutMode.CheckIn:
+                        case Minolin.Face.Socket.InOutMode.Enter:
                             xChk = 1;
                             break;
-                        case Minolin.Face.Socket.InOutMode.CheckOut:
+                        case Minolin.Face.Socket.InOutMode.Exit:
                             xChk = 2;
                             break;
                         default:
@@ -367,7 +367,7 @@ namespace Minolin.Face.Service {
         private void item_OnAttendanceLog(object sender, OnAttendanceLogEventArgs e) {
             // This runs on whatever thread the device raises the event on, and it opens its own
             // connection per record.
-            if (Face.Service.Properties.Settings.Default.JustNormalTraffic) { e.Log.InOutMode = InOutMode.NormalTraffic; }
+            if (Face.Service.Properties.Settings.Default.JustNormalTraffic) { e.Log.InOutMode = InOutMode.Normal; }
             if (prvSettings.HasDatabase) {
                 FaceItem xItem = sender as FaceItem;
                 DbConnection xConn;
@@ -401,11 +401,36 @@ namespace Minolin.Face.Service {
             }
         }
 
+        /// <summary>
+        /// The application rewrites Settings.ini when a device is added, edited or deleted, so the
+        /// device list is read again here: a device whose entry is gone or changed is stopped, and
+        /// a new or changed one is started. The other settings stay as loaded at start.
+        /// </summary>
         private void prvService_OnUpdateDevices(object sender, HostOperationEventArgs e) {
+            Program.Logger.AddLog("Updating Devices...", Solmevel.LoggingLevel.Normal);
+            var xSettings = new Settings();
+            try {
+                xSettings.LoadData();
+            } catch (Exception ex) {
+                Program.Logger.AddLog("Loading Settings Failed", ex, Solmevel.LoggingLevel.Normal);
+                return;
+            }
+            Func<DeviceData, DeviceData, bool> xSame = (x, y) => x.DeviceID == y.DeviceID && x.Name == y.Name && Equals(x.IPAddress, y.IPAddress) && x.Port == y.Port;
+            var xKept = prvDevices.Where(n => xSettings.Devices.Any(m => xSame(m, n.Device))).ToList();
+            prvDevices.Except(xKept).ToList().ForEach(n => n.Stop());
+            var xDevices = xSettings.Devices.Select(n => xKept.FirstOrDefault(m => xSame(n, m.Device)) ?? new Face.Service.FaceItem(n)).ToList();
+            foreach (var xItem in xDevices.Except(xKept)) {
+                if (Face.Service.Properties.Settings.Default.RealTimeAttendance) {
+                    xItem.OnAttendanceLog += item_OnAttendanceLog;
+                }
+                xItem.Start();
+            }
+            prvDevices = xDevices;
+            Program.Logger.AddLog("Done.", Solmevel.LoggingLevel.Normal);
         }
 
         private void prvService_OnGetDeviceStates(object sender, OnGetDeviceStatesEventArgs e) {
-            e.ReturnValue = OperationResult.Succeeded;
+            e.ReturnValue = OperationResult.Success;
             e.DeviceInfoes = prvDevices.Select(n => new DeviceStateInfo {
                 DeviceID = n.Device.DeviceID,
                 IPAddress = n.Device.IPAddress.Value,
@@ -426,7 +451,7 @@ namespace Minolin.Face.Service {
                         eGetDeviceLogs.ReturnValue = xItem.GetAttendanceLogs(
                             eGetDeviceLogs.FromDate, eGetDeviceLogs.ToDate,
                             n => {
-                                if (Face.Service.Properties.Settings.Default.JustNormalTraffic) { n.InOutMode = InOutMode.NormalTraffic; }
+                                if (Face.Service.Properties.Settings.Default.JustNormalTraffic) { n.InOutMode = InOutMode.Normal; }
                                 try {
                                     Face.Socket.Utility.Write(n, StreamWriter);
                                     StreamWriter.Flush();
@@ -443,13 +468,13 @@ namespace Minolin.Face.Service {
                             });
                     }
                 } catch (Exception ex) {
-                    eGetDeviceLogs.ReturnValue = OperationResult.Failed;
+                    eGetDeviceLogs.ReturnValue = OperationResult.Error;
                     Program.Logger.AddLog("Faild to write logs 1", ex, Solmevel.LoggingLevel.Normal);
                 }
                 if (xCount > 100000) { Program.Logger.AddLog("Abnormal too many records " + xCount, Solmevel.LoggingLevel.Normal); }
                 eGetDeviceLogs.Count = xCount;
             } else {
-                eGetDeviceLogs.ReturnValue = OperationResult.DeviceNotFound;
+                eGetDeviceLogs.ReturnValue = OperationResult.NotConnected;
             }
         }
 

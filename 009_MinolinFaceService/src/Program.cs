@@ -16,7 +16,7 @@ namespace Minolin.Face.Service {
         internal readonly static Logger Logger = new Logger(LogFileName);
         private static readonly Dictionary<int, Minolin.Face.Socket.InOutMode> TrafficTypeLookup = new Dictionary<int, Minolin.Face.Socket.InOutMode>();
         static Program() {
-            // Each entry has the form "id,mode", for example "3,CheckOut". The mode name is not
+            // Each entry has the form "id,mode", for example "3,Exit". The mode name is not
             // case-sensitive. Malformed entries are skipped quietly, and for duplicate ids the
             // first one wins.
             foreach (var item in Properties.Settings.Default.TrafficTypeLookup) {
@@ -34,13 +34,13 @@ namespace Minolin.Face.Service {
             }
         }
         /// <summary>
-        /// Ids with no lookup entry map to NormalTraffic.
+        /// Ids with no lookup entry map to Normal.
         /// </summary>
         internal static Minolin.Face.Socket.InOutMode GetInOutMode(int id) {
             if (TrafficTypeLookup.ContainsKey(id)) {
                 return TrafficTypeLookup[id];
             } else {
-                return Minolin.Face.Socket.InOutMode.NormalTraffic;
+                return Minolin.Face.Socket.InOutMode.Normal;
             }
         }
         /// <summary>

@@ -143,6 +143,14 @@ namespace Minolin.Face.Socket
 			return connectionString;
 		}
 
+		/// <summary>
+		/// Connection string that includes the database (Initial Catalog).
+		/// </summary>
+		public string GetConnectionString()
+		{
+			return GetConnectionString(false);
+		}
+
 		#endregion
 
 		#region Schedule
