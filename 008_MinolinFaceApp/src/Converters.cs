@@ -30,7 +30,7 @@ namespace Minolin.Face.App
         {
             switch (value)
             {
-                case ConnectionState.Undefined:
+                case ConnectionState.Unknown:
                     return "نا معلوم";
                 case ConnectionState.Disconnected:
                     return "عدم اتصال";
@@ -38,7 +38,7 @@ namespace Minolin.Face.App
                     return "در حال اتصال";
                 case ConnectionState.Connected:
                     return "متصل";
-                case ConnectionState.InvalidPassword:
+                case ConnectionState.IncorrectPassword:
                     return "خطای رمز دستگاه";
                 default:
                     return "";
@@ -60,19 +60,19 @@ namespace Minolin.Face.App
         {
             switch (value)
             {
-                case InOutMode.Entering:
+                case InOutMode.Enter:
                     return "ورود";
-                case InOutMode.Exiting:
+                case InOutMode.Exit:
                     return "خروج";
-                case InOutMode.Delay:
+                case InOutMode.Service:
                     return "تاخیر سرویس";
                 case InOutMode.Mission:
                     return "مأموریت";
-                case InOutMode.Leave:
+                case InOutMode.Vacation:
                     return "مرخصی";
-                // Undefined is what GetInOutMode returns for unmapped codes, so it gets the
+                // Normal is what GetInOutMode returns for unmapped codes, so it gets the
                 // ordinary label.
-                case InOutMode.Undefined:
+                case InOutMode.Normal:
                     return "عادی";
                 default:
                     return "";

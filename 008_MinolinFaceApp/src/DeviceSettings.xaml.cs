@@ -125,7 +125,7 @@ public partial class DeviceSettings : Window
         // Every completion removes its ID, and the batch is finished once the list is empty.
         var par = (Tuple<List<int>, int>)e.UserState;
         par.Item1.Remove(par.Item2);
-        if (e.Error != null || e.OperationResult != OperationResult.Succeeded)
+        if (e.Error != null || e.OperationResult != OperationResult.Success)
         {
             prvSomeError = true;
         }
@@ -154,19 +154,19 @@ public partial class DeviceSettings : Window
                 prvViewModel.NotInProgress = true;
                 switch (e.OperationResult)
                 {
-                    case OperationResult.DeviceNotConnected:
+                    case OperationResult.NotConnected:
                         prvViewModel.StatusMessage = "اتصال با دستگاه برقرار نشده است.";
                         prvViewModel.OldDateTime = null;
                         break;
-                    case OperationResult.DeviceCommunicationFailed:
+                    case OperationResult.TimeOut:
                         prvViewModel.StatusMessage = "ارتباط با دستگاه با مشکل مواجه شد.";
                         prvViewModel.OldDateTime = null;
                         break;
-                    case OperationResult.Succeeded:
+                    case OperationResult.Success:
                         prvViewModel.StatusMessage = "";
                         prvViewModel.OldDateTime = e.DateTime;
                         break;
-                    case OperationResult.InternalError:
+                    case OperationResult.Error:
                         prvViewModel.StatusMessage = "خطای داخلی";
                         prvViewModel.OldDateTime = null;
                         break;

@@ -186,9 +186,9 @@ namespace Minolin.Face.App
                 prvViewModel.NoProgress = false;
                 prvViewModel.StatusMessage = "در حال دریافت اطلاعات...";
                 if (prvViewModel.IsAll)
-                    prvService.GetDeviceLogsAsync(prvViewModel.SelectedDeviceID.Value, null, null);
+                    prvService.GetDeviceLogsAsync(prvViewModel.SelectedDeviceID.Value, null, null, null);
                 else if (prvViewModel.IsToday)
-                    prvService.GetDeviceLogsAsync(prvViewModel.SelectedDeviceID.Value, DateTime.Today, DateTime.Today);
+                    prvService.GetDeviceLogsAsync(prvViewModel.SelectedDeviceID.Value, DateTime.Today, DateTime.Today, null);
                 else 
                 {
                     if (prvViewModel.FromDate.HasValue
@@ -198,7 +198,7 @@ namespace Minolin.Face.App
                         && ShamsiDate.FromGregorian(prvViewModel.ToDate.Value).Year < 100)
                         prvViewModel.ToDate = prvViewModel.ToDate.Value.AddYears(1300);
                     
-                    prvService.GetDeviceLogsAsync(prvViewModel.SelectedDeviceID.Value, prvViewModel.FromDate, prvViewModel.ToDate); 
+                    prvService.GetDeviceLogsAsync(prvViewModel.SelectedDeviceID.Value, prvViewModel.FromDate, prvViewModel.ToDate, null); 
                 }
             }
             else
@@ -232,10 +232,10 @@ namespace Minolin.Face.App
             {
                 switch (e.OperationResult)
                 {
-                    case OperationResult.ConnectFailed:
+                    case OperationResult.NotConnected:
                         prvViewModel.StatusMessage = "اتصال با دستگاه برقرار نشده است.";
                         break;
-                    case OperationResult.CommunicateFailed:
+                    case OperationResult.TimeOut:
                         prvViewModel.StatusMessage = "ارتباط با دستگاه با مشکل مواجه شد.";
                         break;
                     case OperationResult.Success:
@@ -265,7 +265,7 @@ namespace Minolin.Face.App
                             Dispatcher.Invoke(new Action(() => prvViewModel.AttendanceLogs = lvLogs));
                         })); 
                         break;
-                    case OperationResult.InternalError:
+                    case OperationResult.Error:
                         prvViewModel.StatusMessage = "خطای داخلی";
                         break;
                 }

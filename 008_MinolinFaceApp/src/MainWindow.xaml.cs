@@ -19,6 +19,7 @@ namespace Minolin.Face.App
     using Microsoft.Win32;
     using System.Windows.Threading;
     using System.Xml;
+    using ExitCode = Minolin.Tools.ServiceManager.ExitCode;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml
@@ -152,9 +153,9 @@ namespace Minolin.Face.App
                 else
                 {
                     Minolin.Face.App.Program.Logger.AddLog("Get Device Log result is '" + e.OperationResult.ToString() + "'");
-                    // Failed means the service has no connection to the device yet; other results
-                    // are reported as a communication fault.
-                    if (e.OperationResult ==  OperationResult.Failed)
+                    // NotConnected means the service has no connection to the device yet; other
+                    // results are reported as a communication fault.
+                    if (e.OperationResult ==  OperationResult.NotConnected)
                     {
                         deviceList[0].Operation = "ارتباط با دستگاه هنوز برقرار نشده است.";
                     }
@@ -199,7 +200,7 @@ namespace Minolin.Face.App
         }
 
         /// <summary>
-        /// A device missing from the reply, or a failed call, shows as ConnectionState.None rather
+        /// A device missing from the reply, or a failed call, shows as ConnectionState.Unknown rather
         /// than keeping a stale state.
         /// </summary>
         private void prvService_GetDeviceStatesCompleted(object sender, GetDeviceStatesCompletedEventArgs e)
@@ -211,7 +212,7 @@ namespace Minolin.Face.App
                     DeviceStateInfo state = e.DeviceInfoes.FirstOrDefault(n => n.DeviceID == item.DeviceID);
                     if (state == null)
                     {
-                        item.ConnectionState = ConnectionState.None;
+                        item.ConnectionState = ConnectionState.Unknown;
                     }
                     else
                     {
@@ -223,7 +224,7 @@ namespace Minolin.Face.App
             {
                 foreach (DeviceData item in GlobalData.Settings.Devices)
                 {
-                    item.ConnectionState = ConnectionState.None;
+                    item.ConnectionState = ConnectionState.Unknown;
                 }
             }
         }
@@ -307,7 +308,7 @@ namespace Minolin.Face.App
                 // is expected.
                 foreach (DeviceData item in GlobalData.Settings.Devices)
                 {
-                    item.ConnectionState = ConnectionState.None;
+                    item.ConnectionState = ConnectionState.Unknown;
                 }
             }
         }
@@ -343,6 +344,8 @@ namespace Minolin.Face.App
             if (window.DialogResult.HasValue && window.DialogResult.Value)
             {
                 GlobalData.Settings.SaveData();
+                // The running service reloads the saved device list.
+                this.prvService.UpdateDevicesAsync(null);
             }
         }
 
@@ -402,6 +405,7 @@ namespace Minolin.Face.App
                 if (window.DialogResult.HasValue && window.DialogResult.Value)
                 {
                     GlobalData.Settings.SaveData();
+                    this.prvService.UpdateDevicesAsync(null);
                 }
             }
         }
@@ -424,6 +428,7 @@ namespace Minolin.Face.App
                     }
 
                     GlobalData.Settings.SaveData();
+                    this.prvService.UpdateDevicesAsync(null);
                 }
             }
         }
@@ -859,30 +864,30 @@ namespace Minolin.Face.App
                                     string logUserID = lineParts[0].Trim('\"');
                                     attendanceLog.UserID = long.Parse(logUserID);
 
-                                    // Unknown codes fall back to CheckOut rather than skipping the
+                                    // Unknown codes fall back to Normal rather than skipping the
                                     // line.
                                     switch (lineParts[3].Trim('\"'))
                                     {
                                         case "ED":
-                                            attendanceLog.InOutMode = InOutMode.CheckOut;
+                                            attendanceLog.InOutMode = InOutMode.Normal;
                                             break;
                                         case "E2":
-                                            attendanceLog.InOutMode = InOutMode.CheckIn;
+                                            attendanceLog.InOutMode = InOutMode.Enter;
                                             break;
                                         case "EB":
-                                            attendanceLog.InOutMode = InOutMode.BreakOut;
+                                            attendanceLog.InOutMode = InOutMode.Exit;
                                             break;
                                         case "CA":
-                                            attendanceLog.InOutMode = InOutMode.BreakIn;
+                                            attendanceLog.InOutMode = InOutMode.Service;
                                             break;
                                         case "CC":
-                                            attendanceLog.InOutMode = InOutMode.OverTimeIn;
+                                            attendanceLog.InOutMode = InOutMode.Mission;
                                             break;
                                         case "EC":
-                                            attendanceLog.InOutMode = InOutMode.OverTimeOut;
+                                            attendanceLog.InOutMode = InOutMode.Vacation;
                                             break;
                                         default:
-                                            attendanceLog.InOutMode = InOutMode.CheckOut;
+                                            attendanceLog.InOutMode = InOutMode.Normal;
                                             break;
                                     }
 

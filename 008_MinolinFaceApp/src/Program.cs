@@ -11,6 +11,7 @@ using SysImage = System.Drawing.Image;
 using SysFont = System.Drawing.Font;
 using System.Windows.Forms;
 using System.Resources;
+using ResourceManager = System.Resources.ResourceManager;
 using System.IO.Pipes;
 using Solmevel;
 using Minolin.Face.Socket;
@@ -149,7 +150,7 @@ namespace Minolin.Face.App
                 #region TrafficTypeLookup
                 TrafficTypeLookup = new Dictionary<int, InOutMode>();
                 // Each entry has the form "id,mode", matched without regard to case. For example,
-                // "3,exiting" maps 3 to Exiting. Fields after the second are ignored. Malformed
+                // "3,exit" maps 3 to Exit. Fields after the second are ignored. Malformed
                 // entries are skipped without a log line. For a duplicate id, the first entry wins
                 // and the duplicate is logged.
                 foreach (var idv in Properties.Settings.Default.TrafficTypeLookup)
@@ -218,14 +219,14 @@ namespace Minolin.Face.App
         }
 
         /// <summary>
-        /// Returns Undefined for a non-numeric code or a code missing from the lookup.
+        /// Returns Normal for a non-numeric code or a code missing from the lookup.
         /// </summary>
         internal static InOutMode GetInOutMode(string ids)
         {
             int id;
             if (int.TryParse(ids, out id) && TrafficTypeLookup.ContainsKey(id))
                 return TrafficTypeLookup[id];
-            return InOutMode.Undefined;
+            return InOutMode.Normal;
         }
 
         /// <summary>
