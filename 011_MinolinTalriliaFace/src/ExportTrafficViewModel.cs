@@ -42,7 +42,7 @@ namespace Minolin.Talrilia.Face
         { get => IsFromDate ? GetValue<DateTime?>() : (DateTime?)null; set => SetValue(value); }
         public DateTime? ToDate
         { get => IsToDate ? GetValue<DateTime?>() : (DateTime?)null; set => SetValue(value); }
-        public ObservableCollection<ErrorItemViewModel> ErrorItems { get => GetValue<ObservableCollection<ErrorItemViewModel>>(); set => SetValue(value); }
+        public System.Collections.ObjectModel.ObservableCollection<ErrorItemViewModel> ErrorItems { get => GetValue<System.Collections.ObjectModel.ObservableCollection<ErrorItemViewModel>>(); set => SetValue(value); }
         public Visibility ErrorVisibility => ErrorItems == null ? Visibility.Collapsed : Visibility.Visible;
         public string FileName { get => GetValue<string>(); set => SetValue(value); }
 
@@ -53,7 +53,7 @@ namespace Minolin.Talrilia.Face
             // makes the error panel visible.
             if (ErrorItems == null)
             {
-                ErrorItems = new ObservableCollection<ErrorItemViewModel>();
+                ErrorItems = new System.Collections.ObjectModel.ObservableCollection<ErrorItemViewModel>();
             }
             else
             {

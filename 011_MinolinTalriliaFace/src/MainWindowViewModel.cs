@@ -1,6 +1,5 @@
 using Solmevel.Localization;
 using Solmevel.Presentation;
-using Solmevel.Reflection;
 using Solmevel.ServiceProcess;
 using Minolin.Talrilia.Face.IPC;
 using System;
@@ -154,6 +153,7 @@ namespace Minolin.Talrilia.Face
             {
                 devices[0].Talrilia.SetDateTimeToCurrentAsync(e.UserState);
             }
+            QueueStep(devices);
         }
 
         private void Talrilia_OnGetTrafficsCompleted(object sender, OnGetNewTrafficEventArgs e)
@@ -252,6 +252,7 @@ namespace Minolin.Talrilia.Face
                 // period and the same file-or-database choice.
                 devices[0].Talrilia.GetTrafficsAsync(fromDate, toDate, e.UserState);
             }
+            QueueStep(devices);
         }
 
 
@@ -300,6 +301,7 @@ namespace Minolin.Talrilia.Face
             {
                 devices[0].Talrilia.GetDateTimeAsync(e.UserState);
             }
+            QueueStep(devices);
         }
 
         /// <summary>
@@ -362,6 +364,7 @@ namespace Minolin.Talrilia.Face
             {
                 devices[0].Talrilia.ClearLogsAsync(e.UserState);
             }
+            QueueStep(devices);
         }
 #endregion
 
@@ -463,6 +466,7 @@ namespace Minolin.Talrilia.Face
                 if (devices.Count > 0)
                 {
                     devices.ForEach(n => n.InProgress = true);
+                    StartQueue(devices);
                     devices.First().Talrilia.SetDateTimeToCurrentAsync(devices);
                 }
             }
@@ -479,6 +483,7 @@ namespace Minolin.Talrilia.Face
                 if (devices.Count > 0)
                 {
                     devices.ForEach(n => n.InProgress = true);
+                    StartQueue(devices);
                     devices.First().Talrilia.GetDateTimeAsync(devices);
                 }
             }
@@ -517,6 +522,7 @@ namespace Minolin.Talrilia.Face
                         // Only the first device is started here; the object array carries the
                         // queue and period so the completion handler can start each following
                         // device.
+                        StartQueue(devices);
                         devices.First().Talrilia.GetTrafficsAsync(exportTrafficWindow.PeriodDataEntity.FromDate, exportTrafficWindow.PeriodDataEntity.ToDate
                             , new object[] { devices, exportTrafficWindow.PeriodDataEntity.FromDate, exportTrafficWindow.PeriodDataEntity.ToDate, false });
                     }
@@ -546,6 +552,7 @@ namespace Minolin.Talrilia.Face
                         });
                         // The last array element true makes the completion handler write to the
                         // database instead of the file.
+                        StartQueue(devices);
                         devices.First().Talrilia.GetTrafficsAsync(exportTrafficWindow.PeriodDataEntity.FromDate, exportTrafficWindow.PeriodDataEntity.ToDate
                             , new object[] { devices, exportTrafficWindow.PeriodDataEntity.FromDate, exportTrafficWindow.PeriodDataEntity.ToDate, true });
                     }
@@ -566,6 +573,7 @@ namespace Minolin.Talrilia.Face
                 if (devices.Count > 0)
                 {
                     devices.ForEach(n => n.InProgress = true);
+                    StartQueue(devices);
                     devices.First().Talrilia.ClearLogsAsync(devices);
                 }
             }
@@ -673,8 +681,38 @@ namespace Minolin.Talrilia.Face
                 }
             }
         }
+        /// <summary>
+        /// Empties every running queue but its head, so each queue stops after the device in hand;
+        /// the dropped devices are released and marked as cancelled.
+        /// </summary>
         private void CancelOperation()
         {
+            foreach (var queue in prvQueues)
+            {
+                while (queue.Count > 1)
+                {
+                    queue[1].InProgress = false;
+                    queue[1].Operation = Properties.Resources.Cancel;
+                    queue.RemoveAt(1);
+                }
+            }
+        }
+        /// <summary>
+        /// Called when a device queue is started; Cancel stays enabled while any queue runs.
+        /// </summary>
+        private void StartQueue(IList<DeviceItemModel> devices)
+        {
+            prvQueues.Add(devices);
+            CancelEnabled = true;
+        }
+        /// <summary>
+        /// Called by the completion handlers after the finished head is removed.
+        /// </summary>
+        private void QueueStep(IList<DeviceItemModel> devices)
+        {
+            if (devices.Count == 0)
+                prvQueues.Remove(devices);
+            CancelEnabled = prvQueues.Count > 0;
         }
 
         private void StopService()
@@ -690,7 +728,7 @@ namespace Minolin.Talrilia.Face
                 // through the dispatcher.
                 prvMainWindow.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    if (n == InstallHelper.ExitCode.FailLeftOver)
+                    if (n == InstallHelper.ExitCode.Error)
                     {
                         Solmevel.Presentation.Controls.ExMessageBoxWpf.ShowMessageBox(prvMainWindow, Properties.Resources.ServiceCanNotBeStopped, Properties.Resources.Error);
                     }
@@ -707,7 +745,7 @@ namespace Minolin.Talrilia.Face
               {
                   prvMainWindow.Dispatcher.BeginInvoke(new Action(() =>
                   {
-                      if (n == InstallHelper.ExitCode.FailLeftOver)
+                      if (n == InstallHelper.ExitCode.Error)
                       {
                           Solmevel.Presentation.Controls.ExMessageBoxWpf.ShowMessageBox(prvMainWindow, Properties.Resources.ServiceCanNotBeStarted, Properties.Resources.Error);
                       }
@@ -762,6 +800,10 @@ namespace Minolin.Talrilia.Face
         private Microsoft.Win32.OpenFileDialog prvOpenFileDialog;
         private Microsoft.Win32.SaveFileDialog prvSaveFileDialog;
         private string prvFileName;
+        /// <summary>
+        /// The device queues now running (the lists passed as UserState), for CancelOperation.
+        /// </summary>
+        private readonly List<IList<DeviceItemModel>> prvQueues = new List<IList<DeviceItemModel>>();
 
         private DispatcherTimer prvTimer;
         private ServiceController prvServiceController;

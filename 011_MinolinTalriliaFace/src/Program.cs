@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows;
 using Solmevel;
 using Solmevel.ServiceProcess;
-using Minolin.Talrilia.Core.DataLayer.Classes;
 using Minolin.Talrilia.Face.Service;
 using DeviceService=Minolin.Talrilia.Face.Service.MinolinTalriliaFaceService;
 
@@ -20,7 +19,7 @@ namespace Minolin.Talrilia.Face
       public static bool IsService=true;
       #region Entry Point
       [STAThread]
-      static void Main(string[] args)
+      static int Main(string[] args)
       {
          InternalData.LoadData();
          var result=InstallHelper.MakeSelfInstallableWithStatus<DeviceService>(args,Logger,"Calvitro Face Device Service",ServiceStartMode.Automatic,ServiceAccount.LocalSystem,"",null,null,false,true,false);
@@ -39,7 +38,7 @@ namespace Minolin.Talrilia.Face
                MessageBox.Show(String.Format("Set Permission Error Message:{0}",ex.Message));
             }
          }
-         else if(result==InstallHelper.ExitCode.ProceedToBody)
+         else if(result==InstallHelper.ExitCode.NotHandled)
          {
             IsService=false;
             ProgramHelper.OnNotifyNewInstance+=ProgramHelper_OnNotifyNewInstance;
@@ -50,6 +49,7 @@ namespace Minolin.Talrilia.Face
                App.Run();
             }
          }
+         return (int)result;
       }
 
       private static void ProgramHelper_OnNotifyNewInstance(object sender,OnNotifyEventArgs e)

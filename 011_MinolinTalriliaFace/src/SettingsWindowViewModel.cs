@@ -100,9 +100,9 @@ namespace Minolin.Talrilia.Face
                     // marshalled through the window dispatcher.
                     prvWin.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        // Only UnknownError shows a message; the status label itself is refreshed
+                        // Only Error shows a message; the status label itself is refreshed
                         // by the timer.
-                        if (n == InstallHelper.ExitCode.UnknownError)
+                        if (n == InstallHelper.ExitCode.Error)
                         {
                             Message = Resources.ServiceUninstallError;
                         }
@@ -116,7 +116,7 @@ namespace Minolin.Talrilia.Face
                 {
                     prvWin.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        if (n == InstallHelper.ExitCode.UnknownError)
+                        if (n == InstallHelper.ExitCode.Error)
                         {
                             Message = Resources.ServiceInstallError;
                         }

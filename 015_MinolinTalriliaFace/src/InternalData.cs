@@ -4,7 +4,7 @@ using Solmevel;
 
 namespace Minolin.Talrilia.Face
 {
-    [Serialization(SerializationType.DataEntityFile)]
+    [Serialization(SerializationType.Binary)]
     public class InternalData : FileSettings
     {
         /// <summary>

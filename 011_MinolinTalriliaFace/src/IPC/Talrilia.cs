@@ -1,5 +1,4 @@
 using Solmevel;
-using Solmevel.Security.Cryptography;
 using Solmevel.Threading;
 using System;
 using System.Collections.Generic;
@@ -343,10 +342,9 @@ namespace Minolin.Talrilia.Face.IPC
                                         dwDay = 0,
                                         dwHour = 0,
                                         dwMinute = 0,
-                                        dwSecond = 0,
-                                        dwWorkCode = 0;
+                                        dwSecond = 0;
                                     while (Api.GetGeneralLogData((int)prvDeviceEntity.ID, out dwTMachineNumber, out dwEnrollNumber, out dwEMachineNumber,
-                                        out dwVerifyMode, out dwYear, out dwMonth, out dwDay, out dwHour, out dwMinute, out dwSecond, out dwWorkCode))
+                                        out dwVerifyMode, out dwYear, out dwMonth, out dwDay, out dwHour, out dwMinute, out dwSecond))
                                     {
                                         Traffic traffic = new Traffic
                                         {
@@ -418,11 +416,10 @@ namespace Minolin.Talrilia.Face.IPC
                                         dwDay = 0,
                                         dwHour = 0,
                                         dwMinute = 0,
-                                        dwSecond = 0,
-                                        dwWorkCode = 0;
+                                        dwSecond = 0;
                                     Program.Logger.AddLog("GetTraffics Network ReadAllGLogData");
                                     while (Api.GetAllGLogData((int)prvDeviceEntity.ID, out dwTMachineNumber, out dwEnrollNumber, out dwEMachineNumber,
-                                        out dwVerifyMode, out dwYear, out dwMonth, out dwDay, out dwHour, out dwMinute, out dwSecond, out dwWorkCode))
+                                        out dwVerifyMode, out dwYear, out dwMonth, out dwDay, out dwHour, out dwMinute, out dwSecond))
                                     {
                                         DateTime dateTime = new DateTime(dwYear, dwMonth, dwDay, dwHour, dwMinute, dwSecond);
                                         if ((start == null || dateTime >= start.Value) &&
@@ -597,31 +594,31 @@ namespace Minolin.Talrilia.Face.IPC
                     traffic.AuthenticationType = AuthenticationType.Card;
                     break;
                 case 4:// fingerprint and card
-                    traffic.AuthenticationType = AuthenticationType.FingerprintAndCard;
+                    traffic.AuthenticationType = AuthenticationType.Card & AuthenticationType.Fingerprint;
                     break;
                 case 5:// fingerprint and password
-                    traffic.AuthenticationType = AuthenticationType.FingerprintAndPassword;
+                    traffic.AuthenticationType = AuthenticationType.Fingerprint & AuthenticationType.Password;
                     break;
-                case 6:// CARD_OR_FINGERPRINT
-                    traffic.AuthenticationType = AuthenticationType.CardOrFingerprintOrFace;
+                case 6:// card and password
+                    traffic.AuthenticationType = AuthenticationType.Card & AuthenticationType.Password;
                     break;
-                case 7:// CARD_AND_FINGERPRINT
-                    traffic.AuthenticationType = AuthenticationType.CardAndFinger;
+                case 7:// card and fingerprint and password
+                    traffic.AuthenticationType = AuthenticationType.Card & AuthenticationType.Fingerprint & AuthenticationType.Password;
                     break;
                 case 30://FACE only face
                     traffic.AuthenticationType = AuthenticationType.Face;
                     break;
-                case 31://finger and face
-                    traffic.AuthenticationType = AuthenticationType.FingerAndFace;
+                case 31://card and face
+                    traffic.AuthenticationType = AuthenticationType.Face & AuthenticationType.Card;
                     break;
                 case 32://password and face
-                    traffic.AuthenticationType = AuthenticationType.PasswordAndFace;
+                    traffic.AuthenticationType = AuthenticationType.Face & AuthenticationType.Password;
                     break;
-                case 33://card and face
-                    traffic.AuthenticationType = AuthenticationType.CardAndFace;
+                case 33://card and password and face
+                    traffic.AuthenticationType = AuthenticationType.Face & AuthenticationType.Card & AuthenticationType.Password;
                     break;
-                case 34://PIN and face
-                    traffic.AuthenticationType = AuthenticationType.IDAndFace;
+                case 34://finger and face
+                    traffic.AuthenticationType = AuthenticationType.Face & AuthenticationType.Fingerprint;
                     break;
                 default:
                     traffic.AuthenticationType = AuthenticationType.Unknown;

@@ -1,5 +1,4 @@
 using Solmevel;
-using Solmevel.Security.Cryptography;
 using Minolin.Talrilia.Face.IPC;
 using Minolin.Talrilia.Face.Properties;
 using System;
@@ -29,7 +28,9 @@ namespace Minolin.Talrilia.Face.Service
             // Starts the schedule before the device list below exists; the list is filled right
             // after.
             prvDTST = new Timer(DownloadTrafficSchedulingTimer);
-            prvDTST.Change(GetNextTimer(), Timeout.Infinite);
+            // With "no scheduling" chosen in the settings the timer is never armed.
+            if (!Program.InternalData.IsSchedulingDisabled)
+                prvDTST.Change(GetNextTimer(), Timeout.Infinite);
             
             // Live events are stored at once, without the duplicate check used for downloads.
             IPC.Talrilia.OnOnlineTrafficReceive += Talrilia_OnOnlineTrafficReceive;
@@ -146,7 +147,8 @@ namespace Minolin.Talrilia.Face.Service
                 // Downloads all records without a date filter; duplicates are filtered on insert.
                 prvDevices[i].Talrilia.GetTrafficsAsync(null, null, null);
             }
-            prvDTST.Change(GetNextTimer(), Timeout.Infinite);
+            if (!Program.InternalData.IsSchedulingDisabled)
+                prvDTST.Change(GetNextTimer(), Timeout.Infinite);
         }
         /// <summary>
         /// Returns the delay in milliseconds to the next run, never less than
