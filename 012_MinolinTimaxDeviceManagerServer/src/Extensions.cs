@@ -13,6 +13,7 @@ namespace Minolin.Timax.DeviceManager.Server
 
                 System.Security.AccessControl.DirectorySecurity directorySecurity = directoryInfo.GetAccessControl();
                 directorySecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule("everyone", System.Security.AccessControl.FileSystemRights.Modify, System.Security.AccessControl.AccessControlType.Allow));
+                directoryInfo.SetAccessControl(directorySecurity);
             }
             Logger = new Solmevel.Logger(@"Trace Program Log\Power Managment");
         }

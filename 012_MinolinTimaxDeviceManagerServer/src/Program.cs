@@ -1,6 +1,5 @@
 using Solmevel;
 using Solmevel.ServiceProcess;
-using Solmevel.ServiceProcess.Installer.UI;
 using Minolin.Installer;
 using Minolin.Timax.DeviceManager.Server.Common;
 using Minolin.Timax.DeviceManager.Server.Service;
@@ -28,7 +27,7 @@ namespace Minolin.Timax.DeviceManager.Server
         internal static bool IsStopping = false;
         static NotifyIcon NotifyIcon;
         static ContextMenuStrip ContextMenu;
-        static ResourceManager ResourceManager;
+        static System.Resources.ResourceManager ResourceManager;
         static MainWindow CurrentWindow = null;
         static System.Windows.Application App;
 
@@ -98,13 +97,13 @@ namespace Minolin.Timax.DeviceManager.Server
         {
             Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture;
             var InstallResukt = InstallHelper.MakeSelfInstallableWithStatus<MinolinTimaxService>(args, Extensions.Logger, "Minolin TimaxPlus TCP Management", ServiceStartMode.Automatic, ServiceAccount.LocalSystem, "نرم افزاری برای دریافت ترددهای دستگاه تایمکس پلاس ", ServiceName, null, false, true, false);
-            if (InstallResukt == InstallHelper.ExitCode.Success)
+            if (InstallResukt == InstallHelper.ExitCode.NotHandled)
             {
                 if (args.Length == 0)
                 {
-                    if (Solmevel.ProgramHelper.CheckForSingleInstance(MutexName))
+                    if (Solmevel.ProgramHelper.CheckForSingleInstanceAndNotify(MutexName))
                     {
-                        ResourceManager = new ResourceManager("Minolin.Timax.DeviceManager.Server.g", Assembly.GetEntryAssembly());
+                        ResourceManager = new System.Resources.ResourceManager("Minolin.Timax.DeviceManager.Server.g", Assembly.GetEntryAssembly());
 
                         App = new System.Windows.Application();
                         App.Exit += (s, e) => { CleanUp(); };

@@ -128,6 +128,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
             get { return GetValue<bool>(); }
             set { SetValue(value); }
         }
+        [Default((ushort)1001)]
         public ushort ServerPort
         {
             get { return GetValue<ushort>(); }
@@ -190,7 +191,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                     }
                     break;
                 default:
-                    Localization.ShamsiDate sh = Localization.ShamsiDate.FromGregorian(next);
+                    Solmevel.Localization.ShamsiDate sh = Solmevel.Localization.ShamsiDate.FromGregorian(next);
                     if (Instance.MonthPeriod.Any(n => n.Value && n.Index == sh.Day) && Instance.TimesOfTheDay.Any(n => n - nowTime > least))
                     {
                         TimeSpan time = Instance.TimesOfTheDay.First(n => n - nowTime > least);
@@ -211,7 +212,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                             // Skips months too short for the target day. For example, day 31 asked
                             // for in month 7 moves on to month 1 of the next year, since the later
                             // Shamsi months have 30 or 29 days.
-                            while (target.Index > Localization.ShamsiDate.DaysInMonth(month, year))
+                            while (target.Index > Solmevel.Localization.ShamsiDate.DaysInMonth(month, year))
                             {
                                 month++;
                                 if (month > 12)
@@ -235,7 +236,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                                 year++;
                             }
                             var target = Instance.MonthPeriod.First(n => n.Value);
-                            while (target.Index > Localization.ShamsiDate.DaysInMonth(month, year))
+                            while (target.Index > Solmevel.Localization.ShamsiDate.DaysInMonth(month, year))
                             {
                                 month++;
                                 if (month > 12)
@@ -252,7 +253,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                     }
                     break;
             }
-            now.Log($"Next Event: {next} Interval:{next - now}");
+            now.Log(LoggingLevel.Verbose, $"Next Event: {next} Interval:{next - now}");
             return (long)(next - now).TotalMilliseconds;
         }
     }

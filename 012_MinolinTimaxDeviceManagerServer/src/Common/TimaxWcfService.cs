@@ -1,4 +1,3 @@
-using com.calvitro.Timax;
 using Minolin.Timax.DeviceManager.Server.Common;
 using System;
 using System.Collections.Concurrent;

@@ -55,6 +55,11 @@ namespace Minolin.Timax.DeviceManager.Server.Service
         System.Threading.Timer prvTimer;
 
         /// <summary>
+        /// تایمر بررسی وضعیت دستگاه‌ها
+        /// </summary>
+        System.Threading.Timer prvCheckTimer;
+
+        /// <summary>
         /// Dispatcher
         /// </summary>
         Dispatcher prvDispatcher;
@@ -319,7 +324,7 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                         device.ConnectionState = ConnectionState.Disconnected;
                         // Any result other than ok marks the device Disconnected. Only failures
                         // are logged.
-                        this.Log(LoggingLevel.Verbose, ConvertResult(result, device.IPAddress.Value.ToString(), methodName: nameof(CheckAndReconnect)));
+                        this.Log(LoggingLevel.Verbose, ConvertResult(result, device.IPAddress.Value.ToString(), memberName: nameof(CheckAndReconnect)));
                     }
                 }
                 else if (device == null)
@@ -385,7 +390,7 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                     if (result != CUDP.ResultCode.ok)
                     {
                         device.ConnectionState = ConnectionState.Disconnected;
-                        this.Log(LoggingLevel.Verbose, ConvertResult(result, device.IPAddress.Value.ToString(), methodName: nameof(GetDeviceDateTime)));
+                        this.Log(LoggingLevel.Verbose, ConvertResult(result, device.IPAddress.Value.ToString(), memberName: nameof(GetDeviceDateTime)));
                     }
                     return new DeviceDateTimeResult { Result = OperationResult.Error };
                 }
@@ -510,7 +515,7 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                     }
                     else
                     {
-                        this.Log(LoggingLevel.Verbose, ConvertResult(res, device.IPAddress.Value.ToString(), methodName: nameof(GetDeviceLogs)));
+                        this.Log(LoggingLevel.Verbose, ConvertResult(res, device.IPAddress.Value.ToString(), memberName: nameof(GetDeviceLogs)));
                         result = new DeviceLogsResult { Result = OperationResult.Success, Count = lsTraffics.Count };
                     }
                 }
@@ -606,7 +611,7 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                     if (result != CUDP.ResultCode.ok)
                     {
                         device.ConnectionState = ConnectionState.Disconnected;
-                        this.Log(LoggingLevel.Verbose, ConvertResult(result, device.IPAddress.Value.ToString(), methodName: nameof(SetDeviceDateTime)));
+                        this.Log(LoggingLevel.Verbose, ConvertResult(result, device.IPAddress.Value.ToString(), memberName: nameof(SetDeviceDateTime)));
                     }
                     return new OperationResultData { Result = OperationResult.Error };
                 }
@@ -704,8 +709,22 @@ namespace Minolin.Timax.DeviceManager.Server.Service
             }
 
             this.Log(LoggingLevel.Verbose, "Starting Check Device State Timer...");
+            // One-shot like the scheduler: each run probes every device and then schedules the
+            // next run one CheckConnection period later.
+            prvCheckTimer = new System.Threading.Timer(TIMER_CheckDevices);
+            prvCheckTimer.Change(TimeSpan.Zero, Timeout.InfiniteTimeSpan);
             
             base.OnStart(args);
+        }
+
+        /// <summary>
+        /// Device-state probe: CheckAndReconnect for every device that has an ID and an address.
+        /// </summary>
+        public void TIMER_CheckDevices(object data)
+        {
+            Task.WaitAll(Setting.Instance.Devices.Where(n => n.DeviceID != null && n.IPAddress != null)
+                .Select(n => CheckAndReconnect(n.DeviceID.Value)).ToArray());
+            prvCheckTimer.Change(Properties.Settings.Default.CheckConnection, Timeout.InfiniteTimeSpan);
         }
 
         /// <summary>
