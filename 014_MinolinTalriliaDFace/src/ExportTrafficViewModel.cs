@@ -53,9 +53,9 @@ namespace Minolin.Talrilia.DFace
             set { SetValue(nameof(ToDate), value); }
         }
 
-        public ObservableCollection<ErrorItemViewModel> ErrorItems
+        public System.Collections.ObjectModel.ObservableCollection<ErrorItemViewModel> ErrorItems
         {
-            get { return GetValue<ObservableCollection<ErrorItemViewModel>>(nameof(ErrorItems)); }
+            get { return GetValue<System.Collections.ObjectModel.ObservableCollection<ErrorItemViewModel>>(nameof(ErrorItems)); }
             set { SetValue(nameof(ErrorItems), value); }
         }
 
@@ -71,7 +71,7 @@ namespace Minolin.Talrilia.DFace
         private bool Validation()
         {
             bool isvalid = true;
-            var error = new ObservableCollection<ErrorItemViewModel>();
+            var error = new System.Collections.ObjectModel.ObservableCollection<ErrorItemViewModel>();
             if (IsFromDate)
             {
                 if (FromDate == null)

@@ -17,5 +17,13 @@ namespace Minolin.Talrilia.DFace
             MainWindowViewModel viewmodel = new MainWindowViewModel(this);
             this.DataContext = viewmodel;
         }
+
+        /// <summary>
+        /// Hands the grid's selection to the view model, which keeps SelectedDevices in step with it.
+        /// </summary>
+        private void uxDevicesDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((MainWindowViewModel)DataContext).SelectedItemsCommand.Execute(uxDevicesDataGrid.SelectedItems);
+        }
     }
 }

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Microsoft.Win32;
-using Minolin.Talrilia.DFace.Databsase;
 using Minolin.Talrilia.DFace.IPC;
 using System.Windows;
-using Minolin.Talrilia.DFace.Services;
 using Minolin.Talrilia.DFace.Properties;
 using System.Reflection;
 using System.Globalization;
@@ -17,8 +15,7 @@ using Solmevel.ServiceProcess;
 using System.ServiceProcess;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Solmevel.ProgramHelper;
-using Minolin.Presentation.Controls;
+using Solmevel.Presentation.Controls;
 using System.Threading;
 using System.Data.SqlClient;
 using System.IO;
@@ -139,7 +136,7 @@ namespace Minolin.Talrilia.DFace
 			{
 				prvMainWindow.Dispatcher.BeginInvoke(new Action(() =>
 				{
-					if (result == InstallHelper.ExitCode.ServiceCanNotBeStopped)
+					if (result == InstallHelper.ExitCode.Error || result == InstallHelper.ExitCode.IsNotRunning)
 						ExMessageBoxWpf.ShowMessageBox(prvMainWindow, Properties.Resources.ServiceCanNotBeStopped, Properties.Resources.Error);
 
 					prvTimer.Start();
@@ -151,11 +148,11 @@ namespace Minolin.Talrilia.DFace
 		{
 			prvTimer.Stop();
 			ServiceOperationEnabled = false;
-			InstallHelper.RunServiceCommand(InstallHelper.Command.Run, (result) =>
+			InstallHelper.RunServiceCommand(InstallHelper.Command.Start, (result) =>
 			{
 				prvMainWindow.Dispatcher.BeginInvoke(new Action(() =>
 				{
-					if (result == InstallHelper.ExitCode.ServiceCanNotBeStarted)
+					if (result == InstallHelper.ExitCode.Error || result == InstallHelper.ExitCode.IsNotStopped)
 						ExMessageBoxWpf.ShowMessageBox(prvMainWindow, Properties.Resources.ServiceCanNotBeStarted, Properties.Resources.Error);
 
 					prvTimer.Start();
@@ -184,6 +181,10 @@ namespace Minolin.Talrilia.DFace
 			if (items.Count > 0)
 			{
 				items[0].Talrilia.SetDateTimeToCurrentAsync(e.UserState);
+			}
+			else
+			{
+				QueueEnded(items);
 			}
 		}
 
@@ -279,6 +280,10 @@ namespace Minolin.Talrilia.DFace
 			{
 				items[0].Talrilia.GetTrafficsAsync(fromDateTime, toDateTime, e.UserState);
 			}
+			else
+			{
+				QueueEnded(items);
+			}
 		}
 
 		private void Talrilia_OnGetNewTrafficsCompleted(object sender, OnGetNewTrafficEventArgs e)
@@ -313,6 +318,10 @@ namespace Minolin.Talrilia.DFace
 			if (items.Count > 0)
 			{
 				items[0].Talrilia.GetDateTimeAsync(e.UserState);
+			}
+			else
+			{
+				QueueEnded(items);
 			}
 		}
 
@@ -366,6 +375,10 @@ namespace Minolin.Talrilia.DFace
 			{
 				items[0].Talrilia.ClearLogsAsync(e.UserState);
 			}
+			else
+			{
+				QueueEnded(items);
+			}
 		}
 
 		public ObservableCollection<DeviceItemModel> Devices
@@ -386,7 +399,7 @@ namespace Minolin.Talrilia.DFace
 			set { SetValue(value); }
 		}
 
-		public Version Version
+		public System.Version Version
 		{
 			get
 			{
@@ -533,6 +546,7 @@ namespace Minolin.Talrilia.DFace
 			if (items.Count > 0)
 			{
 				items.ForEach(n => n.InProgress = true);
+				QueueStarted(items);
 				items.First().Talrilia.SetDateTimeToCurrentAsync(items);
 			}
 		}
@@ -547,6 +561,7 @@ namespace Minolin.Talrilia.DFace
 			if (items.Count > 0)
 			{
 				items.ForEach(n => n.InProgress = true);
+				QueueStarted(items);
 				items.First().Talrilia.GetDateTimeAsync(items);
 			}
 		}
@@ -602,6 +617,7 @@ namespace Minolin.Talrilia.DFace
 				if (items.Count > 0)
 				{
 					items.ForEach(n => { n.InProgress = true; n.Operation = Properties.Resources.RecievingTraffics; });
+					QueueStarted(items);
 					items.First().Talrilia.GetTrafficsAsync(windows.PeriodDataEntity.FromDate, windows.PeriodDataEntity.ToDate, new object[] { items, windows.PeriodDataEntity.FromDate, windows.PeriodDataEntity.ToDate, toFile });
 				}
 			}
@@ -620,6 +636,7 @@ namespace Minolin.Talrilia.DFace
 				if (items.Count > 0)
 				{
 					items.ForEach(n => n.InProgress = true);
+					QueueStarted(items);
 					items.First().Talrilia.ClearLogsAsync(items);
 				}
 			}
@@ -871,9 +888,33 @@ namespace Minolin.Talrilia.DFace
 			}
 		}
 
+		/// <summary>
+		/// The device queues (the UserState lists) still running. Each is added when its first
+		/// device starts and removed when its last device reports.
+		/// </summary>
+		private List<List<DeviceItemModel>> prvQueues = new List<List<DeviceItemModel>>();
+
+		private void QueueStarted(List<DeviceItemModel> items)
+		{
+			prvQueues.Add(items);
+			CancelEnabled = true;
+		}
+
+		private void QueueEnded(List<DeviceItemModel> items)
+		{
+			prvQueues.Remove(items);
+			CancelEnabled = prvQueues.Count > 0;
+		}
+
 		private void CancelOperation()
 		{
-
+			// Only the head, the device in hand, stays queued; its completion then ends the queue.
+			// The devices dropped are freed for the next operation.
+			foreach (List<DeviceItemModel> items in prvQueues)
+			{
+				items.Skip(1).ToList().ForEach(n => n.InProgress = false);
+				items.RemoveRange(1, items.Count - 1);
+			}
 		}
 
 		private void Exit()

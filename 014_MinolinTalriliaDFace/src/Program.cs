@@ -27,8 +27,8 @@ namespace Minolin.Talrilia.DFace
             Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture;
 
             Logger.Prefix = "Service";
-            var result = InstallHelper.MakeSelfInstallableWithStatus<MinolinTalriliaDFaceService>(args, Logger, "Calvitro Delta Face Device Service", ServiceStartMode.Automatic, ServiceAccount.LocalSystem);
-            if (result == InstallHelper.ExitCode.MakeSelfInstallable)
+            var result = InstallHelper.MakeSelfInstallableWithStatus<MinolinTalriliaDFaceService>(args, Logger, "Calvitro Delta Face Device Service", ServiceStartMode.Automatic, ServiceAccount.LocalSystem, managerWithoutSwitch: false);
+            if (result == InstallHelper.ExitCode.NotHandled)
             {
                 if (args.Any(n => n.ToLower() == "/td"))
                 {
@@ -47,9 +47,12 @@ namespace Minolin.Talrilia.DFace
                     InternalData.LoadData();
                     Logger.Prefix = "UI";
                     ProgramHelper.OnNotifyNewInstance += ProgramHelper_OnNotifyNewInstance;
-                    ProgramHelper.CheckForSingleInstanceAndNotify(AppKey);
-                    App = new App();
-                    App.Run();
+                    // A later copy only brings the running one to the front.
+                    if (ProgramHelper.CheckForSingleInstanceAndNotify(AppKey))
+                    {
+                        App = new App();
+                        App.Run();
+                    }
                 }
             }
 

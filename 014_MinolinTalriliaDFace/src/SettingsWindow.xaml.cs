@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Solmevel.Presentation;
-using Minolin.Presentation.Controls;
+using Solmevel.Presentation.Controls;
 using Solmevel.ServiceProcess;
 using System.ServiceProcess;
 using System.ComponentModel;
