@@ -18,5 +18,13 @@ namespace Minolin.Talrilia.Fingerprint
             var viewModel = new MainWindowViewModel(this);
             DataContext = viewModel;
         }
+
+        /// <summary>
+        /// Hands the list's selection to the view model, whose device actions read SelectedDevices.
+        /// </summary>
+        private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((MainWindowViewModel)DataContext).SelectedItemsCommand.Execute(((ListView)sender).SelectedItems);
+        }
     }
 }

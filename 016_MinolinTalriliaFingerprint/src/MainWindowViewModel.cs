@@ -112,6 +112,8 @@ namespace Minolin.Talrilia.Fingerprint
 			item.RemoveAt(0);
 			if (item.Count > 0)
 				item[0].Talrilia.SetDateTimeToCurrentAsync(e.UserState);
+			else
+				EndQueue(item);
 		}
 
 		// UserState here is an array of the pending list, FromDate and ToDate, so each chained
@@ -146,6 +148,8 @@ namespace Minolin.Talrilia.Fingerprint
 			item.RemoveAt(0);
 			if (item.Count > 0)
 				item[0].Talrilia.GetTrafficsAsync(fromDate, toDate, e.UserState);
+			else
+				EndQueue(item);
 		}
 
 		// Not part of a chain, so the device is found by ID; First throws if the device was
@@ -180,6 +184,8 @@ namespace Minolin.Talrilia.Fingerprint
 			item.RemoveAt(0);
 			if (item.Count > 0)
 				item[0].Talrilia.GetDateTimeAsync(e.UserState);
+			else
+				EndQueue(item);
 		}
 
 		private void Talrilia_OnConnectionStateChanged(object sender, OnConnectionStateChangedEventArgs e)
@@ -206,6 +212,8 @@ namespace Minolin.Talrilia.Fingerprint
 			item.RemoveAt(0);
 			if (item.Count > 0)
 				item[0].Talrilia.ClearLogsAsync(e.UserState);
+			else
+				EndQueue(item);
 		}
 		#endregion Constructors
 
@@ -235,7 +243,7 @@ namespace Minolin.Talrilia.Fingerprint
 			get { return GetValue<bool>(); }
 			set { SetValue(value); }
 		}
-		public Version Version
+		public System.Version Version
 		{
 			get
 			{
@@ -395,6 +403,7 @@ namespace Minolin.Talrilia.Fingerprint
 			if (items.Count > 0)
 			{ 
 				items.ForEach(n => n.InProgress = true);
+				StartQueue(items);
 				items.First().Talrilia.SetDateTimeToCurrentAsync(items);
 			}
 		}
@@ -411,6 +420,7 @@ namespace Minolin.Talrilia.Fingerprint
 			if (items.Count > 0)
 			{
 				items.ForEach(n => n.InProgress = true);
+				StartQueue(items);
 				items.First().Talrilia.GetDateTimeAsync(items);
 			}
 		}
@@ -447,6 +457,7 @@ namespace Minolin.Talrilia.Fingerprint
 						n.InProgress = true;
 						n.Operation = Minolin.Talrilia.Fingerprint.Properties.Resources.RecievingTraffics;
 					});
+					StartQueue(items);
 					items.First().Talrilia.GetTrafficsAsync(dialog.PeriodDataEntity.FromDate,dialog.PeriodDataEntity.ToDate,
 						new object[] {items,dialog.PeriodDataEntity.FromDate, dialog.PeriodDataEntity.ToDate});
 				}
@@ -469,6 +480,7 @@ namespace Minolin.Talrilia.Fingerprint
 				{
 					items.ForEach(n => n.InProgress = true);
 
+					StartQueue(items);
 					items.First().Talrilia.ClearLogsAsync(items);
 				}
 			}
@@ -576,8 +588,30 @@ namespace Minolin.Talrilia.Fingerprint
 			return;
 		}
 
+		// The device queues (the lists handed on as UserState) that are still running.
+		List<List<DeviceItemModel>> prvRunningQueues = new List<List<DeviceItemModel>>();
+
+		private void StartQueue(List<DeviceItemModel> items)
+		{
+			prvRunningQueues.Add(items);
+			CancelEnabled = true;
+		}
+
+		private void EndQueue(List<DeviceItemModel> items)
+		{
+			prvRunningQueues.Remove(items);
+			CancelEnabled = prvRunningQueues.Count > 0;
+		}
+
+		// Only the device in hand finishes: the rest of each running queue is dropped and freed, so
+		// its completion handler finds the queue empty and ends it.
 		private void CancelOperation()
 		{
+			foreach (var queue in prvRunningQueues)
+			{
+				queue.Skip(1).ToList().ForEach(n => n.InProgress = false);
+				queue.RemoveRange(1, queue.Count - 1);
+			}
 		}
 
 		

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace Minolin.Talrilia.Face.IPC
+namespace Minolin.Talrilia.Fingerprint.IPC
 {
     /// <summary>
     /// Holds one error entry's title and description for display.

@@ -2,7 +2,7 @@ using Solmevel;
 using System;
 using System.Runtime.Serialization;
 
-namespace Minolin.Talrilia.Face.IPC
+namespace Minolin.Talrilia.Fingerprint.IPC
 {
     [DataContract(Namespace="http://devicemanager.example")]
     [Serializable]

@@ -2,11 +2,11 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
-using Minolin.Talrilia.Face.Properties;
+using Minolin.Talrilia.Fingerprint.Properties;
 using Solmevel;
 using Solmevel.Presentation;
 
-namespace Minolin.Talrilia.Face
+namespace Minolin.Talrilia.Fingerprint
 {
 	public class PasswordViewModel : PresentationEntity
 	{
@@ -149,6 +149,7 @@ namespace Minolin.Talrilia.Face
 				if (this.prvType != PasswordWindowType.ChangePassword)
 				{
 					var main = new MainWindow();
+					Program.App.MainWindow = main;
 					main.Show();
 				}
 				this.prvPasswordWindow.Close();

@@ -4,7 +4,7 @@ using System.Threading;
 using Minolin.Installer;
 using Solmevel;
 
-namespace Minolin.Talrilia.Face
+namespace Minolin.Talrilia.Fingerprint
 {
 	static class Program
 	{
@@ -28,14 +28,16 @@ namespace Minolin.Talrilia.Face
 			Logger.Prefix = "UI";
 
 			ProgramHelper.OnNotifyNewInstance += ProgramHelper_OnNotifyNewInstance;
-			ProgramHelper.CheckForSingleInstanceAndNotify(AppKey, null);
+			// A later copy only asks the running one to come to the front.
+			if (!ProgramHelper.CheckForSingleInstanceAndNotify(AppKey, null))
+				return;
 			App = new App();
 			App.Run();
 		}
 
 		static void ProgramHelper_OnNotifyNewInstance(object sender, OnNotifyEventArgs e)
 		{
-			App.MainWindow.Activate();
+			App.Dispatcher.Invoke(() => App.MainWindow.Activate());
 		}
 
 		public readonly static Logger Logger = new Logger();

@@ -1,6 +1,6 @@
 using System;
 
-namespace Minolin.Talrilia.Face.IPC
+namespace Minolin.Talrilia.Fingerprint.IPC
 {
     /// <summary>
     /// One attendance record read from a terminal; ReceiveDateTime is when this program read it,
