@@ -193,14 +193,7 @@ namespace Minolin.Face.Service {
             // prvDevices and it stays null until this line runs.
             prvDevices = prvSettings.Devices.Select(n => new Face.Service.FaceItem(n)).ToList();
             Program.Logger.AddLog("Real Time Attendance is active.", Solmevel.LoggingLevel.Normal);
-            foreach (var xItem in prvDevices) {
-                // Real-time events are subscribed before Start so the first records a device
-                // pushes are not missed.
-                if (Face.Service.Properties.Settings.Default.RealTimeAttendance) {
-                    xItem.OnAttendanceLog += item_OnAttendanceLog;
-                }
-                xItem.Start();
-            }
+            StartDevices(prvDevices);
             Program.Logger.AddLog("Done.", Solmevel.LoggingLevel.Normal);
             if (prvSettings.HasSchedule && prvSettings.HasDatabase) {
                 Program.Logger.AddLog("Starting Scheduler...", Solmevel.LoggingLevel.Normal);
@@ -401,6 +394,17 @@ namespace Minolin.Face.Service {
             }
         }
 
+        private void StartDevices(IEnumerable<Face.Service.FaceItem> devices) {
+            foreach (var xItem in devices) {
+                // Real-time events are subscribed before Start so the first records a device
+                // pushes are not missed.
+                if (Face.Service.Properties.Settings.Default.RealTimeAttendance) {
+                    xItem.OnAttendanceLog += item_OnAttendanceLog;
+                }
+                xItem.Start();
+            }
+        }
+
         /// <summary>
         /// The application rewrites Settings.ini when a device is added, edited or deleted, so the
         /// device list is read again here: a device whose entry is gone or changed is stopped, and
@@ -419,12 +423,7 @@ namespace Minolin.Face.Service {
             var xKept = prvDevices.Where(n => xSettings.Devices.Any(m => xSame(m, n.Device))).ToList();
             prvDevices.Except(xKept).ToList().ForEach(n => n.Stop());
             var xDevices = xSettings.Devices.Select(n => xKept.FirstOrDefault(m => xSame(n, m.Device)) ?? new Face.Service.FaceItem(n)).ToList();
-            foreach (var xItem in xDevices.Except(xKept)) {
-                if (Face.Service.Properties.Settings.Default.RealTimeAttendance) {
-                    xItem.OnAttendanceLog += item_OnAttendanceLog;
-                }
-                xItem.Start();
-            }
+            StartDevices(xDevices.Except(xKept));
             prvDevices = xDevices;
             Program.Logger.AddLog("Done.", Solmevel.LoggingLevel.Normal);
         }
