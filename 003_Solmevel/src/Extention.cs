@@ -35,10 +35,6 @@ namespace Solmevel
             {
                 return text != null ? Enum.Parse(target, text, true) : Enum.ToObject(target, value);
             }
-            if (text != null && target == typeof(DateTime))
-            {
-                return DateTime.Parse(text, culture);
-            }
             if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(target) && (text == null || target.IsPrimitive || target == typeof(decimal)))
             {
                 return Convert.ChangeType(value, target, culture);
