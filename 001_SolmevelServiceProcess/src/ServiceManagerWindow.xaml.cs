@@ -66,14 +66,11 @@ namespace Solmevel.ServiceProcess
         }
 
         /// <summary>
-        /// Any view-model change clears StatusText. This includes the button-state writes in each
-        /// tick, so a result message only shows until the next change of a property.
+        /// StatusText is left alone here; SetWaitState clears it when the next operation starts,
+        /// so a result message shows until then.
         /// </summary>
         private void PrvViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Setting StatusText raises PropertyChanged again and re-enters this handler; the name
-            // check below keeps that from recursing further.
-            prvViewModel.StatusText = "";
             if (e.PropertyName == "SelectedTabIndex")
             {
                 if (prvViewModel.SelectedTabIndex == 0)

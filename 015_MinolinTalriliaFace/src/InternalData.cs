@@ -4,7 +4,7 @@ using Solmevel;
 
 namespace Minolin.Talrilia.Face
 {
-    [Serialization(SerializationType.Binary)]
+    [Serialization(SerializationType.DataEntityFile)]
     public class InternalData : FileSettings
     {
         /// <summary>
