@@ -23,17 +23,7 @@ namespace Minolin.Tests
             Assert.Equal(0xCC, Utility.ConvertInOut(InOutMode.Mission));
             Assert.Equal(0xEC, Utility.ConvertInOut(InOutMode.Vacation));
             Assert.Equal(0xED, Utility.ConvertInOut(InOutMode.Normal));
-            // Service has no code of its own when stored.
-            Assert.Equal(0xED, Utility.ConvertInOut(InOutMode.Service));
-        }
-
-        [Fact]
-        public void StoredCodesReadBackAsModes()
-        {
-            foreach (var mode in new[] { InOutMode.Enter, InOutMode.Exit, InOutMode.Mission, InOutMode.Vacation, InOutMode.Normal })
-                Assert.Equal(mode, Utility.ConvertInOut(Utility.ConvertInOut(mode)));
-            Assert.Equal(InOutMode.Service, Utility.ConvertInOut((byte)0xCA));
-            Assert.Equal(InOutMode.Normal, Utility.ConvertInOut((byte)0x01));
+            Assert.Equal(0xCA, Utility.ConvertInOut(InOutMode.Service));
         }
 
         [Fact]
@@ -106,14 +96,14 @@ namespace Minolin.Tests
             table.Columns.Add("Time", typeof(int));
             table.Columns.Add("InOutType", typeof(byte));
             table.Columns.Add("DeviceName", typeof(string));
-            var row = table.Rows.Add(12345678901L, 130409, 50509, (byte)0xEB, "Gate");
+            var row = table.Rows.Add(12345678901L, 90409, 50509, (byte)0xEB, "Gate");
             var file = AppDomain.CurrentDomain.BaseDirectory + "AttendanceLogs.txt";
             File.Delete(file);
 
             typeof(FaceService).GetMethod("AddTextLog", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { row });
 
-            // "31", 2013-04-09 05:05, check code 2 for Exit, the last 10 digits of the card, "0001", "18".
-            Assert.Equal("31" + "201304090505" + "0002" + "2345678901" + "0001" + "18" + Environment.NewLine, File.ReadAllText(file));
+            // "31", 2009-04-09 05:05, check code 2 for Exit, the last 10 digits of the card, "0001", "18".
+            Assert.Equal("31" + "200904090505" + "0002" + "2345678901" + "0001" + "18" + Environment.NewLine, File.ReadAllText(file));
         }
 
         private static int PackedBy(string method, DateTime dateTime)

@@ -125,5 +125,20 @@ namespace Minolin.Tests
             }
             AssertNear(TimeSpan.FromDays(6) + TimeSpan.FromHours(2), Setting.GetNextSchedule());
         }
+
+        [Fact]
+        public void MonthlyScheduleTakesTheDayItsCheckboxShows()
+        {
+            Setting.Instance.PeriodType = 2;
+            DateTime now = DateTime.Now;
+            Setting.Instance.TimesOfTheDay = new ObservableCollection<TimeSpan> { now.TimeOfDay + TimeSpan.FromHours(2) };
+            Setting.Instance.MonthPeriod = new BitManager(30, false);
+            // The checkbox labelled 1 (Index 0): Shamsi day 1, today or of the next month.
+            Setting.Instance.MonthPeriod.First().Value = true;
+            var calendar = new System.Globalization.PersianCalendar();
+            int day = calendar.GetDayOfMonth(now);
+            DateTime first = day == 1 ? now.Date : calendar.AddMonths(now.Date.AddDays(1 - day), 1);
+            AssertNear(first + now.TimeOfDay + TimeSpan.FromHours(2) - now, Setting.GetNextSchedule());
+        }
     }
 }

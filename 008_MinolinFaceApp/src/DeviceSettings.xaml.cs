@@ -145,7 +145,8 @@ public partial class DeviceSettings : Window
     }
     private void prvService_GetDeviceDateTimeCompleted(object sender, GetDeviceDateTimeCompletedEventArgs e)
     {
-        if (e.Error == null)
+        // A batch read that the device did not answer goes to the failed-read branch below.
+        if (e.Error == null && (e.UserState == null || e.OperationResult == OperationResult.Success))
         {
             // A null UserState marks the single-device read that fills the displayed clock. A
             // tuple marks a read-before-set that belongs to a batch.

@@ -438,6 +438,8 @@ namespace Minolin.Face.App
             SettingsWindow settingWindow = new SettingsWindow();
             settingWindow.Owner = this;
             settingWindow.ShowDialog();
+            // Cancel reloads the settings, which gives them a new device list.
+            uxDeviceListDataGrid.ItemsSource = GlobalData.Settings.Devices;
         }
 
         private void uxExportToDatabaseMenuItem_Click(object sender, RoutedEventArgs e)
@@ -857,9 +859,9 @@ namespace Minolin.Face.App
                                     string dateString = lineParts[2].Trim('\"');
                                     string timeString = lineParts[1].Trim('\"');
 
-                                    // The time field is parsed as a TimeSpan and only whole
-                                    // minutes are added to the Shamsi date; seconds are dropped.
-                                    attendanceLog.DateTime = ShamsiDate.Parse(dateString).ToDateTime().AddMinutes((int)TimeSpan.Parse(timeString).TotalMinutes);
+                                    // The time field is parsed as a TimeSpan and added whole to
+                                    // the Shamsi date.
+                                    attendanceLog.DateTime = ShamsiDate.Parse(dateString).ToDateTime().Add(TimeSpan.Parse(timeString));
 
                                     string logUserID = lineParts[0].Trim('\"');
                                     attendanceLog.UserID = long.Parse(logUserID);
@@ -891,7 +893,7 @@ namespace Minolin.Face.App
                                             break;
                                     }
 
-                                    DeviceData device = GlobalData.Settings.Devices.FirstOrDefault(n => n.Name == lineParts[5]);
+                                    DeviceData device = GlobalData.Settings.Devices.FirstOrDefault(n => n.Name.PadLeft(3, '0') == lineParts[5].Trim('\"'));
                                     if (device != null)
                                     {
                                         attendanceLog.DeviceID = device.DeviceID;

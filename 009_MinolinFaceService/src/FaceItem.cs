@@ -56,9 +56,8 @@ namespace Minolin.Face.Service
 
                 if (this.GetDeviceDateTime(out dt) != OperationResult.Success)
                 {
-                    // The timer is not re-armed here. Reconnect arms it again only when the
-                    // attempt fails, so retries happen once a minute while the device stays
-                    // faulted.
+                    // The timer is not re-armed here. Reconnect arms it again after its attempt,
+                    // so the device is checked once a minute whether or not it reconnects.
                     this.Reconnect();
                 }
                 else
@@ -185,6 +184,7 @@ namespace Minolin.Face.Service
                 else
                 {
                     this.ConnectionState = ConnectionState.Connected;
+                    this.prvTimer.Change(FaceItem.TimerTimeout, Timeout.Infinite);
                 }
             }, null);
         }
@@ -346,7 +346,7 @@ namespace Minolin.Face.Service
 
         /// <summary>
         /// The callback receives each record that matches the filter, and returning false stops the
-        /// read early. Even an early stop still reports Success and re-enables the device.
+        /// read early. An early stop reports Error and still re-enables the device.
         /// </summary>
         public OperationResult GetAttendanceLogs(DateTime? fromDate, DateTime? toDate, Func<AttendanceLog, bool> log)
         {
@@ -414,12 +414,14 @@ namespace Minolin.Face.Service
 
                                     if (log(item) == false)
                                     {
+                                        result = OperationResult.Error;
                                         break;
                                     }
                                 }
                             }
                             Program.Logger.AddLog("SSR_GetGeneralLogData Successfull", Solmevel.LoggingLevel.Debug);
-                            result = OperationResult.Success;
+                            if (result != OperationResult.Error)
+                                result = OperationResult.Success;
                         }
                         else
                         {

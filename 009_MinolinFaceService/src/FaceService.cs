@@ -291,9 +291,10 @@ namespace Minolin.Face.Service {
 
         private void AddTextLog(DataRow row) {
             var xInfo = new StringBuilder();
-            // Date is stored as yyMMdd, and the year is taken as 2000 plus yy. Time is an int
-            // HHmmss padded to six digits, so 93005 becomes "093005", which is 09:30:05.
-            string xDate = row["Date"].ToString();
+            // Date is an int yyMMdd padded to six digits, so 90409 becomes "090409", and the year
+            // is taken as 2000 plus yy. Time is an int HHmmss padded the same way, so 93005
+            // becomes "093005", which is 09:30:05.
+            string xDate = ((int)row["Date"]).ToString("D6");
             string xTime = ((int)row["Time"]).ToString("D6");
             DateTime xDT = new DateTime(2000 + int.Parse(xDate.Substring(0, 2)), int.Parse(xDate.Substring(2, 2)), int.Parse(xDate.Substring(4, 2)), int.Parse(xTime.Substring(0, 2)), int.Parse(xTime.Substring(2, 2)), int.Parse(xTime.Substring(4, 2)));
             Solmevel.Localization.ShamsiDate xSDate = Solmevel.Localization.ShamsiDate.FromGregorian(xDT);
@@ -519,36 +520,21 @@ namespace Minolin.Face.Service {
                     break;
                 default:
                     var xJNow = Solmevel.Localization.ShamsiDate.FromGregorian(xNext);
-                    if (prvSettings.MonthPeriod.Any(n => n.Value && n.Index == xJNow.Day) && prvSettings.TimesOfTheDay.Any(n => n - xNow2 > xLeast)) {
+                    if (prvSettings.MonthPeriod.Any(n => n.Value && n.Index + 1 == xJNow.Day) && prvSettings.TimesOfTheDay.Any(n => n - xNow2 > xLeast)) {
                         TimeSpan xTOD = prvSettings.TimesOfTheDay.First(n => n - xNow2 > xLeast);
                         xNext = xNext + xTOD;
                     } else {
-                        // Day is set to 1, so the search below counts enabled days from the start
-                        // of the current month. It can return a day that has already passed, which
-                        // gives a negative interval.
+                        // Today's day is kept for the search below, which looks for the next enabled
+                        // day after it; Day is set to 1 before Year and Month are replaced.
+                        byte xToday = xJNow.Day;
                         xJNow.Day = 1;
                         byte xMonth = xJNow.Month;
                         ushort xYear = xJNow.Year;
-                        if (prvSettings.MonthPeriod.Any(n => n.Value && n.Index > xJNow.Day)) {
-                            var xNextMonth = prvSettings.MonthPeriod.First(n => n.Value && n.Index > xJNow.Day);
+                        if (prvSettings.MonthPeriod.Any(n => n.Value && n.Index + 1 > xToday)) {
+                            var xNextMonth = prvSettings.MonthPeriod.First(n => n.Value && n.Index + 1 > xToday);
                             // A day past the end of a month, such as 31 in a 30-day month, moves
                             // on to the next month that has that many days.
-                            while (xNextMonth.Index > Solmevel.Localization.ShamsiDate.DaysInMonth(xMonth, xYear)) {
-                                xMonth++;
-                                if (xMonth > 12) {
-                                    xMonth = 1;
-                                    xYear++;
-                                }
-                            }
-                            xJNow.Day = xNextMonth.Index;
-                        } else {
-                            xMonth++;
-                            if (xMonth > 12) {
-                                xMonth = 1;
-                                xYear++;
-                            }
-                            var xNextMonth = prvSettings.MonthPeriod.First(n => n.Value);
-                            while (xNextMonth.Index > Solmevel.Localization.ShamsiDate.DaysInMonth(xMonth, xYear)) {
+                            while (xNextMonth.Index + 1 > Solmevel.Localization.ShamsiDate.DaysInMonth(xMonth, xYear)) {
                                 xMonth++;
                                 if (xMonth > 12) {
                                     xMonth = 1;
@@ -557,7 +543,24 @@ namespace Minolin.Face.Service {
                             }
                             xJNow.Year = xYear;
                             xJNow.Month = xMonth;
-                            xJNow.Day = xNextMonth.Index;
+                            xJNow.Day = (byte)(xNextMonth.Index + 1);
+                        } else {
+                            xMonth++;
+                            if (xMonth > 12) {
+                                xMonth = 1;
+                                xYear++;
+                            }
+                            var xNextMonth = prvSettings.MonthPeriod.First(n => n.Value);
+                            while (xNextMonth.Index + 1 > Solmevel.Localization.ShamsiDate.DaysInMonth(xMonth, xYear)) {
+                                xMonth++;
+                                if (xMonth > 12) {
+                                    xMonth = 1;
+                                    xYear++;
+                                }
+                            }
+                            xJNow.Year = xYear;
+                            xJNow.Month = xMonth;
+                            xJNow.Day = (byte)(xNextMonth.Index + 1);
                         }
                         xNext = xJNow.ToDateTime() + prvSettings.TimesOfTheDay.Min();
                     }

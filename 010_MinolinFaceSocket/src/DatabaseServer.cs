@@ -53,14 +53,15 @@ namespace Minolin.Face.Socket
 		#region Internal Methods
 
 		/// <summary>
-		/// Same as FullText but without the version.
+		/// The server name to connect to, such as "HOST\\INST"; the instance part is left out when
+		/// InstanceName is empty.
 		/// </summary>
 		public override string ToString()
 		{
 			string parameter = MachineName;
 			if (!string.IsNullOrEmpty(this.InstanceName))
 			{
-				parameter = parameter + "." + this.InstanceName;
+				parameter = parameter + "\\" + this.InstanceName;
 			}
 			return parameter;
 		}

@@ -214,7 +214,7 @@ namespace Minolin.Face.Socket
 		}
 
 		/// <summary>
-		/// Any mode without its own case, including Service, is stored as the Normal code.
+		/// Any mode without its own case is stored as the Normal code.
 		/// </summary>
 		public static byte ConvertInOut(InOutMode inOutMode)
 		{
@@ -224,6 +224,8 @@ namespace Minolin.Face.Socket
 					return 0xe2;
 				case InOutMode.Exit:
 					return 0xeb;
+				case InOutMode.Service:
+					return 0xca;
 				case InOutMode.Mission:
 					return 0xcc;
 				case InOutMode.Vacation:
@@ -236,8 +238,7 @@ namespace Minolin.Face.Socket
 		}
 
 		/// <summary>
-		/// Reverse of the method above, but it also maps 0xca to Service. Unknown codes fall back
-		/// to Normal.
+		/// Reverse of the method above. Unknown codes fall back to Normal.
 		/// </summary>
 		public static InOutMode ConvertInOut(byte inOutModeCode)
 		{

@@ -192,7 +192,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                     break;
                 default:
                     Solmevel.Localization.ShamsiDate sh = Solmevel.Localization.ShamsiDate.FromGregorian(next);
-                    if (Instance.MonthPeriod.Any(n => n.Value && n.Index == sh.Day) && Instance.TimesOfTheDay.Any(n => n - nowTime > least))
+                    if (Instance.MonthPeriod.Any(n => n.Value && n.Index + 1 == sh.Day) && Instance.TimesOfTheDay.Any(n => n - nowTime > least))
                     {
                         TimeSpan time = Instance.TimesOfTheDay.First(n => n - nowTime > least);
 
@@ -206,13 +206,13 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                         sh.Day = 1;
                         byte month = sh.Month;
                         ushort year = sh.Year;
-                        if (Instance.MonthPeriod.Any(n => n.Value && n.Index > today))
+                        if (Instance.MonthPeriod.Any(n => n.Value && n.Index + 1 > today))
                         {
-                            var target = Instance.MonthPeriod.First(n => n.Value && n.Index > today);
+                            var target = Instance.MonthPeriod.First(n => n.Value && n.Index + 1 > today);
                             // Skips months too short for the target day. For example, day 31 asked
                             // for in month 7 moves on to month 1 of the next year, since the later
                             // Shamsi months have 30 or 29 days.
-                            while (target.Index > Solmevel.Localization.ShamsiDate.DaysInMonth(month, year))
+                            while (target.Index + 1 > Solmevel.Localization.ShamsiDate.DaysInMonth(month, year))
                             {
                                 month++;
                                 if (month > 12)
@@ -223,7 +223,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                             }
                             sh.Year = year;
                             sh.Month = month;
-                            sh.Day = target.Index;
+                            sh.Day = (byte)(target.Index + 1);
                         }
                         else
                         {
@@ -236,7 +236,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                                 year++;
                             }
                             var target = Instance.MonthPeriod.First(n => n.Value);
-                            while (target.Index > Solmevel.Localization.ShamsiDate.DaysInMonth(month, year))
+                            while (target.Index + 1 > Solmevel.Localization.ShamsiDate.DaysInMonth(month, year))
                             {
                                 month++;
                                 if (month > 12)
@@ -247,7 +247,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                             }
                             sh.Year = year;
                             sh.Month = month;
-                            sh.Day = target.Index;
+                            sh.Day = (byte)(target.Index + 1);
                         }
                         next = sh.ToDateTime() + Instance.TimesOfTheDay.Min();
                     }
