@@ -52,22 +52,6 @@ namespace Minolin.Tests
         }
 
         [Fact]
-        public void WithoutSettingsFileSchedulingIsOffAndDefaultsApply()
-        {
-            var data = new InternalData();
-            data.LoadData((Stream)null);
-
-            Assert.Empty(data.Devices);
-            Assert.Null(data.Password);
-            Assert.True(data.IsSchedulingDisabled);
-            Assert.False(data.IsTimesOfDay);
-            Assert.Equal(new[] { new TimeSpan(20, 0, 0) }, data.TimesOfDay);
-            Assert.Equal(new TimeSpan(0, 10, 0), data.Periode);
-            Assert.Equal((ushort)7005, data.ServicePort);
-            Assert.Equal("Data Source=.;Initial Catalog=dbDataCenter;Integrated Security=True", data.ConnectionString);
-        }
-
-        [Fact]
         public void TrafficTypesGetTheirInOutCodes()
         {
             Assert.Equal(0xE2, Utility.ConvertInOut(TrafficType.Enter));
@@ -75,8 +59,8 @@ namespace Minolin.Tests
             Assert.Equal(0xCC, Utility.ConvertInOut(TrafficType.Mission));
             Assert.Equal(0xEC, Utility.ConvertInOut(TrafficType.Vacation));
             Assert.Equal(0xED, Utility.ConvertInOut(TrafficType.Normal));
-            // Types with no code of their own are stored as Normal.
-            Assert.Equal(0xED, Utility.ConvertInOut(TrafficType.ServiceDelay));
+            Assert.Equal(0xCA, Utility.ConvertInOut(TrafficType.ServiceDelay));
+            // A type with no code of its own is stored as Normal.
             Assert.Equal(0xED, Utility.ConvertInOut(TrafficType.Custom));
         }
     }

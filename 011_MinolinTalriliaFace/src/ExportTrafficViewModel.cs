@@ -83,15 +83,14 @@ namespace Minolin.Talrilia.Face
         {
             if (Validation())
             {
+                prvPeriodDateWindow.PeriodDataEntity.FromDate = FromDate;
+                prvPeriodDateWindow.PeriodDataEntity.ToDate = ToDate;
                 if (prvToCenter)
                 {
                     prvPeriodDateWindow.DialogResult = true;
                 }
                 else
                 {
-                    prvPeriodDateWindow.PeriodDataEntity.FromDate = FromDate;
-                    prvPeriodDateWindow.PeriodDataEntity.ToDate = ToDate;
-
                     // If the user cancels the save dialog, the window stays open and no file name
                     // is set.
                     if (prvSaveDialog.ShowDialog() == true)

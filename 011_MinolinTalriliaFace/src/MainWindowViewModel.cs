@@ -86,7 +86,7 @@ namespace Minolin.Talrilia.Face
 
         /// <summary>
         /// The timer is stopped while the status is read so ticks do not overlap; it is restarted
-        /// in every branch except Running.
+        /// in every branch.
         /// </summary>
         private void Timer_Tick(object sender, EventArgs e)
         {
@@ -114,6 +114,8 @@ namespace Minolin.Talrilia.Face
 
                     StopEnabledInternal = true;
                     StartEnabledInternal = false;
+
+                    prvTimer.Start();
                 }
                 else
                 {
@@ -177,10 +179,10 @@ namespace Minolin.Talrilia.Face
             {
                 if (!toDatabase)
                 {
-                    // File export rewrites the whole file named by prvFileName with this device's
-                    // logs, in the same line format as ToTimax1.
+                    // File export appends this device's logs to the file named by prvFileName, in
+                    // the same line format as ToTimax1.
                     var traffics = ToTimax(e.Traffics);
-                    using (var stream = new StreamWriter(prvFileName))
+                    using (var stream = new StreamWriter(prvFileName, true))
                     {
                         foreach (var item in traffics)
                             stream.WriteLine(item);
@@ -509,8 +511,10 @@ namespace Minolin.Talrilia.Face
                 if (exportTrafficWindow.ShowDialog() == true)
                 {
                     // The file name is kept in a field because the completion handler writes the
-                    // file later, after the dialog has closed.
+                    // file later, after the dialog has closed. It is emptied once here, and each
+                    // device appends to it.
                     prvFileName = exportTrafficWindow.FileName;
+                    File.WriteAllText(prvFileName, "");
                     var devices = SelectedDevices.Where(n => n.InProgress == false).ToList();
                     if (devices.Count > 0)
                     {
@@ -541,7 +545,6 @@ namespace Minolin.Talrilia.Face
                 exportTrafficWindow.Owner = prvMainWindow;
                 if (exportTrafficWindow.ShowDialog() == true)
                 {
-                    prvFileName = exportTrafficWindow.FileName;
                     var devices = SelectedDevices.Where(n => n.InProgress == false).ToList();
                     if (devices.Count > 0)
                     {

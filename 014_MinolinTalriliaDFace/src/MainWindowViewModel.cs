@@ -83,9 +83,8 @@ namespace Minolin.Talrilia.DFace
 		}
 
 		/// <summary>
-		/// The timer is stopped on each tick and restarted only while the service is Stopped, in a
-		/// transitional state, or not installed. Once the service is Running, polling ends until
-		/// StartService or StopService restarts it.
+		/// The timer is stopped on each tick and restarted in every state, so a change made outside
+		/// the window is seen on a later tick.
 		/// </summary>
 		private void PrvTimer_Tick(object sender, EventArgs e)
 		{
@@ -108,6 +107,7 @@ namespace Minolin.Talrilia.DFace
 					ServiceOperationEnabled = true;
 					StopEnabledInternal = true;
 					StartEnabledInternal = false;
+					prvTimer.Start();
 				}
 				else
 				{
@@ -204,10 +204,9 @@ namespace Minolin.Talrilia.DFace
 				if (toFile)
 				{
 					var ss = ToTimax(e.Traffics);
-					// The file is created again for each device in the queue. StreamWriter
-					// overwrites, so when several devices are exported to one file, only the last
-					// device's logs remain.
-					using (StreamWriter streamWriter = new StreamWriter(prvFileName))
+					// Each device in the queue appends its logs to the file, which was emptied
+					// when the export started.
+					using (StreamWriter streamWriter = new StreamWriter(prvFileName, true))
 					{
 						foreach (var s in ss)
 							streamWriter.WriteLine(s);
@@ -604,6 +603,7 @@ namespace Minolin.Talrilia.DFace
 					if (prvSaveFileDialog.ShowDialog(prvMainWindow) == true)
 					{
 						prvFileName = prvSaveFileDialog.FileName;
+						File.WriteAllText(prvFileName, "");
 					}
 					else
 					{

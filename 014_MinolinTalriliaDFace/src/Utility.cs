@@ -134,6 +134,8 @@ namespace Minolin.Talrilia.DFace
                     return 0xE2;
                 case TrafficType.Exit:
                     return 0xEB;
+                case TrafficType.ServiceDelay:
+                    return 0xCA;
                 case TrafficType.Mission:
                     return 0xCC;
                 case TrafficType.Vacation:

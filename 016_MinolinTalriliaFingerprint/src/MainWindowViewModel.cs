@@ -127,9 +127,9 @@ namespace Minolin.Talrilia.Fingerprint
 			if (e.Result == ActionResult.Success)
 			{
 				var traffics = ToTimax(e.Traffics);
-				// Each device overwrites prvFileName, so with several selected devices only the
-				// last successful device's records stay in the file.
-				using(var writer=new StreamWriter(prvFileName))
+				// Each device appends its records to prvFileName, which was emptied when the
+				// export started.
+				using(var writer=new StreamWriter(prvFileName, true))
 				{
 					foreach (var traffic in traffics)
 					{
@@ -447,8 +447,10 @@ namespace Minolin.Talrilia.Fingerprint
 			var result = dialog.ShowDialog();
 			if (result == true)
 			{
-				// Kept in a field because the completion handler writes the file later.
+				// Kept in a field because the completion handler writes the file later; emptied
+				// once here, and each device appends to it.
 				prvFileName = dialog.FileName;
+				File.WriteAllText(prvFileName, "");
 				var items = SelectedDevices.Where(n => !n.InProgress).ToList();
 				if (items.Count > 0)
 				{

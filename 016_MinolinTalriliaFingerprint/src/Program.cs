@@ -41,7 +41,7 @@ namespace Minolin.Talrilia.Fingerprint
 		}
 
 		public readonly static Logger Logger = new Logger();
-		public readonly static string AppKey = "eroitybmoitjyhe";
+		public readonly static string AppKey = "eroitybmoitjfpyhe";
 		public static App App;
 		public readonly static InternalData InternalData = new InternalData();
 	}

@@ -326,10 +326,13 @@ namespace Minolin.Talrilia.Fingerprint.IPC
 		}
 		
 		/// <summary>
-		/// start and end are not used, so every stored record is returned whatever range is given.
+		/// Reads every stored record and keeps those from start up to the end of the end day; a null
+		/// bound leaves that side open.
 		/// </summary>
 		public void GetTrafficsAsync(Nullable<DateTime> start, Nullable<DateTime> end, Object state)
 		{
+			if (end != null)
+				end = end.Value.AddDays(1);
 			DispatcherPrivate.BeginInvoke(new Action<Object>(n =>
 			{
 				Program.Logger.AddLog("GetTraffics");
@@ -366,7 +369,8 @@ namespace Minolin.Talrilia.Fingerprint.IPC
 											ReceiveDateTime = DateTime.Now
 										};
 										InitializeTraffic(traffic, verifyMode);
-										traffics.Add(traffic);
+										if ((start == null || traffic.DateTime >= start.Value) && (end == null || traffic.DateTime < end))
+											traffics.Add(traffic);
 									}
 								}
 								else
