@@ -510,25 +510,25 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                         catch (Exception ex)
                         {
                             this.Log(LoggingLevel.Error, "Download traffic Failed:", ex);
-                            result = new DeviceLogsResult { Result = OperationResult.Success, Count = lsTraffics.Count };
+                            result = new DeviceLogsResult { Result = OperationResult.Error, Count = lsTraffics.Count };
                         }
                     }
                     else
                     {
                         this.Log(LoggingLevel.Verbose, ConvertResult(res, device.IPAddress.Value.ToString(), memberName: nameof(GetDeviceLogs)));
-                        result = new DeviceLogsResult { Result = OperationResult.Success, Count = lsTraffics.Count };
+                        result = new DeviceLogsResult { Result = OperationResult.Error, Count = lsTraffics.Count };
                     }
                 }
                 else if (device == null)
                 {
                     this.Log(LoggingLevel.Verbose, $"Device by ID:{deviceID} Not Find");
-                    result = new DeviceLogsResult { Result = OperationResult.Success, Count = 0 };
+                    result = new DeviceLogsResult { Result = OperationResult.Error, Count = 0 };
 
                 }
                 else
                 {
                     this.Log(LoggingLevel.Verbose, $"Device by ID:{deviceID} Do not Have IP Address");
-                    result = new DeviceLogsResult { Result = OperationResult.Success, Count = 0 };
+                    result = new DeviceLogsResult { Result = OperationResult.Error, Count = 0 };
 
                 }
                 return result;
@@ -722,8 +722,15 @@ namespace Minolin.Timax.DeviceManager.Server.Service
         /// </summary>
         public void TIMER_CheckDevices(object data)
         {
-            Task.WaitAll(Setting.Instance.Devices.Where(n => n.DeviceID != null && n.IPAddress != null)
-                .Select(n => CheckAndReconnect(n.DeviceID.Value)).ToArray());
+            try
+            {
+                Task.WaitAll(Setting.Instance.Devices.Where(n => n.DeviceID != null && n.IPAddress != null)
+                    .Select(n => CheckAndReconnect(n.DeviceID.Value)).ToArray());
+            }
+            catch (Exception ex)
+            {
+                this.Log(LoggingLevel.Error, "Check Device State Exception", ex);
+            }
             prvCheckTimer.Change(Properties.Settings.Default.CheckConnection, Timeout.InfiniteTimeSpan);
         }
 
@@ -774,7 +781,7 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                                         catch (Exception ex)
                                         {
                                             this.Log(LoggingLevel.Error, "Time Database connection faild:", ex);
-                                            return;
+                                            continue;
                                         }
                                         datast = datacn.BeginTransaction();
                                     }
@@ -792,7 +799,7 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                                             {
                                                 datacn.Close();
                                             }
-                                            return;
+                                            continue;
                                         }
                                         timest = timecn.BeginTransaction();
                                     }

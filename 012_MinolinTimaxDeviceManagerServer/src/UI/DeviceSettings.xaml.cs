@@ -118,13 +118,18 @@ namespace Minolin.Timax.DeviceManager.Server.UI
                         try
                         {
                             var GetResult = await prvClient.ClientChannel.GetDeviceDateTime(deviceID);
+                            OperationResultData SetResult;
                             if (prvViewModel.ChangeDate)
                             {
-                                var SetResult = await prvClient.ClientChannel.SetDeviceDateTime(deviceID, prvViewModel.NewDate.Value + GetResult.Time.Value.TimeOfDay);
+                                SetResult = await prvClient.ClientChannel.SetDeviceDateTime(deviceID, prvViewModel.NewDate.Value + GetResult.Time.Value.TimeOfDay);
                             }
                             else
                             {
-                                var SetResult = await prvClient.ClientChannel.SetDeviceDateTime(deviceID, GetResult.Time.Value.Date + prvViewModel.NewTime.Value);
+                                SetResult = await prvClient.ClientChannel.SetDeviceDateTime(deviceID, GetResult.Time.Value.Date + prvViewModel.NewTime.Value);
+                            }
+                            if (SetResult.Result != OperationResult.Success)
+                            {
+                                prvSomeError = true;
                             }
                         }
                         catch

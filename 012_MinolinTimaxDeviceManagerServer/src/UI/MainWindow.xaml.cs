@@ -70,32 +70,32 @@ namespace Minolin.Timax.DeviceManager.Server.UI
         #region Event Handlers
 
         /// <summary>
-        /// Shows the result of the helper process started with /Start or /Stop. Exit codes not
-        /// listed here show no message.
+        /// Shows the result of the helper process started with /Start or /Stop, which exits with
+        /// its InstallHelper.ExitCode. Exit codes not listed here show no message.
         /// </summary>
         private void prvServiceManager_Exited(object sender, EventArgs e)
         {
             Process tempProcess = (Process)sender;
-            ExitCode code = (ExitCode)tempProcess.ExitCode;
+            var code = (Solmevel.ServiceProcess.InstallHelper.ExitCode)tempProcess.ExitCode;
             switch (code)
             {
-                case ExitCode.ServiceNotFound:
+                case Solmevel.ServiceProcess.InstallHelper.ExitCode.ServiceNotFound:
                     MessageBox.Show("سرویس پیدا نشد.");
                     break;
 
-                case ExitCode.UnknownError:
+                case Solmevel.ServiceProcess.InstallHelper.ExitCode.Error:
                     MessageBox.Show("خطا در اجرای دستور.");
                     break;
 
-                case ExitCode.InvalidOperation:
+                case Solmevel.ServiceProcess.InstallHelper.ExitCode.InvalidOperation:
                     MessageBox.Show("امکان اجرای فرمان وجود ندارد.");
                     break;
 
-                case ExitCode.AlreadyStopped:
+                case Solmevel.ServiceProcess.InstallHelper.ExitCode.IsNotRunning:
                     MessageBox.Show("سرویس متوقف است.");
                     break;
 
-                case ExitCode.AlreadyStarted:
+                case Solmevel.ServiceProcess.InstallHelper.ExitCode.IsNotStopped:
                     MessageBox.Show("سرویس در حال اجراست.");
                     break;
             }
