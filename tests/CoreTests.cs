@@ -9,6 +9,10 @@ using Solmevel;
 using Solmevel.Localization;
 using Xunit;
 
+// DataEntity keeps its type profiles in a plain static Dictionary, so test classes that build
+// settings on parallel threads can corrupt it; the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Minolin.Tests
 {
     public class ShamsiDateTests
@@ -319,7 +323,8 @@ namespace Minolin.Tests
             Assert.DoesNotContain("hidden", text);
             Assert.Contains("Connect_Net failed", text);
             Assert.Contains("IP: 10.0.0.7", text);
-            Assert.Contains("ErrorCode: -2", text);
+            Assert.Contains("\tErrorCode: -2", text);
+            Assert.DoesNotContain("{ IP", text);
         }
     }
 

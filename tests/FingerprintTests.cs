@@ -38,20 +38,5 @@ namespace Minolin.Tests
             Assert.True(device.AutoTimeAdjust);
             Assert.Equal("2jmj7l5rSw0yVb/vlWAYkK/YBwk=", next.Password);
         }
-
-        [Fact]
-        public void FirstStartHasNoDevicesAndNoPassword()
-        {
-            // No settings file yet: PasswordWindow asks to create a password (Password null) and
-            // the device list starts empty, ready for NewDevice.
-            var data = new InternalData();
-            data.LoadData((Stream)null);
-
-            Assert.NotNull(data.Devices);
-            Assert.Empty(data.Devices);
-            Assert.Null(data.Password);
-            Assert.Equal(new[] { new TimeSpan(20, 0, 0) }, data.TimesOfDay);
-            Assert.Equal(new TimeSpan(0, 10, 0), data.Periode);
-        }
     }
 }

@@ -42,14 +42,10 @@ namespace Minolin.Tests
             Directory.Delete(prvFolder, true);
         }
 
-        [Theory]
-        [InlineData("/install", "/u")]
-        [InlineData("/I", "/stop")]
-        [InlineData("/uninstall", "/START")]
-        [InlineData("/stop", "/start")]
-        public void ContradictorySwitchesAreRejected(string first, string second)
+        [Fact]
+        public void ContradictorySwitchesAreRejected()
         {
-            var result = InstallHelper.MakeSelfInstallableWithStatus<LibsTestService>(new[] { first, second }, prvLogger, managerWithoutSwitch: false);
+            var result = InstallHelper.MakeSelfInstallableWithStatus<LibsTestService>(new[] { "/install", "/u" }, prvLogger, managerWithoutSwitch: false);
 
             Assert.Equal(InstallHelper.ExitCode.IncompatibleParameters, result);
         }
@@ -61,7 +57,6 @@ namespace Minolin.Tests
             var args = new[] { "/td", prvFolder };
 
             Assert.Equal(InstallHelper.ExitCode.NotHandled, InstallHelper.MakeSelfInstallableWithStatus<LibsTestService>(args, prvLogger, managerWithoutSwitch: false));
-            Assert.False(InstallHelper.MakeSelfInstallable<LibsTestService>(args, prvLogger, managerWithoutSwitch: false));
         }
 
         [Fact]

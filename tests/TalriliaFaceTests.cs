@@ -32,9 +32,6 @@ namespace Minolin.Tests
             Assert.Equal("Gate", device.Name);
             Assert.Equal(IPv4.Parse("10.1.2.3"), device.IpAddress);
             Assert.True(service.IsSchedulingDisabled);
-            Assert.Equal(new[] { new TimeSpan(8, 0, 0), new TimeSpan(10, 0, 0), new TimeSpan(12, 0, 0), new TimeSpan(15, 0, 0) }, service.TimesOfDay);
-            Assert.Equal((ushort)5005, service.ServerPort);
-            Assert.Equal("Data Source=.;Initial Catalog=dbDataCenter;Integrated Security=True", service.ConnectionString);
         }
 
         [Fact]

@@ -309,16 +309,18 @@ namespace Solmevel
         }
 
         /// <summary>
-        /// Logs the message with the public properties of details, and the exception when one is
-        /// given, at the Error level.
+        /// Logs the message, and the exception when one is given, at the Error level, then each
+        /// public property of details as its own line.
         /// </summary>
         public void AddError(Exception exception, string message, object details)
         {
-            var log = details == null ? message : message + " " + GetObjectDetail(details);
             if (exception == null)
-                AddLog(log, LoggingLevel.Error);
+                AddLog(message, LoggingLevel.Error);
             else
-                AddLog(log, exception, LoggingLevel.Error);
+                AddLog(message, exception, LoggingLevel.Error);
+            if (details != null)
+                foreach (var p in details.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                    AddLog("\t" + p.Name + ": " + p.GetValue(details, null), LoggingLevel.Error);
         }
 
         public void AddLog(string log, LoggingLevel loggingLevel = LoggingLevel.Level1)
