@@ -1,5 +1,6 @@
 using Solmevel;
 using Solmevel.ServiceModel;
+using Solmevel.ServiceProcess;
 using Minolin.Timax.DeviceManager.Server.Common;
 using Minolin.Timax.DeviceManager.Server.Properties;
 using Minolin.Timax.DeviceManager.Server.UI.Model;
@@ -76,26 +77,26 @@ namespace Minolin.Timax.DeviceManager.Server.UI
         private void prvServiceManager_Exited(object sender, EventArgs e)
         {
             Process tempProcess = (Process)sender;
-            var code = (Solmevel.ServiceProcess.InstallHelper.ExitCode)tempProcess.ExitCode;
+            var code = (InstallHelper.ExitCode)tempProcess.ExitCode;
             switch (code)
             {
-                case Solmevel.ServiceProcess.InstallHelper.ExitCode.ServiceNotFound:
+                case InstallHelper.ExitCode.ServiceNotFound:
                     MessageBox.Show("سرویس پیدا نشد.");
                     break;
 
-                case Solmevel.ServiceProcess.InstallHelper.ExitCode.Error:
+                case InstallHelper.ExitCode.Error:
                     MessageBox.Show("خطا در اجرای دستور.");
                     break;
 
-                case Solmevel.ServiceProcess.InstallHelper.ExitCode.InvalidOperation:
+                case InstallHelper.ExitCode.InvalidOperation:
                     MessageBox.Show("امکان اجرای فرمان وجود ندارد.");
                     break;
 
-                case Solmevel.ServiceProcess.InstallHelper.ExitCode.IsNotRunning:
+                case InstallHelper.ExitCode.IsNotRunning:
                     MessageBox.Show("سرویس متوقف است.");
                     break;
 
-                case Solmevel.ServiceProcess.InstallHelper.ExitCode.IsNotStopped:
+                case InstallHelper.ExitCode.IsNotStopped:
                     MessageBox.Show("سرویس در حال اجراست.");
                     break;
             }
