@@ -81,6 +81,19 @@ namespace TimaxDev
         }
 
         /// <summary>
+        /// Deletes every record the device holds.
+        /// </summary>
+        public CUDP.ResultCode ClearLogData(string ip, int port, bool lan, int timeout, int retry)
+        {
+            SimulatedDevice device = SimulatedDevice.Reach(ip, port);
+            if (device == null)
+                return CUDP.ResultCode.fail;
+            lock (device)
+                device.Records.Clear();
+            return CUDP.ResultCode.ok;
+        }
+
+        /// <summary>
         /// The device date in BCD: two-digit year, month, day (0x24, 0x03, 0x07 for 2024-03-07).
         /// </summary>
         public CUDP.ResultCode GetDate(string ip, int port, bool lan, int timeout, int retry, ref int year, ref int month, ref int day)

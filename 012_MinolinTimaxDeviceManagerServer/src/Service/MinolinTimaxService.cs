@@ -345,7 +345,36 @@ namespace Minolin.Timax.DeviceManager.Server.Service
         /// <returns>نتیجه عملیات</returns>
         public Task<OperationResultData> ClearLogs(int deviceID)
         {
-            return Task.FromResult(new OperationResultData { Result = OperationResult.Error });
+            return Task.Run(() =>
+            {
+                var device = Setting.Instance.Devices.FirstOrDefault(n => n.DeviceID == deviceID);
+                if (device != null && device.IPAddress != null)
+                {
+                    var result = CUDP.ResultCode.ok;
+                    prvDispatcher.Invoke(() =>
+                    {
+                        result = prvTimax.ClearLogData(device.IPAddress.Value.ToString(), TimaxPort,
+                            true, TimaxTimeout, TimaxRetry);
+                    });
+                    if (result == CUDP.ResultCode.ok)
+                    {
+                        return new OperationResultData { Result = OperationResult.Success };
+                    }
+                    device.ConnectionState = ConnectionState.Disconnected;
+                    this.Log(LoggingLevel.Verbose, ConvertResult(result, device.IPAddress.Value.ToString(), memberName: nameof(ClearLogs)));
+                    return new OperationResultData { Result = OperationResult.Error };
+                }
+                else if (device == null)
+                {
+                    this.Log(LoggingLevel.Verbose, $"Device by ID:{deviceID} Not Find");
+                    return new OperationResultData { Result = OperationResult.Error };
+                }
+                else
+                {
+                    this.Log(LoggingLevel.Verbose, $"Device by ID:{deviceID} Do not Have IP Address");
+                    return new OperationResultData { Result = OperationResult.Error };
+                }
+            });
         }
 
         /// <summary>
