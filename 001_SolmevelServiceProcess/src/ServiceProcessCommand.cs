@@ -111,9 +111,11 @@ namespace Solmevel.ServiceProcess
 			{
 					case "start":
 					sc.Start();
+					if (waitForDone) sc.WaitForStatus(ServiceControllerStatus.Running);
 					break;
 					case "stop":
 					sc.Stop();
+					if (waitForDone) sc.WaitForStatus(ServiceControllerStatus.Stopped);
 					break;
 				}
 			}
