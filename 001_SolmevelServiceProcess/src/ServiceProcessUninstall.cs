@@ -35,14 +35,6 @@ namespace Solmevel.ServiceProcess
                 arg = args.RequiredValues[0] as string;
             }
 
-            // A null or empty value stops before the installer runs and returns errorBaseCode + 2,
-            // e.g. base 100 gives 102.
-            if (string.IsNullOrEmpty(arg))
-            {
-                output.AppendLine(string.Format("Invalid argument provided value."));
-                return errorBaseCode + 2;
-            }
-
             try
             {
                 string appBase = AppDomain.CurrentDomain.BaseDirectory;
