@@ -48,7 +48,8 @@ return PickValue(result);
 } catch {
 if (FallBackItem != null) return PickValue(FallBackItem);
 if ((FallBackItemIndex > -1) && (FallBackItemIndex < IndexedItems.Count)) return PickValue(IndexedItems[FallBackItemIndex]);
-// For a reference T this passes null, so PickValue overrides that dereference the item throw here.
+// For a reference T there is no item to pick from, so null is returned without calling PickValue.
+if (default(T) == null) return null;
 return PickValue(default(T));
 }//catch
 }//Convert
