@@ -39,9 +39,13 @@ namespace Solmevel.Presentation
                 {
                     // Unhooks the count handler from the outgoing collection; OnPropertyChanged
                     // hooks the incoming one after the swap.
-                    SubItems.CollectionChanged -= SubItems_CollectionChanged;
+                    if (SubItems != null)
+                    {
+                        SubItems.CollectionChanged -= SubItems_CollectionChanged;
+                    }
                     // Seeds the list from the collection carried in the change arguments, then
                     // zeroes the count so the new collection can start it afresh.
+                    prvInternallySelected.Clear();
                     prvInternallySelected.AddRange(((ObservableCollection<T>)arg.Value).Where(n => n.InternallyIsSelected));
                     SelectedCount = 0;
                 }
@@ -70,9 +74,9 @@ namespace Solmevel.Presentation
                             {
                                 n.IsSelected = IsAllChecked.Value;
                             }
-                            // Set to the row count even when the box was cleared, so unchecking
-                            // every row leaves SelectedCount equal to SubItems.Count, not zero.
-                            SelectedCount = SubItems.Count;
+                            // Set to the row count when the box was checked, and to zero when it
+                            // was cleared.
+                            SelectedCount = IsAllChecked.Value ? SubItems.Count : 0;
                         }
                     }
                     else
@@ -107,8 +111,11 @@ namespace Solmevel.Presentation
             }
             else if(arg.PropertyName =="SubItems")
             {
-                // Assumes SubItems is not null here; setting it to null throws at this line.
-                SubItems.CollectionChanged += SubItems_CollectionChanged;
+                // Hooks the count handler only when a collection was assigned.
+                if (SubItems != null)
+                {
+                    SubItems.CollectionChanged += SubItems_CollectionChanged;
+                }
             }
             base.OnPropertyChanged(arg);
         }
