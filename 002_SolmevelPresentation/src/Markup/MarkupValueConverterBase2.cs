@@ -325,7 +325,7 @@ namespace Solmevel.Presentation.Markup
 			Type type = typeof(T);
 			if (String.IsNullOrEmpty(formatting) && type == typeof(DateTime))
 			{
-				formatting = "yyyy/dd/mm HH:MM:ss.ffffff";
+				formatting = "yyyy/dd/MM HH:mm:ss.ffffff";
 			}
 			// The format string is used only when it is non-empty and the value is IFormattable,
 			// with no provider, so the current culture applies.
