@@ -68,7 +68,7 @@ namespace Solmevel.Presentation
             if (TypeMethods.ContainsKey(type))
                 dic = TypeMethods[type];
             else
-                TypeMethods.Add(type, dic = type.GetMethods(BindingFlags.NonPublic |  BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.Public).ToDictionary(m=>m.Name , m=>m));
+                TypeMethods.Add(type, dic = type.GetMethods(BindingFlags.NonPublic |  BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.Public).GroupBy(m=>m.Name).ToDictionary(g=>g.Key , g=>g.First()));
             return dic;
         }
 
@@ -161,7 +161,7 @@ namespace Solmevel.Presentation
             // item2 is the outgoing item. It is unwired and the new item wired only if the veto
             // check passes.
             T item2 = this[index];
-            var arg = new NotifyCollectionChangingEventArgs(NotifyCollectionChangedAction.Replace, item2, item, index);
+            var arg = new NotifyCollectionChangingEventArgs(NotifyCollectionChangedAction.Replace, item, item2, index);
             OnNotifyCollectionChanging(arg);
             if (arg.Cancel)
                 return;
