@@ -89,9 +89,9 @@ namespace Solmevel.Presentation
             }
             else
             {
-                // Only methods declared on the runtime type itself; ToDictionary throws on
-                // overloads, because two methods share a name.
-                mets = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).ToDictionary(n => n.Name, m => m);
+                // Only methods declared on the runtime type itself; where several share a name,
+                // the first one returned is kept.
+                mets = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).GroupBy(n => n.Name).ToDictionary(g => g.Key, g => g.First());
 
                 TypeMethods.Add(type, mets);
             }
@@ -128,7 +128,7 @@ namespace Solmevel.Presentation
             if (monitor.Contains(arg.PropertyName))
             {
                 // A collection gets a handler on each current item and on its own changes; any
-                // other monitored value must implement INotifyPropertyChanged and be non-null.
+                // other non-null monitored value must implement INotifyPropertyChanged.
                 if (value is INotifyCollectionChanged)
                 {
                     ICollection collection = value as ICollection;
@@ -141,7 +141,7 @@ namespace Solmevel.Presentation
                     }
                     ((INotifyCollectionChanged)value).CollectionChanged += MonitoredCollectionChanged;
                 }
-                else
+                else if (value != null)
                 {
                     ((INotifyPropertyChanged)value).PropertyChanged += Item_PropertyChanged;
                 }
@@ -193,29 +193,28 @@ namespace Solmevel.Presentation
                 if (commandinvoker != null)
                 {
                     commandinvoker.ExecuteMethod -= Item_ExecuteMethod;
+                }
 
-                    List<string> monitor = GetMonitoredProperties(GetType());
+                List<string> monitor = GetMonitoredProperties(GetType());
 
-                    if (monitor.Contains(arg.PropertyName))
+                if (monitor.Contains(arg.PropertyName) && value != null)
+                {
+                    // The item handlers come off for any non-null old value.
+                    if (value is INotifyCollectionChanged)
                     {
-                        // The item handlers come off only when the old value is also a command
-                        // invoker.
-                        if (commandinvoker is INotifyCollectionChanged)
+                        ICollection collection = value as ICollection;
+                        if (collection.Count > 0)
                         {
-                            ICollection collection = commandinvoker as ICollection;
-                            if (collection.Count > 0)
+                            foreach (DataEntity ent in collection)
                             {
-                                foreach (DataEntity ent in collection)
-                                {
-                                    ent.PropertyChanged -= Item_PropertyChanged;
-                                }
+                                ent.PropertyChanged -= Item_PropertyChanged;
                             }
-                            ((INotifyCollectionChanged)commandinvoker).CollectionChanged -= MonitoredCollectionChanged;
                         }
-                        else
-                        {
-                            ((INotifyPropertyChanged)commandinvoker).PropertyChanged -= Item_PropertyChanged;
-                        }
+                        ((INotifyCollectionChanged)value).CollectionChanged -= MonitoredCollectionChanged;
+                    }
+                    else
+                    {
+                        ((INotifyPropertyChanged)value).PropertyChanged -= Item_PropertyChanged;
                     }
                 }
             }
@@ -330,8 +329,8 @@ namespace Solmevel.Presentation
             List<string> monitor = GetMonitoredProperties(GetType());
             foreach (string n in monitor)
             {
-                // Each monitored value is unhooked before the base reset; a null non-collection
-                // value throws here.
+                // Each monitored value is unhooked before the base reset; null values are
+                // skipped.
                 object value = GetValue(n);
 
                 if(value is INotifyCollectionChanged)
@@ -346,7 +345,7 @@ namespace Solmevel.Presentation
                     }
                     ((INotifyCollectionChanged)value).CollectionChanged -= MonitoredCollectionChanged;
                 }
-                else
+                else if (value != null)
                 {
                     ((INotifyPropertyChanged)value).PropertyChanged -= Item_PropertyChanged;
                 }
