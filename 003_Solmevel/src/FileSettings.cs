@@ -39,7 +39,8 @@ namespace Solmevel
             while (record != null)
             {
                 string[] valuePairs = record.Split(new[] { '=' }, 2);
-                dic.Add(valuePairs[0], valuePairs[1]);
+                if (valuePairs.Length == 2)
+                    dic.Add(valuePairs[0], valuePairs[1]);
                 record = stringReader.ReadLine();
             }
             return dic;
@@ -407,7 +408,8 @@ namespace Solmevel
             while (record != null)
             {
                 string[] valuePairs = record.Split(new[] { '=' }, 2);
-                dic.Add(valuePairs[0], valuePairs[1]);
+                if (valuePairs.Length == 2)
+                    dic.Add(valuePairs[0], valuePairs[1]);
                 record = stringReader.ReadLine();
             }
             return dic;
@@ -449,8 +451,7 @@ namespace Solmevel
 
             prvBinaryFormatter = new BinaryFormatter();
             this.prvOnline = online;
-            if (!online)
-                LoadData();
+            LoadData();
         }
 
         public void SaveData()
@@ -564,7 +565,7 @@ namespace Solmevel
         {
             StackFrame frame = new StackFrame(1);
             System.Reflection.MethodBase method = frame.GetMethod();
-            string name = method.Name.Split('_')[1];
+            string name = method.Name.Substring(method.Name.IndexOf('_') + 1);
             SetValue(name, value);
         }
 
@@ -573,7 +574,7 @@ namespace Solmevel
         {
             StackFrame frame = new StackFrame(1);
             System.Reflection.MethodBase method = frame.GetMethod();
-            string name = method.Name.Split('_')[1];
+            string name = method.Name.Substring(method.Name.IndexOf('_') + 1);
             return GetValue(name);
         }
         public void Rebuild()
