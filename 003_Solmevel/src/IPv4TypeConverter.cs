@@ -34,10 +34,11 @@ namespace Solmevel
                     case TypeCode.Int64:
                     case TypeCode.UInt32:
                     case TypeCode.UInt64:
+                        // Int32 values are taken bit for bit, matching ConvertTo. For the other types
                         // Convert.ToUInt32 throws OverflowException for values below zero or above
                         // uint.MaxValue, so only 0..4294967295 gets through. BitConverter gives
                         // the bytes in the machine's byte order.
-                        byte[] b = BitConverter.GetBytes(Convert.ToUInt32(value));
+                        byte[] b = BitConverter.GetBytes(value is int ? unchecked((uint)(int)value) : Convert.ToUInt32(value));
                         return new IPv4(b, true);
                     case TypeCode.String:
                         IPv4 ip;
