@@ -143,6 +143,7 @@ namespace Solmevel
                 {
                     if (segments[i] != "")
                     {
+                        if (i + k < 0 || i + k >= w.Length) { ip = new IPv6(); return false; }
                         if (!ushort.TryParse(segments[i], System.Globalization.NumberStyles.HexNumber, null, out w[i + k])) { ip = new IPv6(); return false; }
                     }
                     else if (i != 0 && k == 0)
