@@ -65,15 +65,14 @@ namespace Solmevel.Localization
             return GeneratePrivate(number.ToString(), format);
         }
         /// <summary>
-        /// For zero the else branch runs: short 0 gives the negative word followed by an empty
-        /// string, not the zero word. The same holds for sbyte and for byte/ushort 0, which return
-        /// empty.
+        /// Non-negative values go through GeneratePrivate, so zero gives the zero word. The same
+        /// holds for sbyte, byte and ushort.
         /// </summary>
         public static string Generate(short number, LetteredNumberFormat format)
         {
-            if (number > 0)
+            if (number >= 0)
             {
-                return SubBillion(number.ToString(), false, format);
+                return GeneratePrivate(number.ToString(), format);
             }
             else
             {
@@ -82,17 +81,17 @@ namespace Solmevel.Localization
         }
         public static string Generate(ushort number, LetteredNumberFormat format)
         {
-            return SubBillion(number.ToString(), false, format);
+            return GeneratePrivate(number.ToString(), format);
         }
         public static string Generate(byte number, LetteredNumberFormat format)
         {
-            return SubThouzand(number.ToString(), false, format);
+            return GeneratePrivate(number.ToString(), format);
         }
         public static string Generate(sbyte number, LetteredNumberFormat format)
         {
-            if (number > 0)
+            if (number >= 0)
             {
-                return SubThouzand(number.ToString(), false, format);
+                return GeneratePrivate(number.ToString(), format);
             }
             else
             {
@@ -191,9 +190,8 @@ namespace Solmevel.Localization
             // start 2: "12" billion, then "000000005".
             if (number.Length > 9)
             {
-                // When the length is a multiple of 9, start is 0 and the high part is "", so a
-                // full 18-digit number loses its top nine digits.
-                var start = number.Length % 9;
+                // The high part is everything before the lowest nine digits.
+                var start = number.Length - 9;
                 // An ordinal with an all-zero low part ends on the billion word itself, e.g. "the
                 // 2-billionth", so the lower groups are skipped.
                 if (int.Parse(number.Substring(start, 9)) == 0 && format != LetteredNumberFormat.Normal)
@@ -204,7 +202,7 @@ namespace Solmevel.Localization
                 }
                 else
                 {
-                    result = result + SubBillion(number.Substring(0, start), false, LetteredNumberFormat.Normal) + " " + billion + SubBillion(number.Substring(start, 9), true, LetteredNumberFormat.Normal);
+                    result = result + SubBillion(number.Substring(0, start), false, LetteredNumberFormat.Normal) + " " + billion + SubBillion(number.Substring(start, 9), true, format);
                 }
             }
             else
