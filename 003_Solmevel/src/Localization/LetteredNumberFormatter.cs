@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Solmevel.Localization
 {
@@ -12,7 +13,7 @@ namespace Solmevel.Localization
         {
             if (arg == null)
             {
-                throw new ArgumentNullException("arg");
+                return string.Empty;
             }
             var realFormat = LetteredNumberFormat.Normal;
             if (format == "DateSequential")
@@ -20,7 +21,16 @@ namespace Solmevel.Localization
             else if (format == "Sequential")
                 realFormat = LetteredNumberFormat.Sequential;
             // Convert.ToInt64 rounds fractions and throws for values outside long.
-            long number =(long) Convert.ToInt64(arg);
+            long number;
+            try
+            {
+                number = (long) Convert.ToInt64(arg);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException)
+            {
+                var formattable = arg as IFormattable;
+                return formattable != null ? formattable.ToString(format, CultureInfo.CurrentCulture) : arg.ToString();
+            }
             return LetterdNumber.Generate(number, realFormat);
         }
         public object GetFormat(Type formatType)
