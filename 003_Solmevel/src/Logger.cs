@@ -184,7 +184,10 @@ namespace Solmevel
             if (ofiles.Count > 0)
             {
                 var matches = ofiles.Select(n => FilePattern.Match(n))
-                                  .Where(n => n.Success)
+                                  .Where(n => n.Success
+                                              && Regex.IsMatch(n.Value,
+                                                               "^" + Regex.Escape(fileName.Substring(fileName.LastIndexOf('\\') + 1)) + @"_\d{4}(_\d{2}){5}(\-\-\-\d+)?\.log$",
+                                                               RegexOptions.IgnoreCase))
                                   .Select(n => new
                                   {
                                       match = n.Value,
