@@ -170,9 +170,9 @@ namespace Solmevel.OptionsManagement
                 }
             }
 
-            // When a row was just inserted, value is still null here, so conversion yields
-            // default(T) for reference and nullable types.
-            return GetParsedValue<T>(value);
+            // When a row was just inserted, value is still null here, so the default that was
+            // stored is returned directly.
+            return value == null ? defaultValue : GetParsedValue<T>(value);
         }
         public void SetOption(string name, object value)
         {
