@@ -285,7 +285,7 @@ namespace Solmevel.Serialization
 
                                 // A cell without "null" carries text, so Read moves onto that text
                                 // node, and reader.Value below holds the cell content.
-                                if (string.IsNullOrEmpty(isDBNull))
+                                if (string.IsNullOrEmpty(isDBNull) && !reader.IsEmptyElement)
                                 {
                                     reader.Read();
                                 }
@@ -343,9 +343,12 @@ namespace Solmevel.Serialization
                                     throw new NotSupportedException();
                                 }
 
-                                // This leaves the text node, or the empty null cell, so that
+                                // This leaves the text node, if there is one, so that
                                 // ReadToNextSibling can find the next col.
-                                reader.Read();
+                                if (reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement)
+                                {
+                                    reader.Read();
+                                }
                             }
                             while (reader.ReadToNextSibling("col"));
 
