@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Resources;
 
@@ -33,7 +34,18 @@ namespace Solmevel.Serialization
 
             // The schema file is read while the attribute is being constructed, which happens each
             // time the attribute is retrieved through reflection.
-            SchemaContent = File.ReadAllText(schemaUri);
+            Uri absoluteUri;
+            if (Uri.TryCreate(schemaUri, UriKind.Absolute, out absoluteUri))
+            {
+                using (WebClient client = new WebClient())
+                {
+                    SchemaContent = client.DownloadString(absoluteUri);
+                }
+            }
+            else
+            {
+                SchemaContent = File.ReadAllText(schemaUri);
+            }
         }
 
         /// <summary>
