@@ -62,11 +62,12 @@ namespace Solmevel.Serialization
             var settings = new XmlReaderSettings()
             {
                 IgnoreComments = true,
-                IgnoreWhitespace = true
+                IgnoreWhitespace = true,
+                ValidationType = ValidationType.Schema
             };
             // Schemas come only from the root type's attributes. Each SchemaContent is parsed and
             // added to the reader's schema set.
-            var schemas = profile.XmlSchemaRefrences;
+            var schemas = profile.XmlSchemaRefrences ?? new XmlSchemaReferenceAttribute[0];
             foreach (var item in schemas.Cast<XmlSchemaReferenceAttribute>())
             {
                 using (var textReaderSchema = new StringReader(item.SchemaContent))
@@ -98,9 +99,10 @@ namespace Solmevel.Serialization
             var settings = new XmlReaderSettings()
             {
                 IgnoreComments = true,
-                IgnoreWhitespace = true
+                IgnoreWhitespace = true,
+                ValidationType = ValidationType.Schema
             };
-            var schemas = profile.XmlSchemaRefrences;
+            var schemas = profile.XmlSchemaRefrences ?? new XmlSchemaReferenceAttribute[0];
             foreach (var item in schemas.Cast<XmlSchemaReferenceAttribute>())
             {
                 using (var textReader = new StringReader(item.SchemaContent))
@@ -311,15 +313,15 @@ namespace Solmevel.Serialization
                 writer.WriteStartElement(ElementName);
                 foreach (var item in prvXmlNamespaces)
                 {
-                    var xmlns = "xmlns";
-                    if (item.Prefix != null)
-                        xmlns += ":" + item.Prefix;
                     // Namespace declarations go only on the root element. A null prefix declares
                     // the default namespace.
-                    writer.WriteAttributeString(xmlns, item.Namespace);
+                    if (item.Prefix != null)
+                        writer.WriteAttributeString("xmlns", item.Prefix, "http://www.w3.org/2000/xmlns/", item.Namespace);
+                    else
+                        writer.WriteAttributeString("xmlns", item.Namespace);
                 }
-                // The root element is already open, so false stops a second start tag. elementName
-                // is not used when startElementAdded is false.
+                // The root element is already open, so true stops a second start tag. elementName
+                // is not used when startElementAdded is true.
                 WriteXml(writer, obj, ElementName, true, prvSerilizableAttribute, null);
                 writer.WriteEndElement();
             }
@@ -328,11 +330,12 @@ namespace Solmevel.Serialization
                 // Set before the null check so GetCustomFormatterParser can walk up to the calling
                 // profile even when this value is skipped. The root call passes null, which ends
                 // that walk.
-                Parent = parent;
+                if (parent != this)
+                    Parent = parent;
                 if (obj == null)
                     return;
 
-                if (startElementAdded)
+                if (!startElementAdded)
                     writer.WriteStartElement(elementName);
                 if (prvType.IsAbstract)
                 {
@@ -340,9 +343,9 @@ namespace Solmevel.Serialization
                     // abstract type. Otherwise First throws InvalidOperationException.
                     var t = obj.GetType();
                     var att = prvDerivedTypes.First(n => n.DerivedClassType == t);
-                    writer.WriteAttributeString("xsi:type", att.XmlSchemaType);
+                    writer.WriteAttributeString("xsi", "type", XmlSchema.InstanceNamespace, att.XmlSchemaType);
                     var profile = Create(t);
-                    // The derived profile gets null as its element name and false for
+                    // The derived profile gets null as its element name and true for
                     // startElementAdded, so its properties are written inside the element this
                     // call has already opened.
                     profile.WriteXml(writer, obj, null, true, propertyElement, this);
@@ -540,7 +543,7 @@ namespace Solmevel.Serialization
                             writer.WriteEndElement();
                     }
                 }
-                if (startElementAdded)
+                if (!startElementAdded)
                     writer.WriteEndElement();
             }
 
@@ -551,7 +554,8 @@ namespace Solmevel.Serialization
             }
             private object GetObject(XmlReader reader, object instance, IInstanceCreateor instanceCreator, string elementName, IListSpecific propertyElement, TypeProfile parent)
             {
-                Parent = parent;
+                if (parent != this)
+                    Parent = parent;
                 if (prvType.IsAbstract)
                 {
                     // The concrete type comes from the xsi:type attribute, which must match the
@@ -625,25 +629,12 @@ namespace Solmevel.Serialization
                         }
                         else
                         {
-                            // order is never raised inside this loop, so each pass applies only
-                            // attributes with Order 0. Those with a higher Order are set only by
-                            // the uint.MaxValue calls on the empty and element-free paths.
+                            // order is raised to each element's Order as it is read, so each pass
+                            // applies the attributes up to that Order. The rest are set after the
+                            // last child element.
                             uint order = 0;
                             while (reader.NodeType != XmlNodeType.EndElement)
                             {
-                                try
-                                {
-                                    // Attribute properties are set in step with the element
-                                    // sequence, so those with Order up to the current value are
-                                    // applied before each child element. With attributes of order
-                                    // 0 and 5 and order still 0, only the first is set on this
-                                    // pass.
-                                    UpdateAttributes(order, xatts, instance);
-                                }
-                                catch (Exception ex)
-                                {
-                                    throw new FormatException("Can not formet or parse. Element: '" + elementName + "'", ex);
-                                }
                                 // Every child element must map to an element property by its full
                                 // name. An unknown name makes First throw
                                 // InvalidOperationException rather than being skipped.
@@ -653,6 +644,20 @@ namespace Solmevel.Serialization
                                 // the same order may arrive in either sequence.
                                 if (order > entry.Value.Item2.Order)
                                     throw new InvalidOperationException(string.Concat("Invalid element order: '", reader.Name, "'"));
+                                order = (uint)entry.Value.Item2.Order;
+                                try
+                                {
+                                    // Attribute properties are set in step with the element
+                                    // sequence, so those with Order up to the current value are
+                                    // applied before each child element. With attributes of order
+                                    // 0 and 5 and an element of order 1, only the first is set on this
+                                    // pass.
+                                    UpdateAttributes(order, xatts, instance);
+                                }
+                                catch (Exception ex)
+                                {
+                                    throw new FormatException("Can not formet or parse. Element: '" + elementName + "'", ex);
+                                }
                                 var element = entry.Value.Item2 as XmlElementAttribute;
                                 if (element.FormatterParser != null)
                                 {
@@ -661,10 +666,10 @@ namespace Solmevel.Serialization
                                     {
                                         var val = element.FormatterParserInstance.Parse(element.Formatting, reader.Value, null);
                                         SetValue(entry.Key, instance, val);
-                                        // Read runs here even when the node was already the end
-                                        // tag, so an element with no text moves the reader one
-                                        // node too far before ReadEndElement.
-                                        reader.Read();
+                                        // Read runs only on a Text node, so an element with no
+                                        // text keeps ReadEndElement aligned.
+                                        if (reader.NodeType == XmlNodeType.Text)
+                                            reader.Read();
                                     }
                                     else
                                     {
@@ -682,7 +687,8 @@ namespace Solmevel.Serialization
                                         {
                                             var val = cfp.Parse(element.Formatting, reader.Value, null);
                                             SetValue(entry.Key, instance, val);
-                                            reader.Read();
+                                            if (reader.NodeType == XmlNodeType.Text)
+                                                reader.Read();
                                         }
                                         else
                                         {
@@ -733,6 +739,7 @@ namespace Solmevel.Serialization
                                                             if (GetValue(itemType, reader.Value, out val))
                                                             {
                                                                 list.Add(val);
+                                                                reader.Read();
                                                             }
                                                             else
                                                                 throw new InvalidOperationException("Can not convert '" + reader.Value + "' to type '" + itemType.AssemblyQualifiedName + "'");
@@ -796,13 +803,22 @@ namespace Solmevel.Serialization
                                                 if (entry.Value.Item1)
                                                     obj = entry.Key.GetValue(instance, null);
                                                 var o = profile.GetObject(reader, obj, instance as IInstanceCreateor, element.FullName, element, this);
-                                                // The value is assigned back even for read-only
-                                                // properties. Without a public setter, SetValue
+                                                // The value is assigned back only when a new
+                                                // instance was created. Without a public setter, SetValue
                                                 // reports this as InvalidOperationException.
-                                                SetValue(entry.Key, instance, o);
+                                                if (!ReferenceEquals(o, obj))
+                                                    SetValue(entry.Key, instance, o);
                                             }
                                     }
                                 }
+                            }
+                            try
+                            {
+                                UpdateAttributes(uint.MaxValue, xatts, instance);
+                            }
+                            catch (Exception ex)
+                            {
+                                throw new FormatException("Can not formet or parse. Element: '" + elementName + "'", ex);
                             }
                         }
                         if (prvContentAttribute != null)
@@ -863,6 +879,7 @@ namespace Solmevel.Serialization
                                         if (GetValue(prvItemType, reader.Value, out val))
                                         {
                                             list.Add(val);
+                                            reader.Read();
                                         }
                                         else
                                             throw new InvalidOperationException("Can not convert '" + reader.Value + "' to type '" + prvItemType.AssemblyQualifiedName + "'");
@@ -880,11 +897,10 @@ namespace Solmevel.Serialization
                                 var profile = Create(prvItemType);
                                 while (reader.NodeType != XmlNodeType.EndElement)
                                 {
-                                    // Items of a complex list are read under the item type's own
-                                    // element name, while WriteXml writes them under
-                                    // propertyElement.ItemFullName. The two match only when those
-                                    // names are equal.
-                                    var item = profile.GetObject(reader, null, instance as IInstanceCreateor, profile.ElementName, profile.prvSerilizableAttribute, this);
+                                    // Items of a complex list are read under
+                                    // propertyElement.ItemFullName, the name WriteXml writes them
+                                    // under.
+                                    var item = profile.GetObject(reader, null, instance as IInstanceCreateor, propertyElement.ItemFullName, profile.prvSerilizableAttribute, this);
                                     try
                                     {
                                         list.Add(item);
