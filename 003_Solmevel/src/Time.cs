@@ -117,10 +117,10 @@ namespace Solmevel {
 		/// </summary>
 		public static Time operator +(Time sh, TimeSpan span) {
 			int s = sh.prvSeconds + span.Seconds;
-			int m = sh.prvMinutes + span.Minutes + s / 60;
-			s %= 60;
-			int h = (sh.prvHours + span.Hours + m / 60) % 24;
-			m %= 60;
+			int m = sh.prvMinutes + span.Minutes + (s < 0 ? -1 : s / 60);
+			s = (s + 60) % 60;
+			int h = ((sh.prvHours + span.Hours + (m < 0 ? -1 : m / 60)) % 24 + 24) % 24;
+			m = (m + 60) % 60;
 			return new Time((byte)h, (byte)m, (byte)s);
 		}
 
