@@ -23,17 +23,17 @@ namespace Solmevel {
 			return( ( (IComparable<Version>)v1 ).CompareTo( v2 ) >= 0 );
 		}
 		public Version( uint high, uint low ) {
-			// The upper 16 bits of high become Minor and the lower 16 become Major; in low, the
-			// upper half is Revision and the lower is Build. For example, high 0x00020001 gives
+			// The upper 16 bits of high become Major and the lower 16 become Minor; in low, the
+			// upper half is Build and the lower is Revision. For example, high 0x00010002 gives
 			// Major 1, Minor 2.
-			this.prvMinor = (ushort)( ( high & 0xFFFF0000 ) >> 16 );
-			this.prvMajor = (ushort)( high & 0x0000FFFF );
-			this.prvRevision = (ushort)( ( low & 0xFFFF0000 ) >> 16 );
-			this.prvBuild = (ushort)( low & 0x0000FFFF );
+			this.prvMajor = (ushort)( ( high & 0xFFFF0000 ) >> 16 );
+			this.prvMinor = (ushort)( high & 0x0000FFFF );
+			this.prvBuild = (ushort)( ( low & 0xFFFF0000 ) >> 16 );
+			this.prvRevision = (ushort)( low & 0x0000FFFF );
 		}
 		public Version( ulong binary ) {
-			// This uses the same order as the (high, low) constructor, taken from one 64-bit
-			// value: Minor, Major, Revision, Build, from the top 16 bits down.
+			// This takes the parts from one 64-bit value in the order Minor, Major, Revision,
+			// Build, from the top 16 bits down.
 			this.prvMinor = (ushort)( ( binary & 0xFFFF000000000000 ) >> 48 );
 			this.prvMajor = (ushort)( ( binary & 0x0000FFFF00000000 ) >> 32 );
 			this.prvRevision = (ushort)( ( binary & 0x00000000FFFF0000 ) >> 16 );
