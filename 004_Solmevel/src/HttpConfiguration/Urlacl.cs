@@ -215,15 +215,15 @@ namespace Solmevel.HttpConfiguration
         {
             lock (LockObject)
             {
+                if (prvOutput == IntPtr.Zero)
+                {
+                    prvOutput = Marshal.AllocHGlobal(MAX_BUFFER_SIZE_8KB);
+                }
                 //First need to init Http
                 if (!IsHttpInitialized)
                 {
                     // Configuration mode is what the set, delete and query calls run under.
                     int Result = HttpInitialize(HttpVersion.Version_2_0, HttpInitOption.Configuration, IntPtr.Zero);
-                    if (prvOutput == IntPtr.Zero)
-                    {
-                        prvOutput = Marshal.AllocHGlobal(MAX_BUFFER_SIZE_8KB);
-                    }
                     if (Result == 0)
                     {
                         IsHttpInitialized = true;
@@ -244,7 +244,7 @@ namespace Solmevel.HttpConfiguration
 
 
     /// <summary>
-    /// Field order and Pack = 2 must match the native layouts these structs are marshalled to; Key
+    /// Field order and packing must match the native layouts these structs are marshalled to; Key
     /// and Param each hold one wide-string pointer.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 2)]
@@ -262,7 +262,7 @@ namespace Solmevel.HttpConfiguration
     /// <summary>
     /// Type, Key and Token must stay in this order for the native query.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 2)]
+    [StructLayout(LayoutKind.Sequential)]
     struct Query
     {
         [MarshalAs(UnmanagedType.I4)]
@@ -284,7 +284,7 @@ namespace Solmevel.HttpConfiguration
         public Param Param;
     }
 
-    [StructLayout(LayoutKind.Sequential, Pack = 2)]
+    [StructLayout(LayoutKind.Sequential)]
     struct Key
     {
         [MarshalAs(UnmanagedType.LPWStr)]
