@@ -181,7 +181,7 @@ namespace Solmevel.ServiceProcess
         public static void RunServiceCommand(Command command, Action<ExitCode> callback, string processName = null, Logger logger = null)
         {
             if (processName == null)
-                processName = AppDomain.CurrentDomain.FriendlyName;
+                processName = Process.GetCurrentProcess().MainModule.FileName;
 
             Process process = new Process();
             // Without EnableRaisingEvents, Exited never fires, so the callback and the Dispose

@@ -64,14 +64,14 @@ namespace Solmevel
                     }
                 }
 
-                var exeName = AppDomain.CurrentDomain.FriendlyName;
+                var exeName = Process.GetCurrentProcess().MainModule.FileName;
                 var arg = new StringBuilder();
                 if (args != null)
                 {
                     foreach (var item in args)
                     {
-                        // Each argument is added with one leading space and no quotes.
-                        arg.Append(" ").Append(item);
+                        // Each argument is added with one leading space, quoted when it needs it.
+                        arg.Append(" ").Append(QuoteArgument(item));
                     }
                 }
                 ProcessStartInfo startInfo = new ProcessStartInfo(exeName, arg.ToString());
@@ -87,6 +87,16 @@ namespace Solmevel
             }
             // Returns the rights of this process, not whether the elevated copy started.
             return IsAdmin;
+        }
+
+        private static string QuoteArgument(string value)
+        {
+            if (value.Length > 0 && value.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
+                return value;
+            // Backslashes before a quote or at the end are doubled, and quotes are escaped.
+            var escaped = Regex.Replace(value, @"(\\*)""", "$1$1\\\"");
+            escaped = Regex.Replace(escaped, @"(\\+)$", "$1$1");
+            return "\"" + escaped + "\"";
         }
 
         /// <summary>
