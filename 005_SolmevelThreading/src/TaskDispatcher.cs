@@ -23,8 +23,8 @@ namespace Solmevel.Threading
         private const uint WmInvoke = WmUser + 1;
 
         /// <summary>
-        /// Set by the dispatcher thread once it starts; until then it is zero and Stop would post
-        /// to that id.
+        /// Set by the dispatcher thread once it starts; until then it is zero and Stop keeps
+        /// retrying its post.
         /// </summary>
         private uint prvSystemThreadID;
 
@@ -143,8 +143,8 @@ namespace Solmevel.Threading
                     AsyncActionBase lpParams = null;
                     if (prvInvokeActions.TryDequeue(out lpParams))
                     {
-                        // An exception thrown by an action escapes the loop and ends the
-                        // dispatcher thread.
+                        // An exception thrown by an action queued from the dispatcher thread
+                        // itself escapes the loop and ends the dispatcher thread.
                         lpParams.Run();
                     }
                 }
@@ -206,12 +206,16 @@ namespace Solmevel.Threading
         {
             if (Thread.CurrentThread.ManagedThreadId != prvThread.ManagedThreadId)
             {
-                // The CAS guards the post, but the next line replaces the stored source with
-                // another instance.
-                if (Interlocked.CompareExchange(ref prvStopTaskCompletionSource, new TaskCompletionSource<bool>(), null) == null)
+                // The CAS guards the post; the source it stores is the one every caller gets.
+                TaskCompletionSource<bool> lpStopSource = new TaskCompletionSource<bool>();
+                if (Interlocked.CompareExchange(ref prvStopTaskCompletionSource, lpStopSource, null) == null)
                 {
-                    prvStopTaskCompletionSource = new TaskCompletionSource<bool>();
-                    PostThreadMessage(prvSystemThreadID, WmQuit, UIntPtr.Zero, UIntPtr.Zero);
+                    SpinWait spin = new SpinWait();
+                    // The thread id and its message queue exist only once the dispatcher thread has run.
+                    while (!PostThreadMessage(Volatile.Read(ref prvSystemThreadID), WmQuit, UIntPtr.Zero, UIntPtr.Zero) && prvThread.IsAlive)
+                    {
+                        spin.SpinOnce();
+                    }
                 }
             }
             else
@@ -258,11 +262,19 @@ namespace Solmevel.Threading
             }
 
             /// <summary>
-            /// If the action throws, the task is never completed and awaiting callers wait forever.
+            /// If the action throws, the task is faulted with the exception.
             /// </summary>
             public sealed override void Run()
             {
-                RunAction();
+                try
+                {
+                    RunAction();
+                }
+                catch (Exception ex) when (prvTaskCompletionSource != null)
+                {
+                    prvTaskCompletionSource.SetException(ex);
+                    return;
+                }
                 if (prvTaskCompletionSource != null)
                 {
                     prvTaskCompletionSource.SetResult(null);
@@ -411,7 +423,14 @@ namespace Solmevel.Threading
                 }
                 else
                 {
-                    prvTaskCompletionSource.SetResult(RunAction());
+                    try
+                    {
+                        prvTaskCompletionSource.SetResult(RunAction());
+                    }
+                    catch (Exception ex)
+                    {
+                        prvTaskCompletionSource.SetException(ex);
+                    }
                 }
             }
 
@@ -607,8 +626,12 @@ namespace Solmevel.Threading
 
             public override void Send(SendOrPostCallback d, object state)
             {
-                // Posted from the dispatcher thread the inner task is null, so Wait throws a
-                // NullReferenceException.
+                // On the dispatcher thread the callback runs inline.
+                if (!prvDispatcher.InvokeRequired)
+                {
+                    d(state);
+                    return;
+                }
                 prvDispatcher.InvokeAsync<object>(n => d(n), state).Wait();
             }
         }
