@@ -28,6 +28,7 @@ namespace Solmevel.Threading
         WaitHandle[] prvWaitHandles;
 
         volatile LinkState prvState;
+        int prvResetCount;
 
 
         public TransparentLink(int capacity)
@@ -89,10 +90,12 @@ namespace Solmevel.Threading
                 else
                 {
                     int lvCount;
+                    int lvResetCount;
                     QueueItemAvailableEventArgs<T> lpArgs = new QueueItemAvailableEventArgs<T>();
                     lock (((System.Collections.ICollection)prvQueue).SyncRoot)
                     {
                         lvCount = prvQueue.Count;
+                        lvResetCount = prvResetCount;
                         if (lvCount > 0)
                         {
                             lpArgs.Item = prvQueue.Peek();
@@ -111,9 +114,9 @@ namespace Solmevel.Threading
                         {
 
                             lvCount = prvQueue.Count;
-                            if (lvCount > 0)
+                            if (lvCount > 0 && lvResetCount == prvResetCount)
                             {
-                                // Removes the head even if Reset cleared and refilled the queue
+                                // Removes the head only if Reset did not clear the queue
                                 // during the handler call.
                                 prvQueue.Dequeue();
                             }
@@ -154,6 +157,9 @@ namespace Solmevel.Threading
                 {
                     // start
                     prvThread = new Thread(Queueing);
+                    // wait for a previous worker to leave its loop
+                    prvStoppedEvent.WaitOne();
+                    prvStoppedEvent.Reset();
                     prvExitEvent.Reset();
                     prvThread.Start();
                     lpResult = true;
@@ -188,8 +194,8 @@ namespace Solmevel.Threading
                     }
                     // signal thread to exit
                     prvExitEvent.Set();
-                    // Cleared at once, so Start may launch a new worker before the old one has
-                    // exited.
+                    // Cleared at once; Start waits for the old worker to exit before launching
+                    // a new one.
                     prvThread = null;
                 }
                 else
@@ -213,6 +219,7 @@ namespace Solmevel.Threading
             lock (((System.Collections.ICollection)prvQueue).SyncRoot)
             {
                 prvQueue.Clear();
+                prvResetCount++;
                 prvQueueHasItemEvent.Reset();
                 prvQueueEmptyEvent.Set();
             }
