@@ -107,9 +107,10 @@ namespace Solmevel.ServiceModel
         /// <remarks>The channel is set by <see cref="CreateCallBackChannel"/>.</remarks>
         public Icb CallBackChannel
         {
-            // Returns null until CreateCallBackChannel has been called in some operation.
+            // Inside an operation this is the channel of the caller served now; elsewhere it is the
+            // one CreateCallBackChannel stored last, or null until it has been called.
             get
-            { return prvCallBackChannel; }
+            { return OperationContext.Current != null ? OperationContext.Current.GetCallbackChannel<Icb>() : prvCallBackChannel; }
         }
 
 
@@ -120,7 +121,7 @@ namespace Solmevel.ServiceModel
             // Reads the channel of the caller whose operation is running now, so this must be
             // called inside a service operation; outside one, OperationContext.Current is null.
             // Each call replaces the stored channel, so in a singleton the last caller wins for
-            // every later use of CallBackChannel.
+            // every later use of CallBackChannel outside an operation.
             prvCallBackChannel = OperationContext.Current.GetCallbackChannel<Icb>();
         }
     }
