@@ -129,7 +129,7 @@ namespace Solmevel.Presentation.Controls
 				if (prvIsHiding) // in case Show is called while the control is already showing and is now hiding, cancel the hiding action
 				{
 					prvIsHiding = false;
-					prvHideStoryboard.Stop();
+					prvHideStoryboard.Stop(this);
 				}
 				else // if it's not hiding, show normally
 				{
@@ -229,7 +229,7 @@ namespace Solmevel.Presentation.Controls
 					else // if it's not showing, hide normally
 					{
 						prvIsHiding = true;
-						prvHideStoryboard.Begin(this);
+						prvHideStoryboard.Begin(this, true);
 					}
 				}
 			}
