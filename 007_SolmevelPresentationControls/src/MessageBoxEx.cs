@@ -198,8 +198,9 @@ namespace Solmevel.Presentation.Controls
                 return exWindow.Result;
             }
             // Reached only when an owner is given but has no presentation source; the dialog is
-            // then never shown and None is returned.
-            return MessageBoxExResult.None;
+            // then shown without an owner.
+            exWindow.ShowDialog();
+            return exWindow.Result;
         }
         /// <summary>
         /// The extra method of Window
@@ -223,8 +224,9 @@ namespace Solmevel.Presentation.Controls
                 exWindow.ShowDialog();
                 return exWindow.Result;
             }
-            // Reached when the owner exists but has no presentation source; the box is not shown.
-            return MessageBoxExResult.None;
+            // Reached when the owner exists but has no presentation source; the box is shown without an owner.
+            exWindow.ShowDialog();
+            return exWindow.Result;
         }
         /// <summary>
         /// The extra method of Window
@@ -248,8 +250,9 @@ namespace Solmevel.Presentation.Controls
                 exWindow.ShowDialog();
                 return exWindow.Result;
             }
-            // Same case: an owner with no presentation source returns None and shows nothing.
-            return MessageBoxExResult.None;
+            // Same case: an owner with no presentation source gives a box without an owner.
+            exWindow.ShowDialog();
+            return exWindow.Result;
         }
         /// <summary>
         /// The extra method of Window
@@ -273,8 +276,9 @@ namespace Solmevel.Presentation.Controls
                 exWindow.ShowDialog();
                 return exWindow.Result;
             }
-            // Same case: an owner that is not yet shown returns None without opening the box.
-            return MessageBoxExResult.None;
+            // Same case: an owner that is not yet shown gives a box without an owner.
+            exWindow.ShowDialog();
+            return exWindow.Result;
 
         }
         /// <summary>
@@ -303,7 +307,8 @@ namespace Solmevel.Presentation.Controls
             }
             // Reached for an owner that has no presentation source; the Parent argument plays no
             // part in this choice.
-            return MessageBoxExResult.None;
+            exWindow.ShowDialog();
+            return exWindow.Result;
 
         }
         /// <summary>
@@ -329,9 +334,10 @@ namespace Solmevel.Presentation.Controls
                 exWindow.ShowDialog();
                 return exWindow.Result;
             }
-            // Returns None without showing the box when the owner exists but has no presentation
+            // Shows the box without an owner when the owner exists but has no presentation
             // source.
-            return MessageBoxExResult.None;
+            exWindow.ShowDialog();
+            return exWindow.Result;
 
         }
         #endregion
