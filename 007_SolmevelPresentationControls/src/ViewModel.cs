@@ -55,7 +55,8 @@ namespace Solmevel.Presentation.Controls
         }
 
         /// <summary>
-        /// Values are joined as given. For example, server "srv", database "Db", user "sa" and
+        /// Values are joined as given, except that user name and password are quoted when they hold
+        /// characters that would end the value. For example, server "srv", database "Db", user "sa" and
         /// password "p" give "Data Source=srv;Initial Catalog=Db;User ID=sa;Password=p".
         /// forMetadata leaves out Initial Catalog.
         /// </summary>
@@ -72,9 +73,16 @@ namespace Solmevel.Presentation.Controls
             }
             else
             {
-                connectionString += "User ID=" + this.UserName + ";Password=" + password;
+                connectionString += "User ID=" + QuoteValue(this.UserName) + ";Password=" + QuoteValue(password);
             }
             return connectionString;
+        }
+
+        private static string QuoteValue(string value)
+        {
+            if (string.IsNullOrEmpty(value) || (value.IndexOfAny(new[] { ';', '=', '"', '\'' }) < 0 && value.Trim() == value))
+                return value;
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
         
         public FlowDirection FlowDirection
