@@ -71,14 +71,16 @@ namespace Minolin.Face.App
             closeMenuItem.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             closeMenuItem.Click += ExitToolStripMenuItem_Click;
             using (var stream = ResourceManager.GetStream("images/close.png"))
-                closeMenuItem.Image = SysImage.FromStream(stream);
+            using (var image = SysImage.FromStream(stream))
+                closeMenuItem.Image = new System.Drawing.Bitmap(image);
 
             windowMenuItem.ShowShortcutKeys = false;
             windowMenuItem.Text = "منوی اصلی";
             windowMenuItem.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             windowMenuItem.Click += WindowToolStripMenuItem_Click;
             using (var stream = ResourceManager.GetStream("images/window.png"))
-                windowMenuItem.Image = SysImage.FromStream(stream);
+            using (var image = SysImage.FromStream(stream))
+                windowMenuItem.Image = new System.Drawing.Bitmap(image);
             #endregion
 
             #region NotifyIcon
