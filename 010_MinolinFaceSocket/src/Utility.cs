@@ -85,12 +85,13 @@ namespace Minolin.Face.Socket
 		}
 
 		/// <summary>
-		/// Creates the per-thread commands when missing, or always when overrideThread is true. The
+		/// Creates the per-thread commands when missing, when built for the other provider, or always
+		/// when overrideThread is true. The
 		/// non-short-circuit | still tests both operands, which has no effect here.
 		/// </summary>
 		static void CheckCommands(bool overrideThread = false)
 		{
-			if (CheckCommandPrivate == null | overrideThread)
+			if (CheckCommandPrivate == null | overrideThread | (CheckCommandPrivate is OleDbCommand) != Settings.IsOleDb)
 			{
 				if (Settings.IsOleDb)
 				{
