@@ -179,7 +179,7 @@ namespace Minolin.Talrilia.Face
                         {
                             prvErrorItems.Add(new ErrorItemViewModel() { Title = Resources.Port, Description = Resources.InvalidPortNumber });
                         }
-                        else if (prvDevices.FirstOrDefault(n => n.IpAddress == IpAddress)?.Port == (int)Port)
+                        else if (prvDevices.Any(n => n.IpAddress == IpAddress && n.Port == (int)Port))
                         {
                             prvErrorItems.Add(new ErrorItemViewModel() { Title = Resources.IpAddress, Description = Resources.DuplicateIpAddress });
 
@@ -198,7 +198,7 @@ namespace Minolin.Talrilia.Face
                         {
                             prvErrorItems.Add(new ErrorItemViewModel() { Title = Resources.Port, Description = Resources.InvalidPortNumber });
                         }
-                        else if (prvDevices.FirstOrDefault(n => n.IpAddress == IpAddress)?.Port == (int)Port && prvDevices.First(n => n.IpAddress == IpAddress) != prvOriginal)
+                        else if (prvDevices.Any(n => n.IpAddress == IpAddress && n.Port == (int)Port && n != prvOriginal))
                         {
                             prvErrorItems.Add(new ErrorItemViewModel() { Title = Resources.IpAddress, Description = Resources.DuplicateIpAddress });
                         }
