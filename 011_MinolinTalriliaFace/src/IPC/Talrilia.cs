@@ -369,7 +369,9 @@ namespace Minolin.Talrilia.Face.IPC
                     }
                     catch (Exception ex)
                     {
+                        result = ActionResult.InternalError;
                         Program.Logger.AddLog("GetNewTraffics Exception", ex);
+                        EnableDevice();
                     }
                     Disconnect();
                 }
@@ -450,7 +452,9 @@ namespace Minolin.Talrilia.Face.IPC
                     }
                     catch (Exception ex)
                     {
+                        result = ActionResult.InternalError;
                         Program.Logger.AddLog("GetTraffics Exception", ex);
+                        EnableDevice();
                     }
                     Disconnect();
                 }
