@@ -179,7 +179,7 @@ namespace Minolin.Talrilia.Face
         /// </summary>
         private bool CanSetPasswordCommand()
         {
-            if (this.NewPassword != this.ConfirmPassword) //compare with confirmpassword
+            if (String.IsNullOrEmpty(this.NewPassword) || this.NewPassword != this.ConfirmPassword) //compare with confirmpassword
             {
                 if (!String.IsNullOrWhiteSpace(this.ConfirmPassword))
                     this.PasswordWarning = "Passwords don't match";
