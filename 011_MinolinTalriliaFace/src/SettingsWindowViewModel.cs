@@ -149,8 +149,8 @@ namespace Minolin.Talrilia.Face
                         Program.InternalData.TimesOfDay.Sort();
                         // Walks the sorted times; any gap of 5 minutes or less yields a negative
                         // sentinel that is carried to the end. E.g. 08:00, 08:04 fails; 08:00,
-                        // 08:06 passes. Aggregate throws on an empty list.
-                        if (Program.InternalData.TimesOfDay.Aggregate((s, n) =>
+                        // 08:06 passes, and so does an empty list.
+                        if (Program.InternalData.TimesOfDay.Count > 0 && Program.InternalData.TimesOfDay.Aggregate((s, n) =>
                         {
                             if (s.Ticks < 0)
                             {
