@@ -101,7 +101,7 @@ namespace Minolin.Timax.DeviceManager.Server.Common
                 TimeInsertCommandPrivate.Parameters.Add("@TrafficeTypeID", System.Data.SqlDbType.TinyInt);
 
                 TimeUpdateCommandPrivate = new SqlCommand(
-                    "UPDATE UserDailyInfo SET IsValid=0 FROM UserDailyInfo INNER JOIN [User] ON UserDailyInfo.UserID=[User].UserID WHERE CAST([User].UserID AS INT)=@UserID AND UserDailyInfo.[Date]=@Date"
+                    "UPDATE UserDailyInfo SET IsValid=0 FROM UserDailyInfo INNER JOIN [User] ON UserDailyInfo.UserID=[User].UserID WHERE CAST([User].PersonelCode AS INT)=@UserID AND UserDailyInfo.[Date]=@Date"
                     );
                 TimeUpdateCommandPrivate.CommandType = System.Data.CommandType.Text;
                 TimeUpdateCommandPrivate.Parameters.Add("@UserID", System.Data.SqlDbType.BigInt);
