@@ -49,7 +49,8 @@ namespace Minolin.Timax.DeviceManager.Server
             ExitToolStripMenuItem.Click += new EventHandler(ExitToolStripMenuItem_Click);
             using (UnmanagedMemoryStream ums = ResourceManager.GetStream("ui/images/close.png"))
             {
-                ExitToolStripMenuItem.Image = Image.FromStream(ums);
+                using (Image img = Image.FromStream(ums))
+                    ExitToolStripMenuItem.Image = new Bitmap(img);
             }
 
             WindowToolStripMenuItem.ShowShortcutKeys = false;
@@ -58,7 +59,8 @@ namespace Minolin.Timax.DeviceManager.Server
             WindowToolStripMenuItem.Click += new EventHandler(WindowToolStripMenuItem_Click);
             using (UnmanagedMemoryStream ums = ResourceManager.GetStream("ui/images/window.png"))
             {
-                WindowToolStripMenuItem.Image = Image.FromStream(ums);
+                using (Image img = Image.FromStream(ums))
+                    WindowToolStripMenuItem.Image = new Bitmap(img);
             }
 
             NotifyIcon = new NotifyIcon();
