@@ -7,7 +7,7 @@ namespace Minolin.Timax.DeviceManager.Server
     public class TTraffic
     {
         static CultureInfo PrvCultureInfo = new CultureInfo("en");
-        static Regex sTimaxTrafficFormat = new Regex("(\"UNIC=(?<TrafficID>\\d*)\",)?\"(?<UserID>\\d+)\",\"(?<Time>[\\d:]+)\",\"(?<Date>[\\d/]+)\",\"(?<TrfficType>[\\dABCDEF]+)\",\"(?<TrafficMode>[\\dABCDEF]+)\"(,\"(?<DeviceIP>[\\d\\.]+))?\"(,\"(?<IsMarked>marked|unmarked)\")?", RegexOptions.IgnoreCase);
+        static Regex sTimaxTrafficFormat = new Regex("(\"UNIC=(?<TrafficID>\\d*)\",)?\"(?<UserID>\\d+)\",\"(?<Time>[\\d:]+)\",\"(?<Date>[\\d/]+)\",\"(?<TrfficType>[\\dABCDEF]+)\",\"(?<TrafficMode>[\\dABCDEF]+)\"(,\"(?<DeviceIP>[\\d\\.]+)\")?(,\"(?<IsMarked>marked|unmarked)\")?", RegexOptions.IgnoreCase);
         
         Match prvMatch;
         public TTraffic(string TrafficData)
