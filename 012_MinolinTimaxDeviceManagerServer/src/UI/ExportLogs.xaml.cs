@@ -215,6 +215,7 @@ namespace Minolin.Timax.DeviceManager.Server.UI
 						this.prvViewModel.StatusMessage = "خطای ناشناخته.";
 						this.Log(LoggingLevel.Error, "Error:", ex);
 					}
+					this.prvViewModel.NoProgress = true;
 				}
 			}
 			else
