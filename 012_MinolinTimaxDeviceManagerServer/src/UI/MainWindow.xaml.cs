@@ -126,7 +126,17 @@ namespace Minolin.Timax.DeviceManager.Server.UI
             {
                 device.Progress = 20;
                 device.Operation = "در حال ارسال به پایگاه داده...";
-                await ExportToDatabase(device, trafficResult.Count);
+                try
+                {
+                    await ExportToDatabase(device, trafficResult.Count);
+                }
+                catch (Exception ex)
+                {
+                    device.InProgress = Visibility.Collapsed;
+                    device.Operation = "خطا در ارسال به پایگاه داده.";
+                    device.Progress = 0;
+                    this.Log(LoggingLevel.Error, "Export To Database.", ex);
+                }
             }
             else
             {
@@ -293,7 +303,7 @@ namespace Minolin.Timax.DeviceManager.Server.UI
             uxServiceMenuItem.IsEnabled = false;
             // Starts this same executable again with /Stop. The service menu stays disabled until
             // the next timer tick finds the service and enables it again.
-            prvServiceManager.StartInfo = new ProcessStartInfo(AppDomain.CurrentDomain.FriendlyName, "/Stop");
+            prvServiceManager.StartInfo = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "/Stop");
             try
             {
                 prvServiceManager.Start();
@@ -311,7 +321,7 @@ namespace Minolin.Timax.DeviceManager.Server.UI
             uxServiceMenuItem.IsEnabled = false;
             // Starts this same executable again with /Start. The service menu is re-enabled on the
             // next timer tick, as with stop.
-            prvServiceManager.StartInfo = new ProcessStartInfo(AppDomain.CurrentDomain.FriendlyName, "/Start");
+            prvServiceManager.StartInfo = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "/Start");
             try
             {
                 prvServiceManager.Start();
@@ -436,7 +446,7 @@ namespace Minolin.Timax.DeviceManager.Server.UI
                         catch (Exception ex)
                         {
                             this.Log(LoggingLevel.Error, "Time Database connection faild:", ex);
-                            return;
+                            throw;
                         }
                         transCenter = connCenter.BeginTransaction();
                     }
@@ -456,7 +466,7 @@ namespace Minolin.Timax.DeviceManager.Server.UI
                             {
                                 connCenter.Close();
                             }
-                            return;
+                            throw;
                         }
                         transTime = connTime.BeginTransaction();
                     }
@@ -587,7 +597,17 @@ namespace Minolin.Timax.DeviceManager.Server.UI
                     {
                         item.Operation = "در حال حذف ترددها...";
                         // Devices are cleared one at a time, each awaited before the next.
-                        OperationResultData result1 = await prvClient.ClientChannel.ClearLogs(item.DeviceID.Value);
+                        OperationResultData result1;
+                        try
+                        {
+                            result1 = await prvClient.ClientChannel.ClearLogs(item.DeviceID.Value);
+                        }
+                        catch (Exception ex)
+                        {
+                            this.Log(LoggingLevel.Error, "Clear logs.", ex);
+                            item.Operation = "خطای ارتباط با دستگاه";
+                            continue;
+                        }
                         if (result1.Result == OperationResult.Success)
                         {
                             item.Operation = "ترددها حذف گردید.";
