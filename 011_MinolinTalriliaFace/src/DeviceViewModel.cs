@@ -214,7 +214,7 @@ namespace Minolin.Talrilia.Face
             // stays hidden.
             if (prvErrorItems.Count > 0)
             {
-                ErrorItems = prvErrorItems;
+                ErrorItems = new List<ErrorItemViewModel>(prvErrorItems);
             }
 
             return (prvErrorItems.Count == 0);

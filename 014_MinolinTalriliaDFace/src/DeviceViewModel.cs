@@ -261,7 +261,7 @@ namespace Minolin.Talrilia.DFace
             // closes then.
             if(prvErrorItems.Count > 0)
             {
-                ErrorItems = prvErrorItems;
+                ErrorItems = new List<ErrorItemViewModel>(prvErrorItems);
             }
 
             return prvErrorItems.Count == 0;

@@ -246,7 +246,7 @@ namespace Minolin.Talrilia.Fingerprint
             // ErrorVisibility show the panel.
             if (prvErrorItems.Count > 0)
             {
-                ErrorItems = prvErrorItems;
+                ErrorItems = new List<ErrorItemViewModel>(prvErrorItems);
             }
             return prvErrorItems.Count == 0;
         }
