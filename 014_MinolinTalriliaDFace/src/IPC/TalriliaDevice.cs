@@ -171,7 +171,9 @@ namespace Minolin.Talrilia.DFace.IPC
                     }
                     catch (Exception ex)
                     {
+                        result = ActionResult.InternalError;
                         Program.Logger.AddLog("ClearLogs Exception", ex, LoggingLevel.Critical);
+                        CloseAfterException();
                     }
                 }
 
@@ -227,6 +229,7 @@ namespace Minolin.Talrilia.DFace.IPC
                     {
                         result = ActionResult.InternalError;
                         Program.Logger.AddLog("GetDateTime Exception", ex, LoggingLevel.Critical);
+                        CloseAfterException();
                     }
                 }
 
@@ -288,13 +291,15 @@ namespace Minolin.Talrilia.DFace.IPC
                                     Program.Logger.AddLog($"ReadGeneralLogData Error({GetLastError()}).", LoggingLevel.Critical);
                                 }
                                 EnableDevice();
-                                Disconnect();
                             }
+                            Disconnect();
                         }
                     }
                     catch (Exception ex)
                     {
+                        result = ActionResult.InternalError;
                         Program.Logger.AddLog("GetNewTraffics Exception", ex, LoggingLevel.Critical);
+                        CloseAfterException();
                     }
                 }
 
@@ -369,13 +374,15 @@ namespace Minolin.Talrilia.DFace.IPC
                                 }
                                 EnableDevice();
                                 Program.Logger.AddLog("GetTraffics Network EnableDevice", LoggingLevel.Critical);
-                                Disconnect();
                             }
+                            Disconnect();
                         }
                     }
                     catch (Exception ex)
                     {
+                        result = ActionResult.InternalError;
                         Program.Logger.AddLog("GetTraffics Exception", ex, LoggingLevel.Critical);
+                        CloseAfterException();
                     }
                 }
 
@@ -420,7 +427,9 @@ namespace Minolin.Talrilia.DFace.IPC
                     }
                     catch (Exception ex)
                     {
+                        result = ActionResult.InternalError;
                         Program.Logger.AddLog("SetDateTimeToCurrent Exception", ex, LoggingLevel.Critical);
+                        CloseAfterException();
                     }
                 }
 
@@ -460,6 +469,31 @@ namespace Minolin.Talrilia.DFace.IPC
             }
             prvHandelInternal = HandleIn;
             return result;
+        }
+
+        private void CloseAfterException()
+        {
+            if (prvHandelInternal == 0)
+            {
+                return;
+            }
+            try
+            {
+                EnableDevice();
+            }
+            catch (Exception ex)
+            {
+                Program.Logger.AddLog("EnableDevice Exception", ex, LoggingLevel.Critical);
+            }
+            try
+            {
+                Disconnect();
+            }
+            catch (Exception ex)
+            {
+                Program.Logger.AddLog("Disconnect Exception", ex, LoggingLevel.Critical);
+            }
+            prvHandelInternal = 0;
         }
 
         private void Disconnect()
