@@ -70,7 +70,16 @@ namespace Minolin.Talrilia.DFace.Service
                             ReceiveDateTime = DateTime.Now
                         };
                         Minolin.Talrilia.DFace.IPC.TalriliaDevice.InitializeTraffic(att, nBegin, nEnrollNum);
-                        trafficAvailable(att);
+                        try
+                        {
+                            trafficAvailable(att);
+                        }
+                        catch
+                        {
+                            TalriliaSDK.EnableDevice(nRet, 1);
+                            TalriliaSDK.Disconnect(nRet);
+                            throw;
+                        }
                     }
                 }
                 else
@@ -133,7 +142,16 @@ namespace Minolin.Talrilia.DFace.Service
                             ReceiveDateTime = DateTime.Now
                         };
                         Minolin.Talrilia.DFace.IPC.TalriliaDevice.InitializeTraffic(att, nBegin, nEnrollNum);
-                        trafficAvailable(att);
+                        try
+                        {
+                            trafficAvailable(att);
+                        }
+                        catch
+                        {
+                            TalriliaSDK.EnableDevice(nRet, 1);
+                            TalriliaSDK.Disconnect(nRet);
+                            throw;
+                        }
                     }
                 }
                 else
