@@ -52,6 +52,7 @@ namespace Minolin.Talrilia.Face
             // Polls the installed-service list once a second.
             prvTimer.Interval = new TimeSpan(0, 0, 1);
             prvTimer.Start();
+            prvWin.Closed += (s, e) => prvTimer.Stop();
         }
 
         private void PrvTimer_Tick(object sender, EventArgs e)

@@ -54,6 +54,7 @@ namespace Minolin.Talrilia.DFace
             prvTimer.Tick += PrvTimer_Tick;
             prvTimer.Interval = new TimeSpan(0, 0, 1);
             prvTimer.Start();
+            prvSettingsWindow.Closed += (s, e) => prvTimer.Stop();
         }
         private DispatcherTimer prvTimer;
         /// <summary>
