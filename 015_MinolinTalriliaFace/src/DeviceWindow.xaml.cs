@@ -150,9 +150,9 @@ namespace Minolin.Talrilia.Face
 
         bool Validate()
         {
-            // The same list instance is reused, so ErrorItems holds the same object after a later
-            // run; binding may not refresh unless the property is set again.
-            prvErrorItems.Clear();
+            // A new list instance is built on each run, so setting ErrorItems always hands the
+            // binding a different object and the panel refreshes.
+            prvErrorItems = new List<ErrorItemViewModel>();
             if (ID == null || ID == 0)
             {
                 prvErrorItems.Add(new ErrorItemViewModel()
