@@ -69,11 +69,19 @@ namespace Minolin.Talrilia.Face.IPC
 
             DispatcherPrivate.BeginInvoke(new Action<object>((n) =>
             {
-                PingReply result = prvPing.Send(prvDeviceEntity.IpAddress.ToString());
-                // Every device operation reads this flag and skips the TCP session when the last
-                // ping failed; it stays false until the first ping, about 2000 ms after
-                // construction.
-                prvConnectionState = (result.Status == IPStatus.Success);
+                try
+                {
+                    PingReply result = prvPing.Send(prvDeviceEntity.IpAddress.ToString());
+                    // Every device operation reads this flag and skips the TCP session when the last
+                    // ping failed; it stays false until the first ping, about 2000 ms after
+                    // construction.
+                    prvConnectionState = (result.Status == IPStatus.Success);
+                }
+                catch (PingException ex)
+                {
+                    prvConnectionState = false;
+                    Program.Logger.AddLog("Ping Exception", ex, LoggingLevel.Trace);
+                }
                 // Raised on the private queue thread, not on the UI dispatcher like the other
                 // events.
                 OnConnectionStateChanged(this, new OnConnectionStateChangedEventArgs(prvDeviceEntity.ID, prvConnectionState));
@@ -300,7 +308,9 @@ namespace Minolin.Talrilia.Face.IPC
                     }
                     catch (Exception e)
                     {
+                        result = ActionResult.InternalError;
                         Program.Logger.AddLog("GetNewTraffics Exception", e, LoggingLevel.Trace);
+                        EnableDevice();
                     }
 
                     Disconnect();
@@ -372,7 +382,9 @@ namespace Minolin.Talrilia.Face.IPC
                     }
                     catch (Exception e)
                     {
+                        result = ActionResult.InternalError;
                         Program.Logger.AddLog("GetTraffics Exception", e, LoggingLevel.Trace);
+                        EnableDevice();
                     }
 
                     Disconnect();
