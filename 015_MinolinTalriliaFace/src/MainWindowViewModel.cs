@@ -105,10 +105,9 @@ namespace Minolin.Talrilia.Face
             if (e.Result == ActionResult.Success)
             {
                 var traffics = ToTimax(e.Traffics);
-                // The file is opened fresh for each device, so each completed device overwrites
-                // the file written by the one before; only the last successful device's records
-                // remain.
-                using (var sw = new StreamWriter(prvFileName))
+                // The first successful device of a download creates the file; each following
+                // device appends its records to it.
+                using (var sw = new StreamWriter(prvFileName, prvAppendToFile))
                 {
                     foreach (var traffic in traffics)
                     {
@@ -116,6 +115,7 @@ namespace Minolin.Talrilia.Face
                     }
                     sw.Flush();
                 }
+                prvAppendToFile = true;
 
                 list[0].Operation = Resources.Done;
             }
@@ -282,6 +282,7 @@ namespace Minolin.Talrilia.Face
             // Stored in a field because the completion handler writes the file later; starting
             // another download before this one ends redirects the remaining writes.
             prvFileName = dateWindow.FileName;
+            prvAppendToFile = false;
             var list = SelectedDevices.Where(n => !n.InProgress).ToList();
             if (list.Count > 0)
             {
@@ -458,6 +459,8 @@ namespace Minolin.Talrilia.Face
         }
 
         private string prvFileName;
+
+        private bool prvAppendToFile;
 
         private void GetTime()
         {
