@@ -104,10 +104,18 @@ namespace Minolin.Talrilia.Fingerprint.IPC
 			if (OnConnectionStateChanged != null)
 				DispatcherPrivate.BeginInvoke(new Action<Object>(n =>
 				{
-					PingReply reply = prvPing.Send(prvDeviceEntity.IpAddress.ToString());
-					// This cached flag is what every operation checks before it touches the
-					// device.
-					prvConnectionState = reply.Status == IPStatus.Success;
+					try
+					{
+						PingReply reply = prvPing.Send(prvDeviceEntity.IpAddress.ToString());
+						// This cached flag is what every operation checks before it touches the
+						// device.
+						prvConnectionState = reply.Status == IPStatus.Success;
+					}
+					catch (PingException ex)
+					{
+						prvConnectionState = false;
+						Program.Logger.AddLog("Ping Exception", ex);
+					}
 
 					OnConnectionStateChanged(
 						this,
@@ -168,23 +176,30 @@ namespace Minolin.Talrilia.Fingerprint.IPC
 							error = DisableDevice();
 							if (error == ActionResult.Success)
 							{
-								if (prvTalrilia.EmptyGeneralLogData((Int32)prvDeviceEntity.ID) == false)
+								try
 								{
-									error = ActionResult.InternalError;
-									Program.Logger.AddLog(String.Format("EmptyGeneralLogData Error({0}).", GetLastError()));
+									if (prvTalrilia.EmptyGeneralLogData((Int32)prvDeviceEntity.ID) == false)
+									{
+										error = ActionResult.InternalError;
+										Program.Logger.AddLog(String.Format("EmptyGeneralLogData Error({0}).", GetLastError()));
+									}
 								}
-
-								// The clock is unlocked even when the clear failed, so it is not
-								// left unusable.
-								EnableDevice();
+								finally
+								{
+									// The clock is unlocked even when the clear failed, so it is not
+									// left unusable.
+									EnableDevice();
+								}
 							}
 						}
-
-						Disconnect();
 					}
 					catch (Exception ex)
 					{
 						Program.Logger.AddLog("ClearLogs Exception", ex);
+					}
+					finally
+					{
+						Disconnect();
 					}
 				}
 
@@ -305,12 +320,14 @@ namespace Minolin.Talrilia.Fingerprint.IPC
 								}
 
 								EnableDevice();
-								Disconnect();
 							}
+
+							Disconnect();
 						}
 					}
 					catch (Exception ex)
 					{
+						error = ActionResult.InternalError;
 						Program.Logger.AddLog("GetNewTraffics Exception", ex);
 					}
 				}
@@ -380,12 +397,14 @@ namespace Minolin.Talrilia.Fingerprint.IPC
 								}
 								EnableDevice();
 								Program.Logger.AddLog("GetTraffics Network EnableDevice");
-								Disconnect();
 							}
+
+							Disconnect();
 						}
 					}
 					catch (Exception ex)
 					{
+						error = ActionResult.InternalError;
 						Program.Logger.AddLog("GetTraffics Exception", ex);
 					}
 				}
