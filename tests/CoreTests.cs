@@ -61,6 +61,7 @@ namespace Minolin.Tests
             Assert.Equal(ip, (IPv4)converter.ConvertFrom(0xC0A80015u));
             Assert.Equal(ip, (IPv4)converter.ConvertFrom("192.168.0.21"));
             Assert.Equal((int)-1062731755, converter.ConvertTo(ip, typeof(int)));
+            Assert.Equal(ip, (IPv4)converter.ConvertFrom(-1062731755));
             Assert.True((IPv4?)ip == IPv4.Parse("192.168.000.21"));
         }
 
@@ -89,6 +90,7 @@ namespace Minolin.Tests
             Assert.Equal("1:0:2::", IPv6.Reformat("1:0:2:0:0:0:0:0"));
             Assert.Throws<FormatException>(() => IPv6.Parse("1::2::3"));
             Assert.False(IPv6.TryParse("1::2::3", out _));
+            Assert.False(IPv6.TryParse("1:2:3:4:5:6:7:8:9", out _));
         }
     }
 

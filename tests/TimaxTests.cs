@@ -54,6 +54,9 @@ namespace Minolin.Tests
             Assert.Null(bare.TrafficID);
             Assert.False(bare.IsMark);
             Assert.Equal(1024, bare.UserID);
+            var noIP = new TTraffic(Line("7", "marked").Replace(",\"192.168.1.20\"", ""));
+            Assert.Equal(1024, noIP.UserID);
+            Assert.True(noIP.IsMark);
         }
 
         [Fact]
