@@ -61,7 +61,7 @@ namespace Minolin.Face.Service {
                 // The next run is armed before this run starts, as a one-shot timer (period -1),
                 // so a slow or failing sync does not push the schedule back, and a run that is
                 // still going can overlap the next one.
-                prvTimer.Change(xNext, -1L);
+                prvTimer.Change(xNext, Timeout.Infinite);
                 Program.Logger.AddLog("Starting Scheduled Task.", Solmevel.LoggingLevel.Normal);
                 if (prvSettings.IsOleDb) {
                     xConn = new OleDbConnection(prvSettings.GetConnectionString(false));
@@ -178,7 +178,7 @@ namespace Minolin.Face.Service {
                 // for example 30 gives a due time of 30000 ms.
                 if (Face.Service.Properties.Settings.Default.ExportType > 0) {
                     if (Face.Service.Properties.Settings.Default.OnlineAttendancePeriod > 0) {
-                        prvLogTimer.Change(Face.Service.Properties.Settings.Default.OnlineAttendancePeriod * 1000, -1);
+                        prvLogTimer.Change(Face.Service.Properties.Settings.Default.OnlineAttendancePeriod * 1000, Timeout.Infinite);
                     }
                 }
             }
@@ -200,7 +200,7 @@ namespace Minolin.Face.Service {
                 try {
                     // A bad schedule (for example an empty TimesOfTheDay or WeekPeriod) throws
                     // here and leaves the scheduler off without stopping the service.
-                    prvTimer.Change(GetNextSchedule(), -1);
+                    prvTimer.Change(GetNextSchedule(), Timeout.Infinite);
                 } catch (Exception ex) {
                     Program.Logger.AddLog("Loading Settings Failed", ex, Solmevel.LoggingLevel.Normal);
                 }
@@ -266,7 +266,7 @@ namespace Minolin.Face.Service {
                 xConn.Open();
             } catch (Exception ex) {
                 Program.Logger.AddLog("Connection for online text log failed", ex, Solmevel.LoggingLevel.Normal);
-                prvLogTimer.Change(Face.Service.Properties.Settings.Default.OnlineAttendancePeriod * 1000, -1);
+                prvLogTimer.Change(Face.Service.Properties.Settings.Default.OnlineAttendancePeriod * 1000, Timeout.Infinite);
                 return;
             }
             try {
@@ -286,7 +286,7 @@ namespace Minolin.Face.Service {
             } finally {
                 xConn.Close();
             }
-            prvLogTimer.Change(Face.Service.Properties.Settings.Default.OnlineAttendancePeriod * 1000, -1);
+            prvLogTimer.Change(Face.Service.Properties.Settings.Default.OnlineAttendancePeriod * 1000, Timeout.Infinite);
         }
 
         private void AddTextLog(DataRow row) {

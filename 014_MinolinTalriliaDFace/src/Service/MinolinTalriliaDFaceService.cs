@@ -105,7 +105,7 @@ namespace Minolin.Talrilia.DFace.Service
                 prvTrafficSchedulingTimer = new Timer(new TimerCallback(TrafficSchedulingTimerCallback));
                 // A due time with period -1 makes a one-shot timer; the callback re-arms it after
                 // each pass.
-                prvTrafficSchedulingTimer.Change(GetNextTimer(), -1);
+                prvTrafficSchedulingTimer.Change(GetNextTimer(), Timeout.Infinite);
             }
         }
 
@@ -149,7 +149,7 @@ namespace Minolin.Talrilia.DFace.Service
                 }
                 // Re-armed only after the pass ends, so the next delay counts from the end of this
                 // pass and scheduled passes do not overlap.
-                prvTrafficSchedulingTimer.Change(GetNextTimer(), -1);
+                prvTrafficSchedulingTimer.Change(GetNextTimer(), Timeout.Infinite);
             }), null);
         }
 

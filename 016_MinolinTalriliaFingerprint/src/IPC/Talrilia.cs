@@ -125,7 +125,7 @@ namespace Minolin.Talrilia.Fingerprint.IPC
 					// reports once more.
 					if (prvIsStopTimer == false)
 					{
-						prvTimer.Change(prvInterval, -1);
+						prvTimer.Change(prvInterval, Timeout.Infinite);
 					}
 				}), state);
 		}
