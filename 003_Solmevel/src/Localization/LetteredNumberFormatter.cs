@@ -24,7 +24,7 @@ namespace Solmevel.Localization
             long number;
             try
             {
-                number = (long) Convert.ToInt64(arg);
+                number = Convert.ToInt64(arg);
             }
             catch (Exception ex) when (ex is FormatException || ex is InvalidCastException)
             {
