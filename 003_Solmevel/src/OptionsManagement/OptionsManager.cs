@@ -85,8 +85,7 @@ namespace Solmevel.OptionsManagement
         /// </summary>
         public T GetOption<T>(string name, bool create)
         {
-            // Placeholder only; it is always replaced by the ExecuteScalar result before use.
-            var value = new object(); ;
+            object value;
 
             var defaultValue = default(T);
             var cmd = GetSelectCommand();
