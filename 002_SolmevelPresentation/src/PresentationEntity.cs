@@ -197,25 +197,10 @@ namespace Solmevel.Presentation
 
                 List<string> monitor = GetMonitoredProperties(GetType());
 
-                if (monitor.Contains(arg.PropertyName) && value != null)
+                // The item handlers come off for any non-null old value.
+                if (monitor.Contains(arg.PropertyName))
                 {
-                    // The item handlers come off for any non-null old value.
-                    if (value is INotifyCollectionChanged)
-                    {
-                        ICollection collection = value as ICollection;
-                        if (collection.Count > 0)
-                        {
-                            foreach (DataEntity ent in collection)
-                            {
-                                ent.PropertyChanged -= Item_PropertyChanged;
-                            }
-                        }
-                        ((INotifyCollectionChanged)value).CollectionChanged -= MonitoredCollectionChanged;
-                    }
-                    else
-                    {
-                        ((INotifyPropertyChanged)value).PropertyChanged -= Item_PropertyChanged;
-                    }
+                    UnhookMonitoredValue(value);
                 }
             }
             else
@@ -329,29 +314,35 @@ namespace Solmevel.Presentation
             List<string> monitor = GetMonitoredProperties(GetType());
             foreach (string n in monitor)
             {
-                // Each monitored value is unhooked before the base reset; null values are
-                // skipped.
-                object value = GetValue(n);
-
-                if(value is INotifyCollectionChanged)
-                {
-                    ICollection collection = value as ICollection;
-                    if(collection.Count > 0)
-                    {
-                        foreach(DataEntity de in collection)
-                        {
-                            de.PropertyChanged -= Item_PropertyChanged;
-                        }
-                    }
-                    ((INotifyCollectionChanged)value).CollectionChanged -= MonitoredCollectionChanged;
-                }
-                else if (value != null)
-                {
-                    ((INotifyPropertyChanged)value).PropertyChanged -= Item_PropertyChanged;
-                }
+                // Each monitored value is unhooked before the base reset.
+                UnhookMonitoredValue(GetValue(n));
             }
 
             base.Reset();
+        }
+
+        /// <summary>
+        /// Takes this entity's handlers off a monitored value, and off each item of a monitored
+        /// collection; a null value is skipped.
+        /// </summary>
+        private void UnhookMonitoredValue(object value)
+        {
+            if(value is INotifyCollectionChanged)
+            {
+                ICollection collection = value as ICollection;
+                if(collection.Count > 0)
+                {
+                    foreach(DataEntity de in collection)
+                    {
+                        de.PropertyChanged -= Item_PropertyChanged;
+                    }
+                }
+                ((INotifyCollectionChanged)value).CollectionChanged -= MonitoredCollectionChanged;
+            }
+            else if (value != null)
+            {
+                ((INotifyPropertyChanged)value).PropertyChanged -= Item_PropertyChanged;
+            }
         }
 
         bool ICommand.CanExecute(object parameter)
