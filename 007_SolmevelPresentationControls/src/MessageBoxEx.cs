@@ -187,18 +187,8 @@ namespace Solmevel.Presentation.Controls
                 if (source != null)
                 {
                     exWindow.Owner = owner;
-
-                    exWindow.ShowDialog();
-                    return exWindow.Result;
                 }
             }
-            else
-            {
-                exWindow.ShowDialog();
-                return exWindow.Result;
-            }
-            // Reached only when an owner is given but has no presentation source; the dialog is
-            // then shown without an owner.
             exWindow.ShowDialog();
             return exWindow.Result;
         }
@@ -214,17 +204,8 @@ namespace Solmevel.Presentation.Controls
                 if (source != null)
                 {
                     exWindow.Owner = owner;
-                    
-                    exWindow.ShowDialog();
-                    return exWindow.Result;
                 }
             }
-            else
-            {
-                exWindow.ShowDialog();
-                return exWindow.Result;
-            }
-            // Reached when the owner exists but has no presentation source; the box is shown without an owner.
             exWindow.ShowDialog();
             return exWindow.Result;
         }
@@ -240,17 +221,8 @@ namespace Solmevel.Presentation.Controls
                 if (source != null)
                 {
                     exWindow.Owner = owner;
-
-                    exWindow.ShowDialog();
-                    return exWindow.Result;
                 }
             }
-            else
-            {
-                exWindow.ShowDialog();
-                return exWindow.Result;
-            }
-            // Same case: an owner with no presentation source gives a box without an owner.
             exWindow.ShowDialog();
             return exWindow.Result;
         }
@@ -266,17 +238,8 @@ namespace Solmevel.Presentation.Controls
                 if (source != null)
                 {
                     exWindow.Owner = owner;
-
-                    exWindow.ShowDialog();
-                    return exWindow.Result;
                 }
             }
-            else
-            {
-                exWindow.ShowDialog();
-                return exWindow.Result;
-            }
-            // Same case: an owner that is not yet shown gives a box without an owner.
             exWindow.ShowDialog();
             return exWindow.Result;
 
@@ -295,18 +258,8 @@ namespace Solmevel.Presentation.Controls
                 if (source != null)
                 {
                     exWindow.Owner = owner;
-
-                    exWindow.ShowDialog();
-                    return exWindow.Result;
                 }
             }
-            else
-            {
-                exWindow.ShowDialog();
-                return exWindow.Result;
-            }
-            // Reached for an owner that has no presentation source; the Parent argument plays no
-            // part in this choice.
             exWindow.ShowDialog();
             return exWindow.Result;
 
@@ -324,18 +277,8 @@ namespace Solmevel.Presentation.Controls
                 if (source != null)
                 {
                     exWindow.Owner = owner;
-
-                    exWindow.ShowDialog();
-                    return exWindow.Result;
                 }
             }
-            else
-            {
-                exWindow.ShowDialog();
-                return exWindow.Result;
-            }
-            // Shows the box without an owner when the owner exists but has no presentation
-            // source.
             exWindow.ShowDialog();
             return exWindow.Result;
 
