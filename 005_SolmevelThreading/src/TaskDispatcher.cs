@@ -207,8 +207,7 @@ namespace Solmevel.Threading
             if (Thread.CurrentThread.ManagedThreadId != prvThread.ManagedThreadId)
             {
                 // The CAS guards the post; the source it stores is the one every caller gets.
-                TaskCompletionSource<bool> lpStopSource = new TaskCompletionSource<bool>();
-                if (Interlocked.CompareExchange(ref prvStopTaskCompletionSource, lpStopSource, null) == null)
+                if (Interlocked.CompareExchange(ref prvStopTaskCompletionSource, new TaskCompletionSource<bool>(), null) == null)
                 {
                     SpinWait spin = new SpinWait();
                     // The thread id and its message queue exist only once the dispatcher thread has run.
