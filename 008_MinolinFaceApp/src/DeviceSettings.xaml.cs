@@ -178,17 +178,7 @@ public partial class DeviceSettings : Window
                 // The same tuple is passed on to the set call, so that call's completion removes
                 // this ID from the batch.
                 var par = (Tuple<List<int>, int>)e.UserState;
-                if (e.OperationResult != OperationResult.Success)
-                {
-                    // The device's clock could not be read, so no set follows for this ID.
-                    prvSomeError = true;
-                    par.Item1.Remove(par.Item2);
-                    if (par.Item1.Count == 0)
-                    {
-                        prvViewModel.StatusMessage = "ارسال تنظیمات با خطا مواجه شد.";
-                    }
-                }
-                else if (prvViewModel.ChangeDate)
+                if (prvViewModel.ChangeDate)
                 {
                     // Only the date changes, so the device's own time of day is kept.
                     prvService.SetDeviceDateTimeAsync(par.Item2, prvViewModel.NewDate.Value + e.DateTime.Value.TimeOfDay, par);
