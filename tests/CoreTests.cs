@@ -104,6 +104,60 @@ namespace Minolin.Tests
         }
     }
 
+    public class LocalizationTests
+    {
+        [Fact]
+        public void HijriCalendarConvertsDatesAndNamesTheirWeekdays()
+        {
+            var calendar = new GhamariCalender();
+            var identity = calendar.ConvertFrom(new DateTime(2021, 3, 21));
+            Assert.Equal(1442, identity.Year);
+            Assert.Equal("شعبان", calendar.GetMonthName(identity.Month));
+            Assert.Equal(new DateTime(2021, 3, 21), calendar.ConvertTo(identity));
+            Assert.Equal("الأحد", calendar.GetDayOfWeekName((byte)EnglishDayOfWeek.Sunday));
+        }
+
+        [Fact]
+        public void CurrencyGroupsOnlyTheIntegerDigits()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            try
+            {
+                Assert.Equal("1,234,567", new InternationalCurrency().Format(1234567m, null));
+                Assert.Equal("-1,234.56", new InternationalCurrency().Format(-1234.56m, null));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
+        public void TimeFormatsWithACulture()
+        {
+            var time = new Time(13, 5, 9);
+            Assert.Equal("13:05:09", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", time));
+            Assert.Equal("13:05:09", Convert.ToString(time, System.Globalization.CultureInfo.InvariantCulture));
+        }
+    }
+
+    public class DataFormatterTests
+    {
+        [Fact]
+        public void TablesWithOtherColumnsReadBackEach()
+        {
+            foreach (var names in new[] { new[] { "ID" }, new[] { "ID", "Name" } })
+            {
+                var table = new System.Data.DataTable();
+                foreach (var name in names)
+                    table.Columns.Add(name, typeof(string));
+                table.Rows.Add(names.Cast<object>().ToArray());
+                var formatter = new Solmevel.Serialization.DataFormatter();
+                formatter.Deserialize(Solmevel.Serialization.DataFormatter.Serialize(table));
+                Assert.Equal(names, formatter.Schema.Select(n => n.Name));
+                Assert.Equal(names.Last(), formatter.Schema.Last().GetValue(formatter.Data[0]));
+            }
+        }
+    }
+
     public class ExtentionTests
     {
         [Fact]
@@ -287,7 +341,14 @@ namespace Minolin.Tests
         }
 
         [Fact]
-        public void BinaryRoundTrips() { AssertLoaded(RoundTrip<BinarySettings>()); }
+        public void BinaryRoundTrips()
+        {
+            AssertLoaded(RoundTrip<BinarySettings>());
+            var stream = new MemoryStream();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new Dictionary<string, object> { { "Password", new System.Text.StringBuilder("p") } });
+            stream.Position = 0;
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => new BinarySettings().LoadData(stream));
+        }
 
         [Fact]
         public void MissingKeysTakeTheirDefaults()

@@ -5,6 +5,7 @@ using System.Text;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization.Formatters;
 using System.Security.Cryptography;
@@ -55,7 +56,7 @@ namespace Solmevel
 
         public FileSettings()
         {
-            prvBinaryFormatter = new BinaryFormatter();
+            prvBinaryFormatter = new BinaryFormatter { Binder = new SettingsBinder() };
             prvIgnoredProperties = new List<string>();
             prvDefaultValues = new Dictionary<string, DefaultAttribute>();
 
@@ -375,6 +376,37 @@ namespace Solmevel
         }
     }
 
+    /// <summary>
+    /// Lets the settings' BinaryFormatter read only what settings are made of: enums, the
+    /// framework's primitives, strings, dates, times, nullables and collections, and the types of
+    /// the program's own assemblies. Any other type in a settings file is refused.
+    /// </summary>
+    internal sealed class SettingsBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName, true);
+            if (!IsAllowed(type))
+                throw new SerializationException("The type '" + type.FullName + "' is not allowed in settings.");
+            return type;
+        }
+
+        private static bool IsAllowed(Type type)
+        {
+            if (type.IsArray)
+                return IsAllowed(type.GetElementType());
+            if (type.IsGenericType && !type.GetGenericArguments().All(IsAllowed))
+                return false;
+            if (type.IsEnum)
+                return true;
+            if (type.Assembly == typeof(object).Assembly || type.Assembly == typeof(Uri).Assembly)
+                return type.IsPrimitive || type == typeof(object) || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan)
+                    || type.Namespace == "System.Collections.Generic" || type.Namespace == "System.Collections.ObjectModel"
+                    || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>));
+            return !type.Assembly.GlobalAssemblyCache;
+        }
+    }
+
     [Obsolete("Use FileSettings Instead")]
     public class ApplicationInitialization
     {
@@ -449,7 +481,7 @@ namespace Solmevel
             if (exists)
                 throw new Exception("Another instance of this class already exists.");
 
-            prvBinaryFormatter = new BinaryFormatter();
+            prvBinaryFormatter = new BinaryFormatter { Binder = new SettingsBinder() };
             this.prvOnline = online;
             LoadData();
         }

@@ -359,8 +359,8 @@ namespace Solmevel {
 		}
 
 		/// <summary>
-		/// A null provider falls back to the fixed "HH:MM:SS" form. A provider with no
-		/// ICustomFormatter is rejected rather than ignored.
+		/// A null provider, or one with no ICustomFormatter such as a culture, falls back to the
+		/// fixed "HH:MM:SS" form.
 		/// </summary>
 		public string ToString(string format, IFormatProvider formatProvider) {
 			if (formatProvider == null) {    
@@ -371,7 +371,7 @@ namespace Solmevel {
 				
 			if (fmt != null) {    
 				return fmt.Format(format, this, null);    
-			} else throw new NotSupportedException("Supplied IFormatProvider is not supported");  
+			} else return this.ToString();
 		}
 
 		TypeCode IConvertible.GetTypeCode() {
@@ -437,7 +437,7 @@ namespace Solmevel {
 				
 			if (fmt != null) {    
 				return fmt.Format(null, this, null);    
-			} else throw new NotSupportedException("Supplied IFormatProvider is not supported");
+			} else return this.ToString();
 		}
 
 		public object ToType(Type conversionType, IFormatProvider provider) {

@@ -171,38 +171,37 @@ namespace Solmevel.Localization
         {
             switch (dayOfWeek)
             {
-                // Each Sunday-first index is paired with the name at the same position in the
-                // list, so every returned name is shifted by one weekday from the input.
                 case (byte)EnglishDayOfWeek.Sunday:
-                    return "السبت";
-                case (byte)EnglishDayOfWeek.Monday:
                     return "الأحد";
-                case (byte)EnglishDayOfWeek.Tuesday:
+                case (byte)EnglishDayOfWeek.Monday:
                     return "الاثنين";
-                case (byte)EnglishDayOfWeek.Wednesday:
+                case (byte)EnglishDayOfWeek.Tuesday:
                     return "الثلاثاء";
-                case (byte)EnglishDayOfWeek.Tursday:
+                case (byte)EnglishDayOfWeek.Wednesday:
                     return "الأربعاء";
-                case (byte)EnglishDayOfWeek.Friday:
+                case (byte)EnglishDayOfWeek.Tursday:
                     return "الخميس";
-                case (byte)EnglishDayOfWeek.Saturday:
+                case (byte)EnglishDayOfWeek.Friday:
                     return "الجمعة";
+                case (byte)EnglishDayOfWeek.Saturday:
+                    return "السبت";
                 default:
                     return "";
             }
         }
 
         /// <summary>
-        /// Copies the Gregorian fields of the date unchanged; no calendar conversion happens here.
+        /// Converts the date to the lunar Hijri day, month and year.
         /// </summary>
         public CalendarDayIdentity ConvertFrom(DateTime date)
         {
-            return new CalendarDayIdentity((byte)date.Day, (byte)date.Month, (short)date.Year);
+            System.Globalization.HijriCalendar hijri = new System.Globalization.HijriCalendar();
+            return new CalendarDayIdentity((byte)hijri.GetDayOfMonth(date), (byte)hijri.GetMonth(date), (short)hijri.GetYear(date));
         }
 
         public DateTime ConvertTo(CalendarDayIdentity identity)
         {
-            return new DateTime(identity.Year, identity.Month, identity.Day);
+            return new System.Globalization.HijriCalendar().ToDateTime(identity.Year, identity.Month, identity.Day, 0, 0, 0, 0);
         }
         public string Format(CalendarDayIdentity identity, string formatString)
         {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -22,19 +23,22 @@ namespace Solmevel.Localization
         }
        
         /// <summary>
-        /// Groups digits by three from the left offset r = length % 3, e.g. "1234567" gives r = 1
-        /// and 1,234,567. The format string is ignored.
+        /// Groups the integer digits by three from the left offset r = digits % 3, e.g. "1234567"
+        /// gives r = 1 and 1,234,567. The format string is ignored.
         /// </summary>
         public string Format(decimal number, string formatString)
         {
-            // Uses the current culture's ToString, so a minus sign or decimal part is counted and
-            // grouped like digits.
+            // Uses the current culture's ToString; the minus sign and the decimal part are kept
+            // out of the grouping.
             var str = number.ToString();
             var result = new StringBuilder();
-            var r = str.Length % 3;
+            var start = number < 0 ? NumberFormatInfo.CurrentInfo.NegativeSign.Length : 0;
+            var end = str.IndexOf(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
+            if (end < 0) end = str.Length;
+            var r = (end - start) % 3;
             for (var i = 0; i < str.Length; i++)
             {
-                if ((i == r || (i - r + 1) % 3 == 1) && i != 0)
+                if (i > start && i < end && (i - start - r) % 3 == 0)
                 {
                     result.Append(',');
                 }

@@ -39,22 +39,24 @@ namespace Solmevel.Serialization
         }
 
         /// <summary>
-        /// Returns the row type emitted for name, building it only on the first request; later
-        /// calls with the same name reuse the cached type even if the column set differs.
+        /// Returns the row type emitted for name and its columns, building it only on the first
+        /// request; a table with the same name but other columns gets a type of its own.
         /// </summary>
         private static Type CreateEntity(string name, Dictionary<string, Type> properties)
         {
 
             Type entityType;
+            string key = name + "(" + string.Join(",", properties.Select(n => n.Key + " " + n.Value)) + ")";
 
             // Two threads can both miss here and both emit a type; TryAdd keeps the first one
             // stored, while the losing thread still returns the type it emitted itself.
-            if (!Types.TryGetValue(name, out entityType))
+            if (!Types.TryGetValue(key, out entityType))
             {
 
-                entityType = EmitExtension.CreateEntity(name, properties);
+                // Numbered, so column sets that share a table name get types of distinct names.
+                entityType = EmitExtension.CreateEntity(name + Types.Count, properties);
 
-                Types.TryAdd(name, entityType);
+                Types.TryAdd(key, entityType);
             }
 
             return entityType;
@@ -219,8 +221,8 @@ namespace Solmevel.Serialization
                         Dictionary<int, Multi<string, string>> colConfigs = new Dictionary
                             <int, Multi<string, string>>();
 
-                        // The emitted type name comes from the table's name attribute, so every
-                        // table given the same name shares one cached type.
+                        // The emitted type name comes from the table's name attribute; tables
+                        // share a cached type only when their columns match too.
                         typeName = reader.GetAttribute("name") + "_type";
 
                         if (reader.ReadToDescendant("columns"))
