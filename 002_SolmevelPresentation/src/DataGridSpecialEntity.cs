@@ -53,7 +53,7 @@ namespace Solmevel.Presentation
             base.OnPropertyChanging(arg);
         }
 
-        private ICommand OnSelectedItemsChanged { get; set; }
+        public ICommand OnSelectedItemsChanged { get; private set; }
 
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs arg)

@@ -133,6 +133,8 @@ namespace Solmevel.Presentation.Controls
 				}
 				else // if it's not hiding, show normally
 				{
+					// A new busy period starts with no hiding results.
+					prvHideResults.Clear();
 					if (prvParent == null)
 						SetParentWindow(this);
 					if (prvParent != null)
@@ -204,7 +206,7 @@ namespace Solmevel.Presentation.Controls
 			if (prvShowCount > 0)
 			{
 				// A repeated key makes Dictionary.Add throw, so each key may be supplied only once
-				// per busy period.
+				// per busy period; Show clears the results when a new period starts.
 				if (key != null)
 					prvHideResults.Add(key, value);
 				// Extra Hide calls while the count is zero are ignored, so the count never goes

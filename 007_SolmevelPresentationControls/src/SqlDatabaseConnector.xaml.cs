@@ -164,10 +164,10 @@ namespace Solmevel.Presentation.Controls
                     }
                     else
                     {
-                        // Only "True" or "False" in any case parse here. When Integrated Security
-                        // is present, User ID and Password are ignored and the password box is
-                        // left unchanged.
-                        _SqlDatabaseConnector.prvViewModel.IsWindowsAuthentication = bool.Parse(integratedSecurityPart.Split(new char[] { '=' })[1]);
+                        // Read as SqlClient reads it, so "True", "Yes" and "SSPI" all mean Windows
+                        // authentication. When Integrated Security is present, User ID and
+                        // Password are ignored and the password box is left unchanged.
+                        _SqlDatabaseConnector.prvViewModel.IsWindowsAuthentication = new SqlConnectionStringBuilder(integratedSecurityPart).IntegratedSecurity;
                     }
                     _SqlDatabaseConnector.prvViewModel.EnablePropertyChanged();
                 }
@@ -449,11 +449,12 @@ namespace Solmevel.Presentation.Controls
             {
                 this.prvViewModel.IsNotInProcess = false;
                 OnMessage(this.WaitMessage, false);
+                // Built without Initial Catalog, so the connection opens in the login's default
+                // database. The password box is read here, on the UI thread that owns it.
+                string connectionString = this.prvViewModel.GetConnectionString(uxPasswordBox.Password, true);
                 System.Threading.ThreadPool.QueueUserWorkItem(n =>
                 {
-                    // Built without Initial Catalog, so the connection opens in the login's
-                    // default database.
-                    SqlConnection connection = new SqlConnection(this.prvViewModel.GetConnectionString(uxPasswordBox.Password, true));
+                    SqlConnection connection = new SqlConnection(connectionString);
                     try
                     {
                         connection.Open();
@@ -530,9 +531,10 @@ namespace Solmevel.Presentation.Controls
         {
             if (Validate(true, false))
             {
+                string connectionString = this.prvViewModel.GetConnectionString(uxPasswordBox.Password, false);
                 System.Threading.ThreadPool.QueueUserWorkItem(n =>
                 {
-                    SqlConnection connection = new SqlConnection(this.prvViewModel.GetConnectionString(uxPasswordBox.Password, false));
+                    SqlConnection connection = new SqlConnection(connectionString);
                     try
                     {
                         connection.Open();
