@@ -143,7 +143,13 @@ namespace Minolin.Timax.DeviceManager.Server
                 }
                 else if (args.Select(n => n.ToLower()).Any(n => n.IndexOf("/p") >= 0))
                 {
-                    InstallerHelper.SetFolderFullPermission(AppDomain.CurrentDomain.BaseDirectory, "everyone");
+                    // Only Settings.ini, which the tray program saves, is opened to every user; the
+                    // folder that holds the service binary keeps its rights. Saving creates the file.
+                    string settingsFile = AppDomain.CurrentDomain.BaseDirectory + "Settings.ini";
+                    Common.Setting.Instance.SaveData();
+                    var security = File.GetAccessControl(settingsFile);
+                    security.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule("everyone", System.Security.AccessControl.FileSystemRights.Modify, System.Security.AccessControl.AccessControlType.Allow));
+                    File.SetAccessControl(settingsFile, security);
                 }
                 return 0;
             }

@@ -4,7 +4,7 @@ using System.Security.AccessControl;
 namespace Minolin.Installer
 {
     /// <summary>
-    /// Set-up steps the programs run from their command line (the /td and /p switches).
+    /// Set-up steps the programs run from their command line (the /td switch).
     /// </summary>
     public static class InstallerHelper
     {

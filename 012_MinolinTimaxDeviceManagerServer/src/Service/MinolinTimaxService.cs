@@ -509,6 +509,9 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                                     catch (Exception ex)
                                     {
                                         this.Log(LoggingLevel.Verbose, "Faild to write logs", ex);
+                                        // A record that is not in the file stays unmarked, so a
+                                        // later download gets it again.
+                                        return;
                                     }
                                     // Marking happens only for new-records downloads, and records
                                     // the device already reports as marked are skipped.
@@ -863,11 +866,6 @@ namespace Minolin.Timax.DeviceManager.Server.Service
 
                                             }
                                         }
-                                        prvDispatcher.Invoke(() =>
-                                        {
-                                            prvTimax.MarkRecordByUNIC(traffic.TrafficID.ToString(), device.IPAddress.Value.ToString(),
-                                             TimaxPort, true, TimaxTimeout, TimaxRetry);
-                                        });
                                     }
                                     if (Setting.Instance.TimeHasDatabase)
                                     {
@@ -881,6 +879,15 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                                         datacn.Close();
                                         datacn = null;
                                     }
+                                    // The records are marked only after both commits succeed, as in
+                                    // OnlineTraffic; if an insert or a commit throws, they stay
+                                    // unmarked and the next run collects them again.
+                                    foreach (string item in lsTraffics)
+                                        prvDispatcher.Invoke(() =>
+                                        {
+                                            prvTimax.MarkRecordByUNIC(new TTraffic(item).TrafficID.ToString(), device.IPAddress.Value.ToString(),
+                                             TimaxPort, true, TimaxTimeout, TimaxRetry);
+                                        });
                                 }
                                 catch (Exception ex)
                                 {
