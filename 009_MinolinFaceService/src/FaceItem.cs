@@ -363,85 +363,91 @@ namespace Minolin.Face.Service
                     if (this.prvFace.EnableDevice(0, false))
                     {
                         Program.Logger.AddLog("Device Disabled Successfull", Solmevel.LoggingLevel.Debug);
-                        if (this.prvFace.ReadAllGLogData(0))
+                        try
                         {
-                            Program.Logger.AddLog("ReadAllGLogData Successfull", Solmevel.LoggingLevel.Debug);
-                            string
-                                dwEnrollNumber;
-                            int
-
-                                idwVerifyMode,
-                                idwInOutMode,
-                                idwYear,
-                                idwMonth,
-                                idwDay,
-                                idwHour,
-                                idwMinute,
-                                idwSecond;
-                            int dw = 0;
-                            var isFirstRead = true;
-
-                            // dw is passed by reference to the SDK on each call; the loop ends
-                            // when the SDK returns false.
-                            while (this.prvFace.SSR_GetGeneralLogData(0, out dwEnrollNumber, out idwVerifyMode, out idwInOutMode, out idwYear, out idwMonth, out idwDay, out idwHour, out idwMinute, out idwSecond, ref dw))
+                            if (this.prvFace.ReadAllGLogData(0))
                             {
-                                if (isFirstRead)
+                                Program.Logger.AddLog("ReadAllGLogData Successfull", Solmevel.LoggingLevel.Debug);
+                                string
+                                    dwEnrollNumber;
+                                int
+
+                                    idwVerifyMode,
+                                    idwInOutMode,
+                                    idwYear,
+                                    idwMonth,
+                                    idwDay,
+                                    idwHour,
+                                    idwMinute,
+                                    idwSecond;
+                                int dw = 0;
+                                var isFirstRead = true;
+
+                                // dw is passed by reference to the SDK on each call; the loop ends
+                                // when the SDK returns false.
+                                while (this.prvFace.SSR_GetGeneralLogData(0, out dwEnrollNumber, out idwVerifyMode, out idwInOutMode, out idwYear, out idwMonth, out idwDay, out idwHour, out idwMinute, out idwSecond, ref dw))
                                 {
-                                    Program.Logger.AddLog("First SSR_GetGeneralLogData Successfull", Solmevel.LoggingLevel.Debug);
-                                    isFirstRead = false;
-                                }
-                                // The filter uses only the date part, with the time at midnight. A
-                                // toDate that has a time still admits the whole of that day. A
-                                // fromDate of 08:00 on a day excludes every record from that day,
-                                // because midnight is earlier than 08:00.
-                                var dt = new DateTime(idwYear, idwMonth, idwDay);
-
-                                if ((fromDate.HasValue == false || dt >= fromDate) && (toDate.HasValue == false || dt <= toDate))
-                                {
-                                    var item = new AttendanceLog()
+                                    if (isFirstRead)
                                     {
-                                        UserID = long.Parse(dwEnrollNumber),
-                                        DeviceID = this.Device.DeviceID,
-                                        VerifyMode = (VerifyMode)idwVerifyMode,
-                                        InOutMode = Program.GetInOutMode(idwInOutMode),
-                                        DateTime = new DateTime(idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond),
-                                        IsChecked = true
-                                    };
+                                        Program.Logger.AddLog("First SSR_GetGeneralLogData Successfull", Solmevel.LoggingLevel.Debug);
+                                        isFirstRead = false;
+                                    }
+                                    // The filter uses only the date part, with the time at midnight. A
+                                    // toDate that has a time still admits the whole of that day. A
+                                    // fromDate of 08:00 on a day excludes every record from that day,
+                                    // because midnight is earlier than 08:00.
+                                    var dt = new DateTime(idwYear, idwMonth, idwDay);
 
-                                    // Lets queued dispatcher work run while a long log read and
-                                    // the caller's callback hold this thread.
-                                    prvDispatcher.DoEvents();
-
-                                    if (log(item) == false)
+                                    if ((fromDate.HasValue == false || dt >= fromDate) && (toDate.HasValue == false || dt <= toDate))
                                     {
-                                        result = OperationResult.Error;
-                                        break;
+                                        var item = new AttendanceLog()
+                                        {
+                                            UserID = long.Parse(dwEnrollNumber),
+                                            DeviceID = this.Device.DeviceID,
+                                            VerifyMode = (VerifyMode)idwVerifyMode,
+                                            InOutMode = Program.GetInOutMode(idwInOutMode),
+                                            DateTime = new DateTime(idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond),
+                                            IsChecked = true
+                                        };
+
+                                        // Lets queued dispatcher work run while a long log read and
+                                        // the caller's callback hold this thread.
+                                        prvDispatcher.DoEvents();
+
+                                        if (log(item) == false)
+                                        {
+                                            result = OperationResult.Error;
+                                            break;
+                                        }
                                     }
                                 }
-                            }
-                            Program.Logger.AddLog("SSR_GetGeneralLogData Successfull", Solmevel.LoggingLevel.Debug);
-                            if (result != OperationResult.Error)
-                                result = OperationResult.Success;
-                        }
-                        else
-                        {
-                            int idwErrorCode = 0;
-                            this.prvFace.GetLastError(ref idwErrorCode);
-                            // A failed read with error code 0 means the device holds no records.
-                            // That is treated as an empty success, not a fault.
-                            if (idwErrorCode == 0)
-                            {
-                                Program.Logger.AddLog("NoDataAvailable", Solmevel.LoggingLevel.Debug);
-                                result = OperationResult.Success;
+                                Program.Logger.AddLog("SSR_GetGeneralLogData Successfull", Solmevel.LoggingLevel.Debug);
+                                if (result != OperationResult.Error)
+                                    result = OperationResult.Success;
                             }
                             else
                             {
-                                result = OperationResult.TimeOut;
+                                int idwErrorCode = 0;
+                                this.prvFace.GetLastError(ref idwErrorCode);
+                                // A failed read with error code 0 means the device holds no records.
+                                // That is treated as an empty success, not a fault.
+                                if (idwErrorCode == 0)
+                                {
+                                    Program.Logger.AddLog("NoDataAvailable", Solmevel.LoggingLevel.Debug);
+                                    result = OperationResult.Success;
+                                }
+                                else
+                                {
+                                    result = OperationResult.TimeOut;
+                                }
                             }
                         }
-                        // Re-enabled on both the read and the failure paths, so the device is
-                        // never left disabled once it was disabled here.
-                        this.prvFace.EnableDevice(0, true);
+                        finally
+                        {
+                            // Re-enabled on the read, failure and exception paths, so the device is
+                            // never left disabled once it was disabled here.
+                            this.prvFace.EnableDevice(0, true);
+                        }
                     }
                     else
                     {
