@@ -268,7 +268,7 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                 }
             }
             this.Log(LoggingLevel.Verbose, $"ConnectionEventTimax IP IPSplit {work}");
-            if (Setting.Instance.Devices.Any(n => n.IPAddress == IP))
+            if (IP != null && Setting.Instance.Devices.Any(n => n.IPAddress == IP))
             {
                 var dev = Setting.Instance.Devices.First(n => n.IPAddress == IP);
                 if (dev.ConnectionState != ConnectionState.Connected)
@@ -279,7 +279,7 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                     Setting.Instance.SaveData();
                 }
             }
-            if (Setting.Instance.Devices.Any(n => n.IPAddress == IPDis))
+            if (IPDis != null && Setting.Instance.Devices.Any(n => n.IPAddress == IPDis))
             {
                 var dev = Setting.Instance.Devices.First(n => n.IPAddress == IPDis);
                 if (dev.ConnectionState == ConnectionState.Connected)
@@ -391,8 +391,12 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                 {
                     int day = 0, month = 0, year = 0;
                     int hour = 0, minute = 0, second = 0;
-                    var result = prvTimax.GetDate(device.IPAddress.Value.ToString(), TimaxPort,
-                        true, TimaxTimeout, TimaxRetry, ref day, ref month, ref year);
+                    var result = CUDP.ResultCode.ok;
+                    prvDispatcher.Invoke(() =>
+                    {
+                        result = prvTimax.GetDate(device.IPAddress.Value.ToString(), TimaxPort,
+                            true, TimaxTimeout, TimaxRetry, ref day, ref month, ref year);
+                    });
                     if (result == CUDP.ResultCode.ok)
                     {
                         // GetDate fills its ref values as hex digits that read as decimal. The
@@ -401,8 +405,11 @@ namespace Minolin.Timax.DeviceManager.Server.Service
                         // makes int.Parse or the DateTime constructor throw.
                         DateTime date = new DateTime(int.Parse("20" + day.ToString("X2")), int.Parse(month.ToString("X")), int.Parse(year.ToString("X")));
 
-                        result = prvTimax.GetTime(device.IPAddress.Value.ToString(), TimaxPort,
-                        true, TimaxTimeout, TimaxRetry, ref hour, ref minute, ref second);
+                        prvDispatcher.Invoke(() =>
+                        {
+                            result = prvTimax.GetTime(device.IPAddress.Value.ToString(), TimaxPort,
+                            true, TimaxTimeout, TimaxRetry, ref hour, ref minute, ref second);
+                        });
                         if (result == CUDP.ResultCode.ok)
                         {
 

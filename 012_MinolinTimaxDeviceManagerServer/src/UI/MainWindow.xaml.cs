@@ -408,10 +408,10 @@ namespace Minolin.Timax.DeviceManager.Server.UI
                     device.InProgress = Visibility.Visible;
                     device.Operation = "درحال دریافت ترددها...";
                     await ExportDeviceLogs(device, trOption.Result.IsNew, trOption.Result.From, trOption.Result.To);
-                    // Devices are exported one at a time. Program.IsStopping ends the loop after
-                    // the current device, while the cancel button acts per record inside
-                    // ExportToDatabase.
-                    if (Program.IsStopping)
+                    // Devices are exported one at a time. Program.IsStopping or the cancel button
+                    // ends the loop after the current device; the cancel button also acts per
+                    // record inside ExportToDatabase.
+                    if (Program.IsStopping || prvIsStopping)
                         break;
                 }
                 EndProgress();
