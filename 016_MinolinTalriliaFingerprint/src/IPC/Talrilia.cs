@@ -117,9 +117,14 @@ namespace Minolin.Talrilia.Fingerprint.IPC
 						Program.Logger.AddLog("Ping Exception", ex);
 					}
 
-					OnConnectionStateChanged(
-						this,
-						new OnConnectionStateChangedEventArgs(prvDeviceEntity.ID, prvConnectionState));
+					// Raised on the caller's dispatcher, as the other results are; the state is read
+					// here, before the next ping can change it. A handler detached meanwhile is not
+					// called.
+					var args = new OnConnectionStateChangedEventArgs(prvDeviceEntity.ID, prvConnectionState);
+					prvDispatcher.BeginInvoke((Action)delegate
+					{
+						OnConnectionStateChanged?.Invoke(this, args);
+					});
 
 					// StopTimer only sets this flag, so a ping already queued still runs and
 					// reports once more.
