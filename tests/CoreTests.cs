@@ -158,6 +158,26 @@ namespace Minolin.Tests
         }
     }
 
+    [Solmevel.Serialization.XmlSerializable(Name = "Item")]
+    public class XmlItem
+    {
+        [Solmevel.Serialization.XmlAttribute(Name = "When")] public DateTime? When { get; set; }
+        [Solmevel.Serialization.XmlElement(Name = "At")] public DateTime? At { get; set; }
+    }
+
+    public class XmlSerializerTests
+    {
+        [Fact]
+        public void ReadsNullableDateTimes()
+        {
+            var when = new DateTime(2013, 4, 9, 14, 5, 9, 700);
+            var text = when.ToString("yyyy/MM/dd HH:mm:ss.fffffff");
+            var item = new Solmevel.Serialization.XmlSerializer().Deserialize<XmlItem>("<Item When=\"" + text + "\"><At>" + text + "</At></Item>");
+            Assert.Equal(when, item.When);
+            Assert.Equal(when, item.At);
+        }
+    }
+
     public class ExtentionTests
     {
         [Fact]

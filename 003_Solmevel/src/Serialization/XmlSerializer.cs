@@ -379,7 +379,7 @@ namespace Solmevel.Serialization
                             {
                                 if (IsSimpleType(item.Key.PropertyType))
                                 {
-                                    if (item.Key.PropertyType == typeof(DateTime))
+                                    if (v is DateTime)
                                         value = ((DateTime)v).ToString(DateTimeFormat);
                                     else
                                         value = v.ToString();
@@ -420,7 +420,7 @@ namespace Solmevel.Serialization
                                 if (IsSimpleType(item.Key.PropertyType))
                                 {
                                     writer.WriteStartElement(element.FullName);
-                                    if (item.Key.PropertyType == typeof(DateTime))
+                                    if (v is DateTime)
                                         writer.WriteString(((DateTime)v).ToString(DateTimeFormat));
                                     else
                                         writer.WriteString(v.ToString());
@@ -437,7 +437,7 @@ namespace Solmevel.Serialization
                                             for (int i = 0; i < array.Length; i++)
                                             {
                                                 writer.WriteStartElement(element.ItemFullName);
-                                                if (itemType == typeof(DateTime))
+                                                if (array.GetValue(i) is DateTime)
                                                     writer.WriteString(((DateTime)array.GetValue(i)).ToString(DateTimeFormat));
                                                 else
                                                     writer.WriteString(array.GetValue(i).ToString());
@@ -488,7 +488,7 @@ namespace Solmevel.Serialization
                                 {
                                     if (IsSimpleType(prvContentProperty.PropertyType))
                                     {
-                                        if (prvContentProperty.PropertyType == typeof(DateTime))
+                                        if (v is DateTime)
                                             value = ((DateTime)v).ToString(DateTimeFormat);
                                         else
                                             value = v.ToString();
@@ -518,7 +518,7 @@ namespace Solmevel.Serialization
                                 if (item != null)
                                 {
                                     writer.WriteStartElement(propertyElement.ItemFullName);
-                                    if (prvItemType == typeof(DateTime))
+                                    if (item is DateTime)
                                         writer.WriteString(((DateTime)item).ToString(DateTimeFormat));
                                     else
                                         writer.WriteString(item.ToString());
@@ -984,9 +984,9 @@ namespace Solmevel.Serialization
             }
 
             /// <summary>
-            /// Nullable types count as simple when their argument does. DateTime is neither
-            /// primitive nor string, so it is not simple here and reaches the DateTime format
-            /// branches only through a Nullable&lt;DateTime&gt; property.
+            /// Nullable types count as simple when their argument does. DateTime is simple as
+            /// well; it is written and read in DateTimeFormat, also through a
+            /// Nullable&lt;DateTime&gt; property.
             /// </summary>
             private static bool IsSimpleType(Type type)
             {
@@ -995,7 +995,7 @@ namespace Solmevel.Serialization
                     var argument = type.GetGenericArguments()[0];
                     return IsSimpleType(argument);
                 }
-                else if (type.IsPrimitive || type == typeof(string) || type.IsEnum)
+                else if (type.IsPrimitive || type == typeof(string) || type.IsEnum || type == typeof(DateTime))
                 {
                     return true;
                 }
@@ -1036,6 +1036,13 @@ namespace Solmevel.Serialization
                 else if (type == typeof(string))
                 {
                     obj = value;
+                }
+                else if (type == typeof(DateTime))
+                {
+                    // Read in the current culture, as ToString(DateTimeFormat) writes it.
+                    DateTime dateTime;
+                    ret = DateTime.TryParseExact(value, DateTimeFormat, null, System.Globalization.DateTimeStyles.None, out dateTime);
+                    obj = dateTime;
                 }
                 else if (type.IsEnum)
                 {
